@@ -1,0 +1,45 @@
+using System;
+using System.Net;
+using System.Net.Mail;
+using DraroVio.Common;
+using DraroVio.Dados.SQLite;
+using DraroVio.Logs;
+
+namespace IxlaVo.Classes
+{
+    public class SendEmail
+    {
+        /// <summary>
+        /// Sends a plain-text message; recipients may hold several addresses separated by commas.
+        /// Any failure is logged and swallowed, so callers never learn whether it was sent.
+        /// </summary>
+        public void SendingEmail(string subject, string body, string recipients)
+        {
+            try
+            {
+                MailMessage mail = new MailMessage();
+
+                SmtpClient smtpServer = new SmtpClient("cloud29.mailgrid.net.br", 587);
+
+                smtpServer.Credentials = new NetworkCredential("mailer@mailer.example", "<SMTP_PASSWORD>");
+                // Port 587 is used with SSL enabled on the client.
+                smtpServer.EnableSsl = true;
+
+                mail.From = new MailAddress("noreply@mailer.example");
+                mail.To.Add(recipients);
+                mail.Subject = subject;
+                mail.Body = body;
+
+                smtpServer.Send(mail);
+
+            }
+            catch (Exception ex)
+            {
+                SystemLog.Write(ex);
+            }
+        }
+      
+
+
+    }
+}

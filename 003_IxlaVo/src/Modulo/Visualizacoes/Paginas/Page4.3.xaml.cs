@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace IxlaVo.Modulo.Visualizacoes.Paginas
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Page4 : ContentPage
+    {
+        /// <summary>
+        /// Page with no behaviour of its own; its layout comes entirely from the XAML.
+        /// </summary>
+        public Page4()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace DraroVio.UI
+{
+    public partial class GridPage
+    {
+
+    }
+}

@@ -1,0 +1,36 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using DraroVio.UI.Interfaces;
+
+namespace DraroVio.UI
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public class YsComboBox : Picker
+    {
+        public TextAlignment HorizontalTextAligment { get; set; }
+
+        public YsComboBox()
+        {
+            // On iOS a fixed height is set.
+            if (Device.RuntimePlatform == "iOS")
+            {
+                this.HeightRequest = 35;
+            }
+        }
+
+        /// <summary>
+        /// Maps directly to IsEnabled, so true means editable, not read-only.
+        /// </summary>
+        public bool IsReadOnly
+        {
+            get
+            {
+                return this.IsEnabled;
+            }
+            set
+            {
+                this.IsEnabled = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.ComponentModel.DataAnnotations;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using DraroVio.Form;
+
+namespace DraroVio.UI
+{
+    /// <summary>
+    /// Kind of input a text box accepts.
+    /// </summary>
+    public enum YsTextBoxType 
+    {
+        Text,
+        Email,
+    }
+}

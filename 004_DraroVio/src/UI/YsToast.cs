@@ -1,0 +1,20 @@
+using Acr.UserDialogs;
+using System;
+
+namespace DraroVio.UI
+{
+    public static class YsToast
+    {
+        /// <summary>
+        /// Shows the toast through Acr.UserDialogs, for three seconds at the bottom unless told
+        /// otherwise.
+        /// </summary>
+        public static void Toast(string message, int seconds = 3, ToastPosition position = ToastPosition.Bottom)
+        {
+            var config = new ToastConfig(message);
+            config.Position = position;
+            config.Duration = TimeSpan.FromSeconds(seconds);
+            UserDialogs.Instance.Toast(config);
+        }
+    }
+}

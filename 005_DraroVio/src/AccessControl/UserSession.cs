@@ -1,0 +1,46 @@
+using DraroVio.Common;
+using OblaTra.BusinessRules;
+
+namespace DraroVio.AccessControl
+{
+    /// <summary>
+    /// Read-only view of the stored login. Each property is null when no AuthInfo is saved.
+    /// </summary>
+    public static class UserSession
+    {
+        public static int? CustomerID { get { return Reg.AuthInfo?.CustomerId; } }
+        public static int? UserID { get { return Reg.AuthInfo?.UserId; } }
+        public static string Schema { get { return Reg.AuthInfo?.Schema; } }
+        public static string UserEmail { get { return Reg.AuthInfo?.UserEmail; } }
+        public static string Token { get { return Reg.AuthInfo?.Token; } }
+        public static string UserName { get { return Reg.AuthInfo?.UserName; } }
+        public static string CustomerName 
+        { 
+            get { return Reg.AuthInfo?.CustomerName; } 
+            set
+            {
+                // Changes only the AuthInfo object that was just parsed. Reg.AuthInfo builds a new
+                // object on each read and the setter is never called, so the new name is not
+                // stored.
+                if (Reg.AuthInfo != null)
+                    Reg.AuthInfo.CustomerName = value;
+            }
+        }
+
+        /// <summary>
+        /// Copies the session values into the business-rule type. CustomerName and UserName are not
+        /// copied.
+        /// </summary>
+        public static BusinessRuleUserSession ToBusinessRuleUserSession()
+        {
+            return new BusinessRuleUserSession()
+            {
+                CustomerId = CustomerID,
+                Schema = Schema,
+                UserId = UserID,
+                UserEmail = UserEmail,
+                Token = Token
+            };
+        }
+    }
+}
