@@ -13,7 +13,7 @@ using DraroVio;
 using DraroVio.AccessControl;
 using DraroVio.AppConfig;
 using DraroVio.CodeBehind.View;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Resource;
 using DraroVio.Sync;
 using DraroVio.UI;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Threading.Tasks;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Dados.SQLite;
 using OblaTra.Common;
 using Newtonsoft.Json.Linq;

@@ -185,7 +185,7 @@ namespace OblaTra.Client.Mobile
 				// uid and its saved XML for the next try.
 				if (Config.CurrentSyncUid == null)
 				{
-					Config.CurrentSyncUid = Util.GenerateUniqueId(authInfo.Token);
+					Config.CurrentSyncUid = OblaTra.Common.Util.GenerateUniqueId(authInfo.Token);
 				}
 
 				bool hasContent = false;
@@ -270,7 +270,7 @@ namespace OblaTra.Client.Mobile
 					authInfo.Test = Convert.ToBoolean(response.Headers.GetValues("sv-user-test").First());
 					authInfo.ExpirationDate = Convert.ToDateTime(response.Headers.GetValues("sv-payment-expiration").First());
 
-					DraroVio.Common.Reg.AuthInfo = authInfo;
+					DraroVio.Reg.AuthInfo = authInfo;
 
 					if (hasContent)
 					{

@@ -1,5 +1,5 @@
 using Plugin.Permissions;
-using DraroVio.Common;
+using DraroVio;
 using System;
 using System.Threading.Tasks;
 

@@ -2,7 +2,7 @@ using Xamarin.Forms;
 using System;
 using System.Threading.Tasks;
 using DraroVio.Dados.SQLite;
-using DraroVio.Common;
+using DraroVio;
 
 namespace IxlaVo.Classes
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Dados.SQLite;
 
 namespace IxlaVo.Classes

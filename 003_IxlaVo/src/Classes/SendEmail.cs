@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Mail;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Dados.SQLite;
 using DraroVio.Logs;
 

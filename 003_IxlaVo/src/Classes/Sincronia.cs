@@ -2,7 +2,7 @@ using Xamarin.Forms;
 using System;
 using System.Threading.Tasks;
 using DraroVio;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Dados.SQLite;
 using IxlaVo.Settings;
 using System.Data;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Logs;
 
 namespace IxlaVo.Classes

@@ -23,7 +23,7 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using IxlaVo.Modulo.Visualizacoes;
 using IxlaVo.YSPages;
-using DraroVio.Common;
+using DraroVio;
 
 namespace IxlaVo.Modulo
 {

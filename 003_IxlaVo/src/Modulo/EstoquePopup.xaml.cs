@@ -10,7 +10,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Logs;
 using DraroVio.UI;
 using DraroVio.UI.Form;

@@ -14,7 +14,7 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using YS;
 using DraroVio;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.CrossPlataform.Interfaces;
 using DraroVio.Dados;
 using DraroVio.UI.SyncFusion;

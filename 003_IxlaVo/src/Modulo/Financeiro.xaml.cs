@@ -3,7 +3,7 @@ using System.Web;
 using Xamarin.Essentials;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio.Common;
+using DraroVio;
 using VALNOTRA.Security;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

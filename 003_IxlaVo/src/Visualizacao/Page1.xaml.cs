@@ -13,7 +13,7 @@ using IxlaVo.Controles;
 using IxlaVo.Modulo.Visualizacoes;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
 using OblaTra.Client.Mobile;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Data;
 using System.Linq;
 using DraroVio.Dados.SQLite;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.UI;
 using OblaTra.Client.Mobile;
 using Xamarin.Forms;

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.UI.Form;
 using OblaTra.BusinessRule;
 using OblaTra.Client;

@@ -1,4 +1,4 @@
-using DraroVio.Common;
+using DraroVio;
 using OblaTra.BusinessRules;
 
 namespace DraroVio.AccessControl

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using DraroVio.AccessControl;
 using OblaTra.Common;
 
-namespace DraroVio.Common
+namespace DraroVio
 {
     /// <summary>
     /// Static access to settings kept in Application.Current.Properties, plus the per-session data

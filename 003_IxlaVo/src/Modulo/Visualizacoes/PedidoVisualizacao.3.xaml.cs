@@ -10,7 +10,7 @@ using DraroVio.Testes;
 using DraroVio.Excepections;
 using IxlaVo.Util;
 using IxlaVo.Classes.Vendas.Pedido.DtoToSend;
-using DraroVio.Common;
+using DraroVio;
 using IxlaVo.Mock;
 using IxlaVo.Modulo.Vendas;
 using OblaTra.Common;

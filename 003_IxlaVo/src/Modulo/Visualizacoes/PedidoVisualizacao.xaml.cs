@@ -5,7 +5,7 @@ using DLToolkit.Forms.Controls;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.RestClient;
 using DraroVio.Services;
 using DraroVio.UI;

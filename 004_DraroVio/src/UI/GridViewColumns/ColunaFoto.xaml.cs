@@ -2,7 +2,7 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Dados;
 using DraroVio.UI.GridViewColumns.Componentes;
 using Color = Xamarin.Forms.Color;

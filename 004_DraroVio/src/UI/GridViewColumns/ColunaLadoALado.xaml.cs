@@ -4,7 +4,7 @@ using Acr.UserDialogs;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Common;
+using DraroVio;
 using DraroVio.Dados;
 using DraroVio.UI.GridViewColumns.Componentes;
 using Color = Xamarin.Forms.Color;

@@ -6,7 +6,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 using DraroVio.AccessControl;
-using DraroVio.Common;
+using DraroVio;
 using OblaTra.BusinessRules;
 
 namespace DraroVio.Dados.SQLite

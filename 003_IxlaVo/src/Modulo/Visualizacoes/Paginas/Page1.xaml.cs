@@ -26,7 +26,7 @@ using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using System.Web;
 using IxlaVo.Modulo.Visualizacoes;
-using DraroVio.Common;
+using DraroVio;
 using IxlaVo.Helpers;
 
 namespace IxlaVo.Modulo.Visualizacoes.Paginas
