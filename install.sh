@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Installs what this machine lacks to build and test IxlaVo: the real Mono.Data.Sqlite assembly (Debian) and SQLite.
+set -euo pipefail
+need=()
+[ -f /usr/lib/mono/4.5/Mono.Data.Sqlite.dll ] || need+=(libmono-sqlite4.0-cil)
+dpkg -s libsqlite3-0 >/dev/null 2>&1 || need+=(libsqlite3-0)
+if [ ${#need[@]} -gt 0 ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends "${need[@]}"
+fi
