@@ -71,6 +71,112 @@ namespace DraroVio
             set { setPropriedade("sv-cache-foto-completo", value); }
         }
 
+        /// <summary>Name of the system the app is (e.g. sent as sv-system to the server).</summary>
+        public static string Sistema { get; set; }
+
+        /// <summary>The app's assembly, where pages named by type name are looked up.</summary>
+        public static System.Reflection.Assembly AppAssembly { get; set; }
+
+        /// <summary>Full type name of the start page (home) inside AppAssembly.</summary>
+        public static string PaginaDefault { get; set; }
+
+        /// <summary>Full type name of the sign-in page inside AppAssembly.</summary>
+        public static string DiretorioAcessoPage { get; set; }
+
+        public static MasterDetailPage MasterPage { get; set; }
+
+        public static ContentPage AcessoPage { get; set; }
+
+        /// <summary>Embedded resource names (in AppAssembly) of the menu logo and the camera thumbnail.</summary>
+        public static string CaminhoLogoMenu { get; set; }
+        public static string CaminhoThumbCamera { get; set; }
+
+        /// <summary>Id the push service gave this device.</summary>
+        public static string NotificationId { get; set; }
+
+        public static string Token
+        {
+            get { return AuthInfo?.Token; }
+        }
+
+        public static bool Logado
+        {
+            get { return getPropriedade<bool>("sv-logado"); }
+            set { setPropriedade("sv-logado", value); }
+        }
+
+        /// <summary>A user signed in on this device before and did not sign out.</summary>
+        public static bool UsuarioJaLogou
+        {
+            get { return AuthInfo != null && Logado; }
+        }
+
+        public static bool UsarAutenticacaoLocal
+        {
+            get { return getPropriedade<bool>("sv-autenticacao-local"); }
+            set { setPropriedade("sv-autenticacao-local", value); }
+        }
+
+        public static bool AutoSync
+        {
+            get { return getPropriedade<bool>("sv-auto-sync"); }
+            set { setPropriedade("sv-auto-sync", value); }
+        }
+
+        public static bool CachearImagens
+        {
+            get { return getPropriedade<bool>("sv-cachear-imagens"); }
+            set { setPropriedade("sv-cachear-imagens", value); }
+        }
+
+        /// <summary>null: not asked yet.</summary>
+        public static bool? UsarDadosMoveisCacheImagem
+        {
+            get { return getPropriedade<bool?>("sv-dados-moveis-cache-imagem"); }
+            set { setPropriedade("sv-dados-moveis-cache-imagem", value); }
+        }
+
+        public static bool? UsarDadosMoveisSincronia
+        {
+            get { return getPropriedade<bool?>("sv-dados-moveis-sincronia"); }
+            set { setPropriedade("sv-dados-moveis-sincronia", value); }
+        }
+
+        /// <summary>Schema (XSD) of the local database, unpacked by the full sync.</summary>
+        public static string CaminhoXSD
+        {
+            get { return DiretorioUsuario + "/db.xsd"; }
+        }
+
+        /// <summary>Archive the full sync downloads.</summary>
+        public static string CaminhoArquivoSincroniaTotal
+        {
+            get { return DiretorioUsuario + "/full.lz4"; }
+        }
+
+        public static string DiretorioSincronia
+        {
+            get { return Subdiretorio("sync"); }
+        }
+
+        public static string DiretorioCacheImagens
+        {
+            get { return Subdiretorio("imagens"); }
+        }
+
+        public static string DiretorioTemporario
+        {
+            get { return Subdiretorio("tmp"); }
+        }
+
+        static string Subdiretorio(string nome)
+        {
+            var dir = DiretorioUsuario + "/" + nome;
+            if (!Directory.Exists(dir))
+                Directory.CreateDirectory(dir);
+            return dir;
+        }
+
         /// <summary>
         /// Returns default(T) when the key is absent, so an unset flag reads as false. The cast
         /// throws if the stored value is of another type.

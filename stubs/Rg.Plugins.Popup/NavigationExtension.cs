@@ -1,0 +1,21 @@
+// Stand-in for Rg.Plugins.Popup.Extensions.NavigationExtension: Navigation.Push/Pop(All)PopupAsync go to
+// the one PopupNavigation stack, whatever page's Navigation they are called on.
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Extensions
+{
+    public static class NavigationExtension
+    {
+        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
+            => PopupNavigation.Instance.PushAsync(page, animate);
+
+        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
+            => PopupNavigation.Instance.PopAsync(animate);
+
+        public static Task PopAllPopupAsync(this INavigation sender, bool animate = true)
+            => PopupNavigation.Instance.PopAllAsync(animate);
+    }
+}

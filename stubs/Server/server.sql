@@ -1,0 +1,7 @@
+-- Stand-in for the company server's own records (issue 3): sign-in accounts, tokens, tenants and sync runs.
+CREATE TABLE conta_acesso (email TEXT PRIMARY KEY COLLATE NOCASE, senha TEXT NOT NULL, schema TEXT NOT NULL, clie_id INTEGER, cola_id INTEGER,
+  system_id INTEGER DEFAULT 0, svd BOOLEAN DEFAULT 0);
+CREATE TABLE token (token TEXT PRIMARY KEY, email TEXT, system TEXT, expiracao TEXT);
+CREATE TABLE tenant (schema TEXT PRIMARY KEY, criado TEXT NOT NULL);
+CREATE TABLE sincronia (sync_id INTEGER PRIMARY KEY, token TEXT, tipo TEXT, inicio TEXT, fim TEXT);
+INSERT INTO conta_acesso (email, senha, schema, clie_id, cola_id) VALUES ('vera@demo.example', 'demo1234', 'demo', 1, 2);
