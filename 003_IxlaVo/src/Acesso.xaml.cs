@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Plugin.Geolocator;
 using IxlaVo.Classes;
-using IxlaVo.Paginas.Dashboard;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -11,21 +10,9 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio.AppConfig;
-using DraroVio.CodeBehind.View;
 using DraroVio;
-using DraroVio.Resource;
-using DraroVio.Sync;
 using DraroVio.UI;
-using DraroVio.UI.Animations;
-using DraroVio.UI.Controls;
-using DraroVio.UI.Interface;
-using DraroVio.UI.Offline;
-using DraroVio.UI.Popup;
-using DraroVio.UI.Popup.FiltroCustom;
 using DraroVio.UI.SyncFusion;
-using DraroVio.Util;
-using DraroVio.Controller;
 using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 
 namespace IxlaVo

@@ -12,9 +12,6 @@ using DraroVio;
 using Xamarin.Forms;
 using OblaTra.Client;
 using OblaTra.Client.Mobile;
-using DraroVio.Services;
-using OblaTra.Common.Email;
-using OblaTra.RegrasNegocio;
 using OblaTra.Common;
 using DraroVio.Logs;
 

@@ -22,7 +22,7 @@ namespace IxlaVo
 		{
 			InitializeComponent();
 
-			NavigationPage.SetHasNavigationBar(this, false);
+			Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
 			radio.Rotulo = "Escolha seu Plano";
 			radio.DataSource = "Representante Comercial|0;Empresa|1";

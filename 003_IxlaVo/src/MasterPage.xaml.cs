@@ -2,11 +2,9 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Data;
 using DraroVio.UI;
 using Acr.UserDialogs;
 using DraroVio;
-using DraroVio.Enumeradores;
 
 namespace IxlaVo
 {

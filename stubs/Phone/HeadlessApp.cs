@@ -9,17 +9,33 @@ namespace Phone
     /// (needed for DisplayAlert/ActionSheet/Prompt to be sent at all) and send Appearing/Disappearing on navigation.
     public static class HeadlessApp
     {
-        public static T Start<T>(HeadlessPlatform platform, Func<T> create) where T : Application
+        /// created: called with the new app before it starts (to listen to it from the first page on).
+        public static T Start<T>(HeadlessPlatform platform, Func<T> create, Action<T> created = null) where T : Application
         {
             T app = null;
             platform.Run(() => app = create());
+            created?.Invoke(app);
             platform.Run(() =>
             {
                 app.DescendantAdded += (_, e) => Attach(e.Element);
                 app.ModalPushing += (_, e) => Attach(e.Modal);
                 app.ModalPushed += (_, e) => e.Modal.SendAppearing();
-                app.ModalPopped += (_, e) => e.Modal.SendDisappearing();
-                app.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Application.MainPage)) Attach(app.MainPage); };
+                app.ModalPopped += (_, e) =>
+                {
+                    e.Modal.SendDisappearing();
+                    var modals = app.MainPage?.Navigation.ModalStack;   // the page under it is shown again
+                    (modals?.Count > 0 ? modals[modals.Count - 1] : app.MainPage)?.SendAppearing();
+                };
+                var shown = app.MainPage;             // a new MainPage is shown as a phone shows it: the old one goes
+                app.PropertyChanged += (_, e) =>
+                {
+                    if (e.PropertyName != nameof(Application.MainPage) || app.MainPage == shown) return;
+                    var old = shown;
+                    shown = app.MainPage;
+                    old?.SendDisappearing();
+                    Attach(shown);
+                    shown?.SendAppearing();
+                };
                 Attach(app.MainPage);
                 app.SendStart();
                 app.MainPage?.SendAppearing();
@@ -45,6 +61,20 @@ namespace Phone
                         };
                         nav.Popped += (_, a) => { a.Page.SendDisappearing(); nav.CurrentPage.SendAppearing(); };
                         nav.PoppedToRoot += (_, a) => nav.CurrentPage.SendAppearing();
+                    }
+                    if (page is FlyoutPage md)             // (and MasterDetailPage) both panes are shown with it; a new Detail replaces the old
+                    {
+                        var detail = md.Detail;
+                        md.Appearing += (_, a) => { md.Flyout?.SendAppearing(); md.Detail?.SendAppearing(); };
+                        md.PropertyChanged += (_, a) =>
+                        {
+                            if (a.PropertyName != nameof(FlyoutPage.Detail) || md.Detail == detail) return;
+                            var old = detail;
+                            detail = md.Detail;
+                            old?.SendDisappearing();
+                            Attach(detail);
+                            detail?.SendAppearing();
+                        };
                     }
                 }
             }

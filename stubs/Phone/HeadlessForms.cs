@@ -239,8 +239,15 @@ namespace Phone
     public sealed class HeadlessPropertyStore : IDeserializer
     {
         readonly DataContractSerializer _dcs = new DataContractSerializer(typeof(Dictionary<string, object>));
+        string _file;
         public byte[] Saved { get; set; }
         public int SaveCount { get; private set; }
+        /// The file the store lives in, as on a phone (null: memory only). Setting it loads what the file holds.
+        public string FilePath
+        {
+            get => _file;
+            set { _file = value; if (value != null && File.Exists(value)) Saved = File.ReadAllBytes(value); }
+        }
         public Task<IDictionary<string, object>> DeserializePropertiesAsync()
         {
             if (Saved == null) return Task.FromResult<IDictionary<string, object>>(null);
@@ -251,8 +258,12 @@ namespace Phone
         {
             using var ms = new MemoryStream();
             _dcs.WriteObject(ms, new Dictionary<string, object>(properties));
-            Saved = ms.ToArray();
-            SaveCount++;
+            lock (_dcs)
+            {
+                Saved = ms.ToArray();
+                SaveCount++;
+                if (_file != null) { File.WriteAllBytes(_file + ".tmp", Saved); File.Move(_file + ".tmp", _file, true); }
+            }
             return Task.CompletedTask;
         }
     }
@@ -285,15 +296,17 @@ namespace Phone
         public Func<AlertArguments, bool?> AlertResponder { get; set; }
         public Func<ActionSheetArguments, string> ActionSheetResponder { get; set; }
         public Func<PromptArguments, string> PromptResponder { get; set; }
+        /// Raised with the AlertArguments, ActionSheetArguments or PromptArguments of each dialog, before it is answered.
+        public event Action<object> Shown;
 
         internal void Attach()
         {
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) =>
-            { Alerts.Add(a); if (AlertResponder?.Invoke(a) is bool r) a.SetResult(r); });
+            { Alerts.Add(a); Shown?.Invoke(a); if (AlertResponder?.Invoke(a) is bool r) a.SetResult(r); });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) =>
-            { ActionSheets.Add(a); if (ActionSheetResponder?.Invoke(a) is string r) a.SetResult(r); });
+            { ActionSheets.Add(a); Shown?.Invoke(a); if (ActionSheetResponder?.Invoke(a) is string r) a.SetResult(r); });
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, a) =>
-            { Prompts.Add(a); if (PromptResponder?.Invoke(a) is string r) a.SetResult(r); });
+            { Prompts.Add(a); Shown?.Invoke(a); if (PromptResponder?.Invoke(a) is string r) a.SetResult(r); });
         }
 
         internal void Detach()

@@ -74,7 +74,7 @@ CREATE TABLE pedido_layout (pela_id INTEGER PRIMARY KEY, pela_forn_id INTEGER, p
 -- accounts: clients, suppliers, carriers; users and contacts
 CREATE TABLE zona (zona_id INTEGER PRIMARY KEY, zona_nome TEXT);
 CREATE TABLE segmento (segm_id INTEGER PRIMARY KEY, segm_nome TEXT);
-CREATE TABLE conta (cont_id INTEGER PRIMARY KEY, cont_tipo TEXT, cont_pessoa TEXT, cont_codigo TEXT, cont_nome_fantasia TEXT,
+CREATE TABLE conta (cont_id INTEGER PRIMARY KEY, cont_tipo TEXT DEFAULT 'CLIENTE', cont_pessoa TEXT, cont_codigo TEXT, cont_nome_fantasia TEXT,
   cont_razao_social TEXT, cont_cnpj_cpf TEXT, cont_inscricao_estadual TEXT, cont_inscricao_municipal TEXT, cont_rg TEXT, cont_suframa TEXT,
   cont_endereco TEXT, cont_numero TEXT, cont_complemento TEXT, cont_bairro TEXT, cont_cep TEXT, cont_cidade TEXT, cont_uf TEXT,
   cont_pais TEXT, cont_cida_id INTEGER, cont_zona_id INTEGER, cont_telefone TEXT, cont_telefone2 TEXT, cont_whatsapp TEXT, cont_fax TEXT,
@@ -84,7 +84,7 @@ CREATE TABLE conta (cont_id INTEGER PRIMARY KEY, cont_tipo TEXT, cont_pessoa TEX
   cont_comissao_pct_fatura NUMERIC, cont_comissao_tipo TEXT, cont_validar_embalagem BOOLEAN DEFAULT 0,
   cont_usar_ultimo_preco_venda BOOLEAN DEFAULT 0, cont_logomarca TEXT, cont_casas_decimais INTEGER DEFAULT 2);
 CREATE TABLE colaborador (cola_id INTEGER PRIMARY KEY, cola_nome TEXT, cola_email TEXT, cola_email2 TEXT, cola_telefone TEXT,
-  cola_celular TEXT, cola_senha TEXT, cola_data_aniversario DATETIME, cola_tipo TEXT, cola_cont_id INTEGER,
+  cola_celular TEXT, cola_senha TEXT, cola_data_aniversario TEXT, cola_tipo TEXT DEFAULT 'CONTATO', cola_cont_id INTEGER,
   cola_comprador BOOLEAN DEFAULT 0, cola_tipo_visualizacao_grade TEXT);
 CREATE TABLE cliente_x_preposto (cxpr_id INTEGER PRIMARY KEY, cxpr_cont_id INTEGER, cxpr_cola_id INTEGER);
 CREATE TABLE preposto_x_zona (pxzo_id INTEGER PRIMARY KEY, pxzo_cola_id INTEGER, pxzo_zona_id INTEGER);

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using DraroVio.AccessControl;
-using DraroVio.Migration;
 using OblaTra.Common;
 
 namespace IxlaVo.Classes

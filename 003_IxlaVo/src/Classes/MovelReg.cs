@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using DraroVio.Common.Controls;
 using DraroVio.Dados.SQLite;
 using DraroVio.Logs;
-using DraroVio.UI.Controls;
 
 namespace IxlaVo.Classes
 {

@@ -8,7 +8,6 @@ using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Tables;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -247,8 +246,8 @@ namespace IxlaVo.Classes
                             linha = linha + 30;
                             bool industria = false;
                             var tabela = await total.CarregarTabela(Pedi_id, cliente);
-                            int j = tabela.Rows.GetCount();
-                            var colunas = tabela.Columns.GetList();
+                            int j = tabela.Rows.Count;
+                            var colunas = tabela.Columns.Cast<PdfColumn>().ToList();
                             foreach (PdfColumn c in colunas)
                             {
                                 // The table height is not measured here. The cursor is moved by an

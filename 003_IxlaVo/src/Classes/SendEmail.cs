@@ -13,7 +13,7 @@ namespace IxlaVo.Classes
         /// Sends a plain-text message; recipients may hold several addresses separated by commas.
         /// Any failure is logged and swallowed, so callers never learn whether it was sent.
         /// </summary>
-        public void SendingEmail(string subject, string body, string recipients)
+        public void SendingEmail(string subject, string body, string recipients, string anexo = null)
         {
             try
             {
@@ -29,6 +29,8 @@ namespace IxlaVo.Classes
                 mail.To.Add(recipients);
                 mail.Subject = subject;
                 mail.Body = body;
+                if (!string.IsNullOrEmpty(anexo))
+                    mail.Attachments.Add(new Attachment(anexo));
 
                 smtpServer.Send(mail);
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DraroVio;
 using DraroVio;
 using DraroVio.Dados.SQLite;
-using IxlaVo.Settings;
 using System.Data;
 
 namespace IxlaVo.Classes

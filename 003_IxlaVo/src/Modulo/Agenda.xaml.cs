@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using Newtonsoft.Json;
 using Syncfusion.SfSchedule.XForms;
 using IxlaVo.Classes;
-using IxlaVo.Servico;
 using System;
 using System.Data;
 using System.Linq;
@@ -12,16 +11,11 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using YS.Data.Objetos;
-using YS.Data.Objetos.Sincronizacao;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio.Common.Model;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
 using DraroVio.UI.Form;
-using DraroVio.UI.Master;
-using DraroVio.UI.Model;
 using OblaTra.Client.Mobile;
 
 namespace IxlaVo.Modulo

@@ -192,7 +192,7 @@ namespace IxlaVo.Modulo
 		protected override async Task ManipularSqlSalvar(DraroVio.Dados.SQLite.Data dados)
 		{
 		    IsCompromisso=true;
-		    string assunto=CampoTipoCompromisso.cmb.SelectedItem.Descricao.ToString();
+		    string assunto=((DraroVio.UI.Form.CampoComboBoxItem)CampoTipoCompromisso.cmb.SelectedItem).Descricao.ToString();
 			dataInicio=(DateTime)CampoDataNormalInicio.Valor;
 			dataFim=(DateTime)CampoDataNormalTermino.Valor;
 		    // Each appointment type maps to a fixed agenda colour. A type not listed leaves cor
@@ -275,7 +275,7 @@ namespace IxlaVo.Modulo
 		protected override async Task ManipularSqlAtualizar(DraroVio.Dados.SQLite.Data dados)
 		{
 		    isEditar = true;
-		    string assunto=CampoTipoCompromisso.cmb.SelectedItem.Descricao.ToString();
+		    string assunto=((DraroVio.UI.Form.CampoComboBoxItem)CampoTipoCompromisso.cmb.SelectedItem).Descricao.ToString();
 			dataInicio=(DateTime)CampoDataNormalInicio.Valor;
 			dataFim=(DateTime)CampoDataNormalTermino.Valor;
 		    //Define a cor do compromisso na agenda
@@ -603,7 +603,7 @@ namespace IxlaVo.Modulo
 				    dados.AddParameter("@agen_texto",CampoDescricao.Valor.ToString());
 				    dados.AddParameter("@agen_cola_id_dst", DraroVio.AccessControl.UserSession.UserID);
 				    dados.AddParameter("@agen_cor", cor);
-				    dados.AddParameter("@agen_tipo", CampoTipoCompromisso.cmb.SelectedItem.Descricao.ToString());
+				    dados.AddParameter("@agen_tipo", ((DraroVio.UI.Form.CampoComboBoxItem)CampoTipoCompromisso.cmb.SelectedItem).Descricao.ToString());
 				    if (CampoCliente.Valor != DBNull.Value)
 				    {
 					    dados.AddParameter("@agen_cont_id", Convert.ToInt32(CampoCliente.Valor.ToString()));

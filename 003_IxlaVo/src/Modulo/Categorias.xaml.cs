@@ -1,5 +1,4 @@
 using Syncfusion.Licensing;
-using OblaTra.Business;
 using IxlaVo.YSPages;
 using System;
 using Xamarin.Forms;
@@ -7,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using DraroVio.AccessControl;
 using DraroVio.Dados;
 using OblaTra.Client.Mobile;
-using DraroVio.Device;
 using DraroVio.UI.Form;
 using System.Threading.Tasks;
 

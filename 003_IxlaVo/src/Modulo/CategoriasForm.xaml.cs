@@ -1,13 +1,10 @@
 using Syncfusion.Licensing;
-using OblaTra.Business;
 using IxlaVo.YSPages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio.AccessControl;
 using DraroVio.Dados.SQLite;
-using DraroVio.Device;
 using DraroVio.UI.Form;
-using OblaTra.Presentation;
 
 namespace IxlaVo.Modulo
 {

@@ -9,8 +9,6 @@ using Acr.UserDialogs;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms.Maps;
-using IxlaVo.Recursos._Services;
-using IxlaVo.Recursos;
 using DraroVio.Dados.SQLite;
 using IxlaVo.ViewModel;
 using Xamarin.Essentials;

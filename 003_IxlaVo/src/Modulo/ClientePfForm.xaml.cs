@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 using DraroVio;
 using DraroVio.AccessControl;
 using DraroVio.Dados.SQLite;
-using DraroVio.DataSync;
 using DraroVio.Logs;
 using DraroVio.UI;
 using DraroVio.UI.Form;

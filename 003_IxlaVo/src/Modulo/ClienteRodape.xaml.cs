@@ -2,9 +2,7 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.UI.Dominio;
 using DraroVio.AccessControl;
-using IxlaVo.YSComponents.Utils;
 using DraroVio.UI;
 
 namespace IxlaVo.Modulo

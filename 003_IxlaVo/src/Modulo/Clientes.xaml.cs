@@ -4,10 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IxlaVo.DAO;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI.Form;
-using DraroVio.Botao;
 using DraroVio.AccessControl;
 
 

@@ -191,7 +191,7 @@ namespace IxlaVo.Modulo
             {
                 #region Verificar se há dados não sincronizados para exibir alerta
 
-                int res2 = await Sincronia.CheckUnsyncedData();
+                int res2 = await IxlaVo.Classes.Sincronia.CheckUnsyncedData();
                 // Sync is offered only when there is at least one unsynced item and internet
                 // access. Otherwise the user is logged out straight away.
                 if (res2 >= 1 && current == NetworkAccess.Internet)

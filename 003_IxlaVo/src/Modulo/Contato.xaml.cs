@@ -10,12 +10,10 @@ using Xamarin.Forms.Xaml;
 using OblaTra.Common;
 using DraroVio.AccessControl;
 using DraroVio.UI;
-using DraroVio.ValueConverts;
 using DraroVio;
-using DraroVio.Utils;
 using DraroVio.UI.Form;
-using IxlaVo.Modulo.Pedido;
 using DraroVio.Dados.SQLite;
+using Dados = DraroVio.Dados;
 
 namespace IxlaVo.Modulo
 {

@@ -7,9 +7,6 @@ using DraroVio.AccessControl;
 using DraroVio.Dados;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
-using DraroVio.UI.Components;
-using DraroVio.UI.Components.Item;
-using DraroVio.UI.Enums;
 using DraroVio.UI.Form;
 
 namespace IxlaVo.Modulo

@@ -12,7 +12,6 @@ using DraroVio.AccessControl;
 using OblaTra.Common;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
-using Syncfusion.SfComboBox.XForms;
 
 using Plugin.Geolocator;
 

@@ -1,7 +1,4 @@
 using IxlaVo.Classes;
-using IxlaVo.Model;
-using IxlaVo.Modulo.Forms.FormCliente;
-using IxlaVo.Modulo.PickList;
 using IxlaVo.Util;
 using System;
 using System.Linq;
@@ -14,10 +11,8 @@ using DraroVio.Dados;
 using System.Net;
 using DraroVio.UI.GridViewColumns;
 using DraroVio.AccessControl;
-using IxlaVo.Modulo.Forms;
 using Syncfusion.Licensing;
 using Syncfusion.XlsIO;
-using DraroVio.Focus;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio.Classes;
 using DraroVio.Dados;
 using DraroVio.Dados.SQLite;
 using DraroVio.Logs;
@@ -244,7 +243,7 @@ namespace IxlaVo.Modulo
         /// </summary>
         private async void popularDados()
         {
-            var AllowedIdsQuery = await User.GetIdsAllowed(EntityPermission.Pedidos);
+            var AllowedIdsQuery = await User.GetIdsAllowed(EntityPermission.Pedidos, 2);
 
             using (Data dados = new Data())
             {

@@ -4,8 +4,11 @@ namespace IxlaVo.Modulo
 {
     public partial class Dashboard : DraroVio.UI.YsPage
     {
-        private sealed partial class ge
+        private sealed partial class UltimasVendasTemplate
         {
+            internal Dashboard root;
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one order row from scratch each time it is called, with no state kept between
             /// calls. It returns a StackLayout typed as object, so the caller gets a finished view,

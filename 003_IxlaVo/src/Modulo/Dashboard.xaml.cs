@@ -1,30 +1,18 @@
 using Acr.UserDialogs;
 using DLToolkit.Forms.Controls;
 using Rg.Plugins.Popup.Extensions;
-using IxlaVo.Campanhas;
 using IxlaVo.Classes;
-using IxlaVo.ClassesBaseGeral;
-using IxlaVo.HomePage;
-using IxlaVo.Orcamentos;
 using Syncfusion.SfChart.XForms;
 using System;
 using DraroVio.AccessControl;
-using DraroVio.Business.Logic.Common;
 using DraroVio.Dados.SQLite;
-using IxlaVo.Modulo.Orcamento;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio.UI;
-using DraroVio.Constant;
 using Color = Xamarin.Forms.Color;
 using DraroVio.Logs;
 using System.Threading.Tasks;
-using DraroVio.ServiceClient;
-using DraroVio.BusinessRule.AutoSincronizacao;
-using OblaTra.Common.ParamTransfer;
-using DraroVio.Business.Entities.Produto;
-using IxlaVo.DTO;
 
 namespace IxlaVo.Modulo
 {

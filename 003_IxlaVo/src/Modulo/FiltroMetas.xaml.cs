@@ -12,15 +12,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
-using YS;
 using DraroVio;
 using DraroVio;
-using DraroVio.CrossPlataform.Interfaces;
 using DraroVio.Dados;
 using DraroVio.UI.SyncFusion;
 using OblaTra.Common;
-using OblaTra.Common.Config;
-using OblaTra.Common.HelpersNameSpace;
 
 namespace IxlaVo.Modulo
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using OblaTra.Common.Dados;
 using DraroVio.Dados;
 
 namespace IxlaVo.Modulo

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
-using Syncfusion.Core.XForms.Localization;
 
 
 namespace IxlaVo.Modulo

@@ -11,7 +11,6 @@ using DraroVio.Dados;
 using DraroVio.AccessControl;
 using Acr.UserDialogs;
 using DraroVio.Dados.SQLite;
-using IxlaVo.Modulo.ClienteProspect;
 using IxlaVo.Modulo.Visualizacoes;
 using IxlaVo.Util;
 

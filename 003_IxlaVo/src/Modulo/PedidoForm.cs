@@ -3,26 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using DraroVio.UI.Form;
 using Xamarin.Forms;
-using DraroVio.Format;
 using System.Threading.Tasks;
 using DraroVio.Dados.SQLite;
 using DLToolkit.Forms.Controls;
 using Syncfusion.SfPdfViewer.XForms;
-using OblaTra.Common.Reporting.XmlDataAccess;
 using IxlaVo.YSPages;
 using IxlaVo.Classes;
-using DraroVio.Module.Other;
 using DraroVio.UI;
 using DraroVio.UI.SyncFusion;
 using BrinoDor.RegrasNegocio;
 using DraroVio.AccessControl;
 using Syncfusion.XForms.ComboBox;
-using DraroVio.Globalization;
-using DraroVio.UI.Collection;
-using DraroVio.Module.Regs.RegPadrao;
-using DraroVio.BusinessRules;
 using OblaTra.BusinessRules;
-using OblaTra.Ralladex;
 
 namespace IxlaVo.Modulo
 {
@@ -79,6 +71,44 @@ namespace IxlaVo.Modulo
                 TxtQtdTotal.Text = value == null ? "" : value;
                 LblQtdeItens.Text = "Quantidade de Itens: " + value;
             }
+        }
+
+        private const int PAGECODE = 17;
+
+        /// <summary>
+        /// An order or quote form; a showcase order names its showcase and basket, whose payment and
+        /// delivery choices it offers. The caller sets Operacao and RegistroId to open a saved one.
+        /// </summary>
+        public PedidoForm(int vitrineId = 0, int vitrineCestaId = 0, bool isOrcamento = false) : base(PAGECODE)
+        {
+            VitrineId = vitrineId;
+            VitrineCestaId = vitrineCestaId;
+            IsOrcamento = isOrcamento;
+            IsFirstOpen = true;
+            pedidoStatus = new PedidoStatus();
+
+            CampoCliente = (CampoEscolha)BuscaCampo("pedi_cont_id");
+            CampoContato = (CampoEscolha)BuscaCampo("pedi_cola_id");
+            CampoDataEmissao = (CampoData)BuscaCampo("pedi_data_cadastro");
+            CampoTipoPedido = (CampoComboBox)BuscaCampo("pedi_tipo");
+            CampoStatus = (CampoComboBox)BuscaCampo("pedi_pest_id");
+            if (CampoCliente != null)
+                CampoCliente.OnEscolhaChanged += CampoCliente_OnEscolhaChanged;
+
+            // The cart's totals with the button that opens it, and the showcase's payment and
+            // delivery pickers.
+            cbb = new YsSFAutoComplete() { Rotulo = "Forma de Pagamento" };
+            cbb2 = new YsSFAutoComplete() { Rotulo = "Tipo de Entrega" };
+            TxtValorTotal = new YsSFTextBox() { IsVisible = false };
+            TxtQtdTotal = new YsSFTextBox() { IsVisible = false };
+            LblValorTotal = new Label() { Text = "Valor Total: " };
+            LblQtdeItens = new Label() { Text = "Quantidade de Itens: " };
+            var btnProdutos = new Button() { Text = "Produtos" };
+            btnProdutos.Clicked += Botao_Clicked;
+            CampoProduto = new CampoVazio() { Conteudo = new StackLayout() { Children = { LblQtdeItens, LblValorTotal, TxtQtdTotal, TxtValorTotal, btnProdutos } } };
+            CampoPagamentos = new CampoVazio() { Conteudo = new StackLayout() { Children = { cbb, cbb2 } } };
+            LayMain.Children.Add(CampoProduto);
+            LayMain.Children.Add(CampoPagamentos);
         }
 
         protected override async void OnAppearing()

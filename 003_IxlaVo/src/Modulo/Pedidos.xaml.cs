@@ -1,5 +1,4 @@
 using Rg.Plugins.Popup.Extensions;
-using IxlaVo.PopUps;
 using IxlaVo.Util;
 using System;
 using System.Collections.Generic;
@@ -13,9 +12,7 @@ using DraroVio.Dados;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
 using DraroVio.UI.Dashboard;
-using DraroVio.UI.YsModalPageComponents;
 using DraroVio.UI.Form;
-using DraroVio.WSClient;
 using OblaTra.Client;
 using Acr.UserDialogs;
 using DraroVio.UI.GridViewColumns;

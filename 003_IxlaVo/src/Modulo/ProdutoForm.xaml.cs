@@ -101,8 +101,8 @@ namespace IxlaVo.Modulo
                 // The status combo is locked when editing an existing record and the user lacks
                 // change permission for function 19.
                 if (await DraroVio.AccessControl.User.CheckPermission(
-                    Operacao: Acesso.Alterar,
-                    IdFuncao: 19
+                    (int)FormEnum.Produto,
+                    (int)FormPermissionEnum.PedidoCadastroAlterarStatus
                 ) == false && this.Operacao == FormOperacao.AlterarRegistro && campoEscolhaStatus.Valor != null)
                 {
                     campoEscolhaStatus.cmb.IsEnabled = false;

@@ -335,7 +335,7 @@ namespace IxlaVo.Modulo
                             //Verifica se o produto está no modo inserir (SQLite Plus)
                             dados.Sql = "select ys_sync from produto where prod_id=@prod_id and ys_sync = 'INSERT'";
                             dados.AddParameter("@prod_id", Convert.ToInt32(linha["prod_id"].ToString()));
-                            YsDataRow produtoInserir = await dados.GetFirstRow();
+                            var produtoInserir = await dados.GetFirstRow();
 
                             if (produtoInserir != null)
                             {

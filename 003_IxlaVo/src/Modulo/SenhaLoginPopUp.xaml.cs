@@ -5,6 +5,7 @@ using Rg.Plugins.Popup.Services;
 using IxlaVo.Classes;
 using System;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace IxlaVo.Modulo

@@ -19,7 +19,6 @@ using DraroVio.AccessControl;
 using DraroVio.Dados;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
-using BrinoDor.RegrasNegocio.BLL;
 using Lottie.Forms;
 using System.Security.Cryptography;
 using IxlaVo.YSPages;

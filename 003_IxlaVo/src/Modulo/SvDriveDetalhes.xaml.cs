@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Syncfusion.SfPdfViewer.XForms;
 using Syncfusion.Pdf;
-using Syncfusion.Pdf.Security;
 using Xamarin.Essentials;
 using DraroVio.UI;
 

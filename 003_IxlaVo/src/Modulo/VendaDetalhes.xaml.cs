@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Classes;
 using DraroVio.UI;
 
 namespace IxlaVo.Modulo

@@ -5,11 +5,9 @@ using System.Threading.Tasks;
 using DraroVio;
 using DraroVio.UI;
 using DraroVio.Dados;
-using DraroVio.Dados.BancoInterno.Datasets;
 using Acr.UserDialogs;
 using DraroVio.UI.GridViewColumns;
 using IxlaVo.Modulo.Controles;
-using OblaTra.Client.Mobile.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 

@@ -1,13 +1,11 @@
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using IxlaVo.YSPages;
-using IxlaVo.Model;
 using IxlaVo.RegrasNegocio;
 
 using DraroVio.Dados;
 using DraroVio.UI;
 using DraroVio.AccessControl;
-using DraroVio.Globalization;
 using Acr.UserDialogs;
 using Xamarin.Forms.Xaml;
 

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using IxlaVo.Modulo;
 using DraroVio.Dados;
-using YS.ysAPP;
 using DraroVio.Dados.SQLite;
 using DraroVio;
 

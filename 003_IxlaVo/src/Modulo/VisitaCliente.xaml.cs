@@ -1,11 +1,9 @@
 using Acr.UserDialogs;
-using IxlaVo.Helpers;
 using IxlaVo.RegrasNegocio;
 using IxlaVo.YSPages;
 using Xamarin.Essentials;
 using DraroVio.AccessControl;
 using DraroVio.Dados;
-using DraroVio.Globalization;
 using DraroVio.UI;
 using Xamarin.Forms.Xaml;
 

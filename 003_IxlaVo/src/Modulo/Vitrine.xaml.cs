@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using DraroVio;
 using DraroVio.AccessControl;
 using DraroVio.Dados;
-using DraroVio.Globalization;
 using DraroVio.UI;
 using Xamarin.Forms.Xaml;
 
@@ -97,7 +96,7 @@ namespace IxlaVo.Modulo
                         var formVitrine = new VitrineForm()
                         {
                             RegistroId = Convert.ToInt32(linha["vitr_id"]),
-                            Operacao = Form.FormOperacao.Update,
+                            Operacao = DraroVio.UI.Form.FormOperacao.Update,
                             GridPage = this
                         };
                         await Navigation.PushAsync(formVitrine, true);
@@ -145,7 +144,7 @@ namespace IxlaVo.Modulo
             {
                 var formVitrine = new VitrineForm()
                 {
-                    Operacao = Form.FormOperacao.Insert,
+                    Operacao = DraroVio.UI.Form.FormOperacao.Insert,
                     GridPage = this
                 };
                 await Navigation.PushAsync(formVitrine, true);

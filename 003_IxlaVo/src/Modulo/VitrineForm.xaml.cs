@@ -4,8 +4,6 @@ using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using IxlaVo.Helpers;
-using IxlaVo.Model;
 using IxlaVo.RegrasNegocio;
 using IxlaVo.YSPages;
 using DraroVio.Dados;

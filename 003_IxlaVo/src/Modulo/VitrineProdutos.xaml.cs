@@ -5,13 +5,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using DraroVio.Dados;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
 using IxlaVo.YSPages;
 using System.Data.Common;
-using OblaTra.Common.Factory;
-using OblaTra.Common.ConnectionHelper;
 using OblaTra.Common;
 
 namespace IxlaVo.Modulo

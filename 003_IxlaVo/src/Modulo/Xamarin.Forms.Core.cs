@@ -8,6 +8,18 @@ namespace IxlaVo.Modulo
 {
     public partial class Dashboard : YsPage
     {
+        private Image logoVitrine, imgNenhumaVenda;
+        private StackLayout Botoes, layNenhumItem, Charts;
+        private Grid gridbotoes;
+        private YsMaterialCard agendaButton, pedidoButton, produtoButton, clienteButton;
+        private RalviLor BtnAgenda, BtnPedidos, btnProdutos, btnCliente, btnNovaVenda;
+        private MaterialCard frmUltimasVendas;
+        private YsListView lstUltimasVendas;
+        private SfChart Chart1, Chart2, Chart3, Chart4, Chart5;
+        private ColumnSeries pieSeries1;
+        private PieSeries pieSeries2, pieSeries3, pieSeries4, pieSeries5;
+        private Label nomeSV;
+
         /// <summary>
         /// Builds the dashboard in code; page resources override application resources for colours.
         /// </summary>

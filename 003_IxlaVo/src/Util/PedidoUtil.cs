@@ -4,21 +4,15 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using DraroVio.Dados.SQLite;
-using SQLite;
 using Xamarin.Forms;
 using static DraroVio.Utilities;
 using DraroVio.AccessControl;
-using DraroVioSync;
 using static DraroVio.Logs.ErroLog;
 using static DraroVio.Logs.ConsoleLog;
 using static DraroVio.Logs.SystemLog;
-using DraroVio.ZF.Framework.Extra;
 using Rg.Plugins.Popup.Services;
-using DraroVio.Alertas;
-using DraroVio.Controle.Visual;
 using System.Data;
 using IxlaVo.Classes;
-using OblaTra.BusinessRule;
 using DraroVio.Logs;
 
 namespace IxlaVo.Util

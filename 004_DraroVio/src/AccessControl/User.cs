@@ -12,6 +12,16 @@ namespace DraroVio.AccessControl
 {
     public class User
     {
+        /// <summary>Action ids of the permission table.</summary>
+        public static class TipoPermissao
+        {
+            public const int Acessar = 1;
+            public const int Visualizar = 2;
+            public const int Inserir = 3;
+            public const int Alterar = 4;
+            public const int Excluir = 5;
+        }
+
         /// <summary>
         /// Loaded lazily on first use and kept for the process lifetime; null means "reload from
         /// the local permissao table on next check".
@@ -45,7 +55,7 @@ namespace DraroVio.AccessControl
         /// Returns the perm_ids_colaboradores text of the first matching row, or an empty string
         /// when the user has no row for this module and action.
         /// </summary>
-        public static async Task<string> GetIdsAllowed(int moduloId, int acaoId)
+        public static async Task<string> GetIdsAllowed(int moduloId, int acaoId = 2)
         {
 
             tabelaPermissao = await getTablePermissionFromCache();
@@ -68,7 +78,7 @@ namespace DraroVio.AccessControl
         /// <summary>
         /// Verifica se o colaborador tem uma permissão para ler e/ou visualizar determinada funcionalidade.
         /// </summary>
-        public static async Task<(bool permissao, bool restrito)> CheckPermissionRestrict(int moduloId, int acaoId)
+        public static async Task<PermissaoRestrita> CheckPermissionRestrict(int moduloId, int acaoId)
         {
             tabelaPermissao = await getTablePermissionFromCache();
             var p = tabelaPermissao.AsEnumerable()
@@ -79,9 +89,9 @@ namespace DraroVio.AccessControl
             {
                 var allowed = Convert.ToBoolean(p["perm_permissao"]);
                 var restrito = Convert.ToBoolean(p["perm_restrito"]);
-                return (allowed, restrito);
+                return new PermissaoRestrita(allowed, restrito);
             }
-            return (false, false);
+            return new PermissaoRestrita(false, false);
 
         }
 
@@ -111,7 +121,7 @@ namespace DraroVio.AccessControl
             Reg.UsarDadosMoveisSincronia = null;
             Reg.UsarAutenticacaoLocal = false;
             Reg.Logado = false;
-            Common.Reg.CacheFotosCompleto = false;
+            Reg.CacheFotosCompleto = false;
             // Without this, permissions cached for the logged-out user would be reused by whoever
             // signs in next.
             ClearCache();
@@ -131,15 +141,44 @@ namespace DraroVio.AccessControl
 
                     if (page != null)
                     {
-                        App.Current.MainPage = new YsNavigationPage(page);
+                        Application.Current.MainPage = new YsNavigationPage(page);
                     }
                 }
                 else
                 {
-                    App.Current.MainPage = new YsNavigationPage(Reg.AcessoPage);
+                    Application.Current.MainPage = new YsNavigationPage(Reg.AcessoPage);
                 }
             }
         }
 
+    }
+
+    /// <summary>
+    /// Answer of CheckPermissionRestrict: whether the action is allowed, and whether it is
+    /// restricted to the user's own records. Deconstructs as (permissao, restrito).
+    /// </summary>
+    public struct PermissaoRestrita
+    {
+        public PermissaoRestrita(bool permissao, bool restrito)
+        {
+            this.permissao = permissao;
+            this.restrito = restrito;
+        }
+
+        public bool permissao;
+        public bool restrito;
+
+        public bool PossuiPermissao => permissao;
+        public bool HasPermission => permissao;
+        public bool PossuiRestricao => restrito;
+        public bool HasRestrict => restrito;
+        public bool Item1 => permissao;
+        public bool Item2 => restrito;
+
+        public void Deconstruct(out bool permissao, out bool restrito)
+        {
+            permissao = this.permissao;
+            restrito = this.restrito;
+        }
     }
 }

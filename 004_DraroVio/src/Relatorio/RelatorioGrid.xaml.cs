@@ -23,7 +23,6 @@ using DraroVio.UI;
 using DraroVio.UI.Extensions;
 using DraroVio.UI.Form;
 using OblaTra.Client.Mobile;
-using BrinoDor.RegrasNegocio.Modelos;
 using DLToolkit.Forms.Controls;
 using Plugin.Permissions.Abstractions;
 using DraroVio.Relatorio.Model;

@@ -4,7 +4,6 @@ using Acr.UserDialogs;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Common.Abstractions;
 
 namespace DraroVio.UI
 {

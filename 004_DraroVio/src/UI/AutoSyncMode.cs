@@ -8,6 +8,9 @@ namespace DraroVio.UI
         Disabled,
         AutoSync,
         AutoSyncMandatory,
+        // Other names the callers use: off, or a sync when the form saves (and opens).
+        Desativado = Disabled, None = Disabled,
+        Incremental = AutoSync, OnSaveAndOnOpen = AutoSync, PULLANDPUSH = AutoSync,
 
     }
 }

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Abstractions;
 
 namespace DraroVio.UI
 {

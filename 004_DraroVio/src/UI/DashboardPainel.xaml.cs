@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using DraroVio;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI.Form;
+using DraroVio.UI.Extensions;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -42,7 +42,7 @@ namespace DraroVio.UI
             // Expects an object whose "Dados" key holds a list of objects, each with "Nome" and
             // "Valor"; a missing key throws KeyNotFoundException.
             var ds = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, object>>>>(Dados);
-            var DadosGrafico = new Entry[ds["Dados"].Count];
+            var DadosGrafico = new Microcharts.Entry[ds["Dados"].Count];
             int idx = 0;
             int count = 0;
 
@@ -51,7 +51,7 @@ namespace DraroVio.UI
                 // Parsed with the current culture, so "1.5" versus "1,5" depends on device locale;
                 // the same float is then printed back as the value label.
                 var valor = float.Parse(item["Valor"].ToString());
-                DadosGrafico[idx] = new Entry(valor)
+                DadosGrafico[idx] = new Microcharts.Entry(valor)
                 {
                     Label = item["Nome"].ToString(),
                     ValueLabel = valor.ToString(),

@@ -25,6 +25,64 @@ namespace DraroVio.UI
             montarLayout();
         }
 
+        /// <summary>The report grid this page filters, when it was opened from a report.</summary>
+        public Relatorio.RelatorioGrid PaginaRelatorio { get; set; }
+
+        /// <summary>
+        /// Filter page of a report: its filters are built from the report's columns (reco_filtro)
+        /// with the report's own filter cells.
+        /// </summary>
+        public GridFilterPage(Relatorio.RelatorioGrid paginaRelatorio)
+        {
+            PaginaRelatorio = paginaRelatorio;
+            InitializeComponent();
+            montarLayoutRelatorio();
+        }
+
+        private void montarLayoutRelatorio()
+        {
+            BackgroundColor = (Color)Application.Current.Resources["CorTerciaria"];
+            tbvMain.Root = new TableRoot();
+
+            foreach (var linhaDados in PaginaRelatorio.TabelaColunas.AsEnumerable().Where(x => x["reco_filtro"] != DBNull.Value))
+            {
+                var campo = linhaDados["reco_campo"].ToString();
+                var rotulo = linhaDados["reco_rotulo"].ToString();
+                ViewCell celula;
+                switch (linhaDados["reco_filtro"].ToString())
+                {
+                    case "GridViewFiltroTexto": celula = new Relatorio.GridViewFilters.GridViewFiltroTexto { Campo = campo, Rotulo = rotulo, PaginaGrid = PaginaRelatorio, PaginaFiltro = this }; break;
+                    case "GridViewFiltroValor": celula = new Relatorio.GridViewFilters.GridViewFiltroValor { Campo = campo, Rotulo = rotulo, PaginaGrid = PaginaRelatorio, PaginaFiltro = this }; break;
+                    case "GridViewFiltroData": celula = new Relatorio.GridViewFilters.GridViewFiltroData { Campo = campo, Rotulo = rotulo, PaginaGrid = PaginaRelatorio, PaginaFiltro = this }; break;
+                    default: continue;
+                }
+
+                Filtros.Add(new FiltroRelatorio((Relatorio.GridViewFilters.IGridViewFiltro)celula));
+                tbvMain.Root.Add(new TableSection { celula });
+            }
+
+            hlvOrdem.ItemsSource = PaginaRelatorio.CamposOrdenaveis;
+            btnCancelar.ImageSource = FontAwesome.Get(FontAwesome.Times);
+        }
+
+        /// <summary>A report filter seen as a grid filter.</summary>
+        private class FiltroRelatorio : IGridViewFiltro
+        {
+            readonly Relatorio.GridViewFilters.IGridViewFiltro filtro;
+            public FiltroRelatorio(Relatorio.GridViewFilters.IGridViewFiltro filtro) => this.filtro = filtro;
+            public GridPage PaginaGrid { get; set; }
+            public string Campo { get => filtro.Campo; set => filtro.Campo = value; }
+            public string Rotulo { get => filtro.Rotulo; set => filtro.Rotulo = value; }
+            public object[] Valores => filtro.Valores;
+            public void AplicarFiltro() => filtro.AplicarFiltro();
+            public void LimparFiltro() => filtro.LimparFiltro();
+        }
+
+        private System.Threading.Tasks.Task RePopularGrade()
+        {
+            return PaginaRelatorio != null ? PaginaRelatorio.RePopular() : PaginaGrid.RePopular();
+        }
+
         public void AplicarFiltros()
         {
             foreach (var filtro in Filtros)
@@ -46,7 +104,7 @@ namespace DraroVio.UI
             await Navigation.PopModalAsync(true);
             // The reload runs after the modal is popped, so the grid reloads once it is visible
             // again.
-            await PaginaGrid.RePopular();
+            await RePopularGrade();
         }
 
         private void montarLayout()
@@ -139,7 +197,7 @@ namespace DraroVio.UI
         {
             await Navigation.PopModalAsync(true);
 
-            await PaginaGrid.RePopular();
+            await RePopularGrade();
         }
 
         private async void BtnLimparFiltros_Clicked(object sender, EventArgs e)
@@ -172,7 +230,7 @@ namespace DraroVio.UI
             }
 
             // A sort change reloads the grid right away, while this page stays open.
-            await PaginaGrid.RePopular();
+            await RePopularGrade();
         }
     }
 }

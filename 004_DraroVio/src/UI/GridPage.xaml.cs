@@ -17,7 +17,6 @@ using DraroVio.Logs;
 using DraroVio.UI.Extensions;
 using DraroVio.UI.GridViewColumns;
 using DraroVio.UI.GridViewFilters;
-using DraroVio.UI.Popup;
 using static DraroVio.UI.GridViewColumns.ColunaBaseView;
 using XF.Material.Forms.UI;
 using System.Reflection;
@@ -27,7 +26,6 @@ using DraroVio.UI.Form;
 using System.Windows.Input;
 using DLToolkit.Forms.Controls;
 using OblaTra.Client.Mobile;
-using BrinoDor.Padroes.Enumeradores;
 
 namespace DraroVio.UI
 {
@@ -113,7 +111,7 @@ namespace DraroVio.UI
             get => modoExibicao;
             set
             {
-                modoExibicao = value;
+                modoExibicao = (GridPageModoExibicao)((int)value % 3);
                 configurarListView(true);
             }
         }
@@ -258,13 +256,13 @@ namespace DraroVio.UI
 
         private async void btnPF_Clicked(object sender, EventArgs e)
         {
-            formPageType = Reg.AppAssembly.GetType("RallaDexMovel.Modulo.ClientePfForm");
+            formPageType = Reg.AppAssembly.GetType("IxlaVo.Modulo.ClientePfForm");
             await MostrarFormPage();
         }
 
         private async void btnPJ_Clicked(object sender, EventArgs e)
         {
-            formPageType = Reg.AppAssembly.GetType("RallaDexMovel.Modulo.ClientePjForm");
+            formPageType = Reg.AppAssembly.GetType("IxlaVo.Modulo.ClientePjForm");
             await MostrarFormPage();
         }
 
@@ -815,7 +813,7 @@ namespace DraroVio.UI
             YsImageButton botao = new YsImageButton
             {
                 IsVisible = MostrarBotaoNovo,
-                BackgroundColor = (Color)App.Current.Resources["CorPrimaria"],
+                BackgroundColor = (Color)Application.Current.Resources["CorPrimaria"],
                 CornerRadius = 30,
                 WidthRequest = 60,                
                 HeightRequest = 60,
@@ -1093,7 +1091,7 @@ namespace DraroVio.UI
 
                     var selector = new ModoExibicaoDataTemplateSelector(TabelaColunas, this);
                     Lista.ItemTemplate = selector;
-                    Lista.BackgroundColor = (Color)App.Current.Resources["CorFundoPaginas"];
+                    Lista.BackgroundColor = (Color)Application.Current.Resources["CorFundoPaginas"];
                     var command = new Command(() => Refreshing(null, null));
                     Lista.RefreshCommand = command;
                     if (FormPageUrl != null)
@@ -1209,8 +1207,8 @@ namespace DraroVio.UI
 
         private void montarLayoutInicial()
         {
-            BackgroundColor = (Color)App.Current.Resources["CorFundoPaginas"];
-            layBarraAcoes.BackgroundColor = (Color)App.Current.Resources["CorSecundaria"];
+            BackgroundColor = (Color)Application.Current.Resources["CorFundoPaginas"];
+            layBarraAcoes.BackgroundColor = (Color)Application.Current.Resources["CorSecundaria"];
             //carrega botao do menu superior
             var menuBusca = new ToolbarItem
             {

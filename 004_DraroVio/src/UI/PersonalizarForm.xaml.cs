@@ -9,7 +9,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio.Dados.SQLite;
-using DraroVio.Servicos;
 using DraroVio.UI.Form;
 
 namespace DraroVio.UI
@@ -70,7 +69,7 @@ namespace DraroVio.UI
                     // removable ones shown here.
                     using (var dados = new Data { Sql = "DELETE FROM form_layout_mobile WHERE flmo_cola_id=@flmo_cola_id AND flmo_foca_id IN (" + string.Join(",", Ids) + ")" })
                     {
-                        dados.AddParameter("@flmo_cola_id", 2);
+                        dados.AddParameter("@flmo_cola_id", AccessControl.UserSession.UserID);
                         var estrutura = await dados.ExecuteQuery();
 
                         if (estrutura)
@@ -120,7 +119,7 @@ namespace DraroVio.UI
         {
             dados.Sql = "SELECT flmo_ativo FROM form_layout_mobile WHERE flmo_foca_id=@flmo_foca_id AND flmo_cola_id=@flmo_cola_id";
             dados.AddParameter("@flmo_foca_id", idFormCampo);
-            dados.AddParameter("@flmo_cola_id", 2);
+            dados.AddParameter("@flmo_cola_id", AccessControl.UserSession.UserID);
             var checado = await dados.GetBool();
             return checado;
         }
@@ -153,7 +152,7 @@ namespace DraroVio.UI
                             ORDER BY fogr_ordem,foca_ordem";
 
                 dados.AddParameter("@foca_form_id", FormId);
-                dados.AddParameter("@flmo_cola_id", 2);
+                dados.AddParameter("@flmo_cola_id", AccessControl.UserSession.UserID);
 
                 var camposTable = await dados.GetDataTable();
 

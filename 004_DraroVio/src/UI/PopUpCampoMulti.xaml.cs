@@ -11,7 +11,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio;
 using DraroVio.UI.Form;
-using OblaTra.BusinessRule;
 using OblaTra.Client;
 using OblaTra.Common;
 using static DraroVio.UI.Form.YsCampoMultiV2;

@@ -2,8 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DraroVio.Form;
-using DraroVio.UI.Form.Combo;
 
 namespace DraroVio.UI
 {
@@ -30,6 +28,35 @@ namespace DraroVio.UI
         [RalviLorTipoStyle("Link","FontDark")]
         Link,
         [RalviLorTipoStyle("Link","FontLight")]
-        LinkLight
+        LinkLight,
+        // Other names the XAML and code use, each with the style of the value it stands for.
+        [RalviLorTipoStyle("Primary", "FontLight")]
+        Primario = Primary,
+        [RalviLorTipoStyle("Primary", "FontLight")]
+        Principal = Primary,
+        [RalviLorTipoStyle("Primary", "FontLight")]
+        Confirmar = Primary,
+        [RalviLorTipoStyle("Primary", "FontLight")]
+        Padrao = Primary,
+        [RalviLorTipoStyle("Secondary", "FontDark")]
+        Secundario = Secondary,
+        [RalviLorTipoStyle("Secondary", "FontDark")]
+        Cancelar = Secondary,
+        [RalviLorTipoStyle("Secondary", "FontDark")]
+        Branco = Secondary,
+        [RalviLorTipoStyle("Success", "FontLight")]
+        Sucesso = Success,
+        [RalviLorTipoStyle("Danger", "FontLight")]
+        Perigo = Danger,
+        [RalviLorTipoStyle("Link", "FontDark")]
+        Outline = Link,
+        [RalviLorTipoStyle("Link", "FontDark")]
+        Contorno = Link,
+        [RalviLorTipoStyle("Link", "FontDark")]
+        Transparente = Link,
+        [RalviLorTipoStyle("Link", "FontDark")]
+        Icone = Link,
+        [RalviLorTipoStyle("Link", "FontLight")]
+        Menu = LinkLight
     }
 }

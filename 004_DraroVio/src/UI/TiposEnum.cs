@@ -7,7 +7,11 @@ namespace DraroVio.UI
     {
         ColunaSimples,
         ColunaFoto,
-        ColunaLadoALado
+        ColunaLadoALado,
+        // Other names the callers use; the ModoExibicao setter of GridPage maps them to the three above.
+        Grid = 3,
+        Galeria = 4,
+        CardFlow = 5
     }
 
     /// <summary>
@@ -18,5 +22,19 @@ namespace DraroVio.UI
         INH,
         ASC,
         DESC,
+        // Other names the callers use for "no order".
+        Nenhum = INH, SEM = INH
+    }
+
+    /// <summary>
+    /// Action ids of the permission table that a grid checks.
+    /// </summary>
+    public enum NivelAcesso
+    {
+        Acessar = 1,
+        Visualizar = 2,
+        Inserir = 3,
+        Alterar = 4,
+        Excluir = 5
     }
 }

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.UI.Interfaces;
 
 namespace DraroVio.UI
 {

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DraroVio.Form;
 
 namespace DraroVio.UI
 {

@@ -16,5 +16,17 @@ namespace DraroVio.UI
             config.Duration = TimeSpan.FromSeconds(seconds);
             UserDialogs.Instance.Toast(config);
         }
+
+        public enum ToastDuration
+        {
+            Short = 3,
+            Long = 6,
+            VeryLong = 10
+        }
+
+        public static void Toast(string message, ToastDuration duration)
+        {
+            Toast(message, (int)duration);
+        }
     }
 }

@@ -9,13 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using DraroVio.AccessControl;
-using DraroVio.Classes;
-using DraroVio.Controllers;
-using DraroVio.Dados.Controller;
-using DraroVio.Dados.Model;
 using DraroVio.Dados.SQLite;
-using DraroVio.Reg;
-using DraroVio.Tables;
 using DraroVio.UI;
 using DraroVio.UI.Form;
 
@@ -607,7 +601,7 @@ namespace IxlaVo.Modulo.Controles
             await this.Contrair();
             if (popToRoot)
             {
-                await MasterPage.Detail.Navigation.PopToRootAsync(true);
+                await DraroVio.Reg.MasterPage.Detail.Navigation.PopToRootAsync(true);
             }
         }
 

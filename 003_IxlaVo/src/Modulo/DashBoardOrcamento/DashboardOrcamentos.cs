@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxlaVo.Modulo.DashBoardOrcamento
 {
-	[XamlFilePath("Modulo/DashBoardOrcamento/DashboardOrcamentos.xaml")]
 	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class DashboardOrcamentos : DashBoardPainel
 	{

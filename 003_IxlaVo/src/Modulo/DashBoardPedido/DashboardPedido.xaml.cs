@@ -16,7 +16,6 @@ using DraroVio.Dados.SQLite;
 using DraroVio.UI;
 using DraroVio.UI.Dashboard;
 using DraroVio.UI.Form;
-using OblaTra.BusinessRule.Model;
 
 namespace IxlaVo.Modulo.DashBoardPedido
 {

@@ -1,4 +1,3 @@
-using IxlaVo.Modulo.Produtos;
 using IxlaVo.YSPages;
 using System.Threading.Tasks;
 using Xamarin.Forms;

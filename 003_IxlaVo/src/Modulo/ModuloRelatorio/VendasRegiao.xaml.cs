@@ -3,15 +3,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using DraroVio;
-using DraroVio.Auxiliar.Importacao;
-using DraroVio.Auxiliar;
 using DraroVio.Dados.SQLite;
 using DraroVio.AccessControl;
-using DraroVio.Base;
 using DraroVio.Relatorio;
 
-using IxlaVo.Base.Listview;
-using IxlaVo.Base;
 using Syncfusion.SfChart.XForms;
 using OblaTra.Common;
 

@@ -1,18 +1,14 @@
 using Acr.UserDialogs;
 using IxlaVo.Modulo.Visualizacoes.Paginas;
-using IxlaVo.Modulo.Vitrine.Visualizar_Produto;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
-using DraroVio.Common.Visualizacao;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
-using BrinoDor.Common.Funcoes;
-using BrinoDor.Common.Modelo.Vitrines;
-using BrinoDor.RegrasNegocio.Pedidos;
  
 namespace IxlaVo.Modulo.Visualizacoes
 {

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using OpenWhatsApp;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Rg.Plugins.Popup.Services;
@@ -13,7 +12,6 @@ using Xamarin.Forms;
 using IxlaVo.Classes;
 using DraroVio.AccessControl;
 using DraroVio.Dados.SQLite;
-using DraroVio.Devices;
 using DraroVio.UI;
 using Xamarin.Forms.Xaml;
 

@@ -1,28 +1,44 @@
+using System.Data;
+using Acr.UserDialogs;
 using Xamarin.Forms;
-using DraroVio.Persistencia.Pedido;
-using Xamarin.Forms.Xaml;
 using IxlaVo.Classes;
-using IxlaVo.Modulo.Atualiza;
 using DraroVio.UI;
-using Syncfusion.Compression;
-using IxlaVo.Modulo.Login;
-using DraroVio.Testes;
-using DraroVio.Excepections;
-using IxlaVo.Util;
-using IxlaVo.Classes.Vendas.Pedido.DtoToSend;
-using DraroVio;
-using IxlaVo.Mock;
-using IxlaVo.Modulo.Vendas;
-using OblaTra.Common;
-using DraroVio.Persistencia.Clientes;
-using IxlaVo.PopUp;
-using System.Linq.Expressions;
 
 namespace IxlaVo.Modulo.Visualizacoes
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PedidoVisualizacao : YsPage
     {
+        private int PediId;
+        private string Tipo;
+        private Cliente cliente;
+        private Pedido pedidoTeste = new Pedido();
+        private PedidoLayout Config;
+        private PDF pdf;
+        private DataTable _Table;
+        private IProgressDialog dialogItem;
+        private int coluna;
+        private int qtdeGrade;
+        private int _CasasDecimais;
+        private int _IdFornecedor;
+        private decimal _CotacaoDolar;
+        private bool configuracoes;
+        private bool montar = true;
+        private bool TemSuframa;
+        private bool CheckinClickedCompartilhar;
+        private bool CheckinClickedGerarPDF;
+
+        /// <summary>
+        /// The view of an order or quote (tipo "Pedido" or "Orçamento"); configuracoes true skips
+        /// loading its layout and building the item columns.
+        /// </summary>
+        public PedidoVisualizacao(string tipo, int pediId, bool configuracoes)
+        {
+            InitializeComponent();
+            Tipo = tipo;
+            PediId = pediId;
+            this.configuracoes = configuracoes;
+            Config = new PedidoLayout(pediId);
+        }
     }
 
     public class MyLabel : Label

@@ -6,20 +6,12 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio;
-using DraroVio.RestClient;
-using DraroVio.Services;
 using DraroVio.UI;
-using static DraroVio.Services.MobileSQLite;
-using DataBaseRestClient = DraroVio.RestClient.DataBase.RestClient;
 
 using OblaTra.Client.Mobile;
-using OblaTra.Client.Mobile.Services;
 using IxlaVo.Classes;
-using IxlaVo.Estoque;
-using IxlaVo.Modulo.Global;
 
 using Xamarin.Forms.OpenWhatsApp;
-using DraroVio.Services.DataBase;
 
 namespace IxlaVo.Modulo.Visualizacoes
 {

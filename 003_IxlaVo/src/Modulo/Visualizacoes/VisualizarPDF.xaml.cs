@@ -1,14 +1,10 @@
 using Syncfusion.SfPdfViewer.XForms;
 using IxlaVo.Classes;
-using IxlaVo.PopUp;
-using IxlaVo.Tema.Web;
 using IxlaVo.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
-using DraroVio.Excepections;
-using DraroVio.Persistencia.Pedido;
 
 namespace IxlaVo.Modulo.Visualizacoes
 {

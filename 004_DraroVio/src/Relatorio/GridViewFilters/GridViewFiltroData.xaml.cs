@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using DraroVio.UI;
 
 namespace DraroVio.Relatorio.GridViewFilters
 {

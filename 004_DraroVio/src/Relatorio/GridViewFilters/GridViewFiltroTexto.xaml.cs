@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio.Dados;
 using DraroVio.UI;
-using DraroVio.Utilitario;
 
 namespace DraroVio.Relatorio.GridViewFilters
 {

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.RangeSlider.Forms;
 using DraroVio.Dados;
-using DraroVio.Relatorio.Extended;
+using DraroVio.UI;
 
 namespace DraroVio.Relatorio.GridViewFilters
 {

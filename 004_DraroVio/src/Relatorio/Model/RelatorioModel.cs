@@ -1,5 +1,5 @@
 using System.Data;
-using DraroVio.UI.YsCharts;
+using static DraroVio.UI.YsCharts;
 
 namespace DraroVio.Relatorio.Model
 {

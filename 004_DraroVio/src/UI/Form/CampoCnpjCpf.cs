@@ -3,7 +3,6 @@ using DraroVio.UI.Form;
 using DraroVio.UI.SyncFusion;
 
 using Xamarin.Forms;
-using DraroVio.API;
 using Syncfusion.SfAutoComplete.XForms;
 
 namespace DraroVio.UI.Form

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Syncfusion.SfAutoComplete.XForms;
 using DraroVio.UI.SyncFusion;
-using DraroVio.API;
 using static DraroVio.UI.Form.CampoCodigoBarras;
 using DraroVio.UI.Form;
 

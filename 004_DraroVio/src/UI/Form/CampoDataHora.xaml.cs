@@ -18,13 +18,11 @@ namespace DraroVio.UI.Form
 
         public CampoDataHora(string rotulo = "", bool obrigatorio = false)
         {
-            InitializeComponent();
             SetaComponente(rotulo, obrigatorio);
         }
 
         public CampoDataHora()
         {
-            InitializeComponent();
             SetaComponente();
         }
        

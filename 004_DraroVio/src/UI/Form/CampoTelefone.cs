@@ -1,5 +1,4 @@
 using System;
-using DraroVio.Rotinas;
 using DraroVio.UI.SyncFusion;
 
 namespace DraroVio.UI.Form

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using DraroVio.Rotinas;
 using DraroVio.UI.SyncFusion;
 
 namespace DraroVio.UI.Form

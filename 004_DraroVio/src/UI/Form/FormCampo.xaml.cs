@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using DraroVio.Dados.SQLite;
-using DraroVio.Component;
 using DraroVio.AccessControl;
 
 namespace DraroVio.UI.Form

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DraroVio;
-using DraroVio.Classes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -52,11 +51,11 @@ namespace DraroVio.UI.Form
             // in that state.
             if(ObjUp != null)
             {
-                IconUp = DraroVio.FontAwesome.Get(ObjUp.ToString(), Color.Black, 20);
+                IconUp = DraroVio.UI.FontAwesome.Get(ObjUp.ToString(), Color.Black, 20);
             }
             if(ObjDown != null)
             {
-                IconDown = DraroVio.FontAwesome.Get(ObjDown.ToString(), Color.Black, 20);
+                IconDown = DraroVio.UI.FontAwesome.Get(ObjDown.ToString(), Color.Black, 20);
             }
 
         } 

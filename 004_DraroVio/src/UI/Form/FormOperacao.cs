@@ -6,7 +6,11 @@ namespace DraroVio.UI.Form
     public enum FormOperacao
     {
         Novo,
-        Editar
+        Editar,
+        // Other names the callers use for the same two operations.
+        Inserir = Novo, INSERIR = Novo, Incluir = Novo, Insert = Novo, New = Novo,
+        Alterar = Editar, ALTERAR = Editar, Alterando = Editar, AlterarRegistro = Editar, Edicao = Editar,
+        Edit = Editar, Modificar = Editar, Update = Editar
 
     }
 }

@@ -4,8 +4,6 @@ using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
 
 using DraroVio;
-using DraroVio.UI.Mensagens;
-using DraroVio.Classes;
 
 using Newtonsoft.Json;
 using Xamarin.Essentials;
@@ -58,13 +56,13 @@ namespace DraroVio.UI.Form
                     {
                         if(campo.Tipo == "CampoEscolha")
                         {
-                            var campoTipado = (DraroVio.UI.CampoEscolha)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoEscolha)campo;
                             campoTipado.Valor = System.DBNull.Value;
                             campoTipado.txt.Text = string.Empty;
                         }
                         else if(campo.Tipo == "CampoMulti")
                         {
-                            var campoTipado = (DraroVio.UI.YsCampoMultiV2)campo;
+                            var campoTipado = (DraroVio.UI.Form.YsCampoMultiV2)campo;
                             // Pending inserts, updates and deletes are swapped for new empty
                             // lists, so the next save starts with no changes queued.
                             campoTipado.ListInsert = new List<Dictionary<string, object>>();
@@ -75,67 +73,67 @@ namespace DraroVio.UI.Form
                         }
                         else if(campo.Tipo == "CampoImagemAzure")
                         {
-                            var campoTipado = (DraroVio.UI.CampoImagemAzure)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoImagemAzure)campo;
                             // This type clears itself, so its reset rules stay inside the field
                             // class.
                             campoTipado.LimparCampo();
                         }
                         else if(campo.Tipo == "CampoComboBox")
                         {
-                            var campoTipado = (DraroVio.UI.CampoComboBox)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoComboBox)campo;
                             campoTipado.Valor = null;
                         }
                         else if(campo.Tipo == "CampoTextoSimples")
                         {
-                            var campoTipado = (DraroVio.UI.CampoTextoSimples)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoTextoSimples)campo;
                             campoTipado.txt.entry.Unfocus();
                             campoTipado.Valor = System.DBNull.Value;
                         }
                         else if(campo.Tipo == "CampoEmail")
                         {
-                            var campoTipado = (DraroVio.UI.CampoEmail)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoEmail)campo;
                             campoTipado.txt.entry.Unfocus();
                             campoTipado.Valor = System.DBNull.Value;
                         }
                         else if(campo.Tipo == "CampoCnpjCpf")
                         {
-                            var campoTipado = (DraroVio.UI.CampoCnpjCpf)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoCnpjCpf)campo;
                             campoTipado.txt.entry.Unfocus();
                             campoTipado.Valor = System.DBNull.Value;
                         }
                         else if(campo.Tipo == "CampoTelefone")
                         {
-                            var campoTipado = (DraroVio.UI.CampoTelefone)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoTelefone)campo;
                             campoTipado.txt.entry.Unfocus();
                             campoTipado.Valor = System.DBNull.Value;
                         }
                         else if(campo.Tipo == "CampoCep")
                         {
-                            var campoTipado = (DraroVio.UI.CampoCep)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoCep)campo;
                             campoTipado.txt.entry.Unfocus();
                             campoTipado.Valor = System.DBNull.Value;
                         }
                         else if(campo.Tipo == "CampoMoeda")
                         {
-                            var campoTipado = (DraroVio.UI.CampoMoeda)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoMoeda)campo;
                             campoTipado.Valor = System.DBNull.Value;
                             campoTipado.txt.entry.Unfocus();
                         }
                         else if(campo.Tipo == "CampoNumero")
                         {
-                            var campoTipado = (DraroVio.UI.CampoNumero)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoNumero)campo;
                             campoTipado.Valor = System.DBNull.Value;
                             campoTipado.txt.entry.Unfocus();
                         }
                         else if(campo.Tipo == "CampoCodigoBarras")
                         {
-                            var campoTipado = (DraroVio.UI.CampoCodigoBarras)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoCodigoBarras)campo;
                             campoTipado.txt.entry.Unfocus();
                             campoTipado.Valor = System.DBNull.Value;
                         }
                         else if(campo.Tipo == "CampoTextoMultilinha")
                         {
-                            var campoTipado = (DraroVio.UI.CampoTextoMultilinha)campo;
+                            var campoTipado = (DraroVio.UI.Form.CampoTextoMultilinha)campo;
                             campoTipado.txt.entry.Unfocus();
                             campoTipado.Valor = System.DBNull.Value;
                         }

@@ -98,12 +98,12 @@ namespace DraroVio.UI.Form
                     else
                         acao = false;
 
-                    // Only existing layout rows for cola_id 2 are updated; if none match, nothing
+                    // Only existing layout rows of the signed-in user are updated; if none match, nothing
                     // is saved but the open form still changes.
                     dados.Sql = "UPDATE form_layout_mobile SET flmo_ativo=@flmo_ativo WHERE flmo_foca_id=@foca_id AND flmo_cola_id=@flmo_cola_id";
                     dados.AddParameter("@flmo_ativo", acao);
                     dados.AddParameter("@foca_id", this.FocaId);
-                    dados.AddParameter("@flmo_cola_id", 2);
+                    dados.AddParameter("@flmo_cola_id", AccessControl.UserSession.UserID);
 
                     await dados.ExecuteQuery();
 
@@ -111,7 +111,7 @@ namespace DraroVio.UI.Form
                     // cast throw.
                     foreach (var item in this.page.LayMain.Children)
                     {
-                        foreach (var frmCampo in ((FormGrupo)item).Campos)
+                        foreach (FormCampo frmCampo in ((FormGrupo)item).Campos)
                         {
                             // FocaId and IdFormCampo both come from foca_id, so this matches the
                             // row's own field in every group of the open form.

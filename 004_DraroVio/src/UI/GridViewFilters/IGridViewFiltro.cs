@@ -1,5 +1,4 @@
 using XF.Material.Forms.UI;
-using DraroVio.UI.Form.Select;
 
 namespace DraroVio.UI.GridViewFilters
 {

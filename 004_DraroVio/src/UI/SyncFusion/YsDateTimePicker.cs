@@ -377,7 +377,10 @@ namespace DraroVio.UI.SyncFusion
         /// </summary>
         public enum Tipo
         {
-            Combobox, Autocomplete
+            Combobox, Autocomplete,
+            // Other names the callers use for the same two kinds.
+            ComboBox = Combobox, Selecao = Combobox,
+            Auto = Autocomplete, TODOS_DADOS_LOCAL = Autocomplete
         }
 
         /// <summary>

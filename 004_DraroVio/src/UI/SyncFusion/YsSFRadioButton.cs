@@ -1,6 +1,5 @@
 using Syncfusion.XForms.Buttons;
 using System.Threading.Tasks;
-using DraroVio.UI.Abstractions;
 using DraroVio.UI.Form;
 using Xamarin.Forms;
 using System.Linq;

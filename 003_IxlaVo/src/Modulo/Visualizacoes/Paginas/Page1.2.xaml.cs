@@ -3,13 +3,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio.UI.SyncFusion;
 using OblaTra.Client;
-using OblaTra.Client.Mobile.Regras.Negocio;
 using Syncfusion.XForms.Buttons;
 
 
 namespace IxlaVo.Modulo.Visualizacoes.Paginas
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Page1 : ContentPage
     {
         private YsSFAutoComplete cbbIndustria;
@@ -43,20 +41,6 @@ namespace IxlaVo.Modulo.Visualizacoes.Paginas
         private YsSFAutoComplete cbbOrdenar;
         private YsSFTextEditor detalheContato;
 
-        public Page1()
-        {
-            
-
-            // Every control field stays null until InitializeComponent assigns it, so it has to
-            // run before anything that fills or reads the controls.
-            InitializeComponent();
-
-            NavigationPage.SetHasNavigationBar(this, false);
-            
-            LoadData(deps.Empresa, minhaEmpresa);
-
-        }
-
         /// <summary>
         /// Builds the whole page in code. Controls appear on screen in the order they are added to
         /// conteudo, so reordering Children.Add calls reorders the form.
@@ -72,7 +56,7 @@ namespace IxlaVo.Modulo.Visualizacoes.Paginas
             conteudo.Children.Add(tituloIndustria);
 
             cbbIndustria = new YsSFAutoComplete { Rotulo = "Selecione a Indústria" };
-            cbbIndustria.SetValue(Layout.PaddingProperty, new Thickness(0, 0, 0, -15));
+            cbbIndustria.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0, 0, 0, -15));
             conteudo.Children.Add(cbbIndustria);
 
             conteudo.Children.Add(new Label

@@ -16,9 +16,6 @@ using System.Threading.Tasks;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI.Form;
 using DraroVio.UI.SyncFusion;
-using YS.Model;
-using OblaTra.BusinessRule.Dados;
-using OblaTra.BusinessRule.Regras;
 using OBLATRA = DraroVio.UI.SyncFusion.YsCheckBox;
 using OblaTra.Client;
 using Xamarin.Forms;
@@ -27,7 +24,6 @@ using Acr.UserDialogs;
 using System.Web;
 using IxlaVo.Modulo.Visualizacoes;
 using DraroVio;
-using IxlaVo.Helpers;
 
 namespace IxlaVo.Modulo.Visualizacoes.Paginas
 {

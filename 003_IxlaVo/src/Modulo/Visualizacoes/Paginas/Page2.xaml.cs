@@ -4,18 +4,9 @@ using System.Threading.Tasks;
 using CarouselView.FormsPlugin.Abstractions;
 using Com.OneSignal;
 using Rg.Plugins.Popup.Extensions;
-using IxlaVo.Modulo.Clientes.Paginas;
-using IxlaVo.Modulo.Config.Paginas;
-using IxlaVo.Modulo.Config;
-using IxlaVo.Modulo.MenuProdutos.Paginas;
-using IxlaVo.Utilidades;
-using IxlaVo.Modulo.Geral.Paginas;
-using IxlaVo.Modulo.Visualizacoes.Temas;
 using DraroVio.Dados.SQLite;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IxlaVo.Modulo.MenuProdutos.Cards;
-using DraroVio.UI.SyncFusion.Enum;
 
 namespace IxlaVo.Modulo.Visualizacoes.Paginas
 {

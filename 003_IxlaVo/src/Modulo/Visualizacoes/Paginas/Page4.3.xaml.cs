@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxlaVo.Modulo.Visualizacoes.Paginas
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Page4 : ContentPage
     {
         /// <summary>

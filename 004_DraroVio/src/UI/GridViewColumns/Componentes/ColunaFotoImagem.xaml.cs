@@ -2,14 +2,11 @@ using System.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Data;
-using DraroVio.UI.Componentes.Imagens;
 using OblaTra.Client.Mobile;
 
 namespace DraroVio.UI.GridViewColumns.Componentes
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("UI/GridViewColumns/Componentes/ColunaFotoImagem.xaml")]
     public partial class ColunaFotoImagem : ContentView
     {
 

@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraroVio.Helpers;
 using OblaTra.Client.Mobile;
 
 namespace DraroVio.UI.GridViewColumns.Componentes
