@@ -16,58 +16,8 @@ using Xunit;
 
 namespace IxlaVo.Tests
 {
-    public class ServerTests : IDisposable
+    public class ServerTests : SignedInPhone
     {
-        readonly string root = Path.Combine(Path.GetTempPath(), "ixlavo-server-" + Guid.NewGuid().ToString("N"));
-        readonly ServerHost server;
-
-        public ServerTests()
-        {
-            server = ServerHost.Start(Path.Combine(root, "server"));
-            TestHost.InitForms(Path.Combine(root, "phone"));
-            OblaTra.Client.Config.UrlBaseApi = server.BaseUrl;
-        }
-
-        public void Dispose()
-        {
-            // Sync's finishSync call is not awaited by the app; let it land before the server stops.
-            Task.Delay(500).Wait();
-            server.Dispose();
-            Directory.Delete(root, true);
-        }
-
-        static Task<AuthInfo> SignIn(string password = "demo1234") =>
-            Auth.Authenticate("vera@demo.example", password, "IxlaVo", null, true, DateTime.Now.AddMonths(6));
-
-        static async Task<AuthInfo> SignInAndFullSync()
-        {
-            var auth = await SignIn();
-            Reg.AcessoPorUser = true;
-            Reg.AuthInfo = auth;
-            Assert.True(await Sync.FullSync(auth, Reg.CaminhoArquivoSincroniaTotal, Reg.CaminhoXSD, null, Reg.DiretorioUsuario));
-            return auth;
-        }
-
-        static async Task<DataTable> Phone(string sql, params (string, object)[] ps)
-        {
-            using (var data = new Data { Sql = sql })
-            {
-                foreach (var (name, value) in ps)
-                    data.AddParameter(name, value);
-                return await data.GetDataTable();
-            }
-        }
-
-        static async Task PhoneExec(string sql, params (string, object)[] ps)
-        {
-            using (var data = new Data { Sql = sql })
-            {
-                foreach (var (name, value) in ps)
-                    data.AddParameter(name, value);
-                await data.ExecuteQuery();
-            }
-        }
-
         [Fact]
         public async Task Authenticate_gives_the_seed_accounts_AuthInfo_and_a_wrong_password_the_servers_message()
         {
@@ -102,7 +52,7 @@ namespace IxlaVo.Tests
         public async Task IncrementalSync_uploads_renumbers_downloads_and_deletes()
         {
             var auth = await SignInAndFullSync();
-            var tenant = server.Tenant();
+            var tenant = Server.Tenant();
             // Another device's customer takes the server's next id, so the phone's new customer is renumbered.
             tenant.Execute("INSERT INTO conta (cont_tipo, cont_pessoa, cont_nome_fantasia, cont_status, ys_cola_id) VALUES ('CLIENTE', 'PJ', 'Outro Aparelho', 'Ativo', 2)");
             await PhoneExec("INSERT INTO conta (cont_tipo, cont_pessoa, cont_nome_fantasia, cont_status, ys_cola_id) VALUES ('CLIENTE', 'PF', @nome, 'Ativo', 2)",

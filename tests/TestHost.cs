@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxlaVo.Tests
 {
-    /// <summary>Starts the phone's headless Xamarin.Forms platform with a fresh Application and a temporary LocalApplicationData.</summary>
+    /// <summary>Starts the phone's headless Xamarin.Forms platform with a new IxlaVo.App and a temporary LocalApplicationData.</summary>
     public static class TestHost
     {
         public static HeadlessPlatform Platform { get; private set; }
@@ -19,7 +19,8 @@ namespace IxlaVo.Tests
             // .NET answers LocalApplicationData from XDG_DATA_HOME on Linux, and only for a folder that exists.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", localAppData);
             Platform = HeadlessForms.Init();
-            Application.Current = new Application();
+            // The app's own Application: its resources (colours, styles) and start-up settings, without starting it.
+            Application.Current = new IxlaVo.App();
         }
 
         public static string TempFolder()
