@@ -53,7 +53,8 @@ namespace Syncfusion.XForms.Buttons
             syncing = false;
             box.Color = IsChecked == true ? CheckedColor : UncheckedColor;
             label.Text = Text;
-            label.FontSize = FontSize;
+            if (IsSet(FontSizeProperty))
+                label.FontSize = FontSize;
         }
 
         void OnIsCheckedChanged()

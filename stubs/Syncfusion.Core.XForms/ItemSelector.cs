@@ -12,6 +12,7 @@ namespace Syncfusion.XForms
     {
         readonly Picker picker = new Picker();
         bool syncing;
+        string path;
 
         public ItemSelector(Action<int> indexPicked)
         {
@@ -27,11 +28,19 @@ namespace Syncfusion.XForms
             syncing = true;
             try
             {
-                picker.ItemDisplayBinding = string.IsNullOrEmpty(displayMemberPath) ? null : new Binding(displayMemberPath);
+                // The picker is only touched where it differs: changing it while it raises its own
+                // SelectedIndexChanged (a user's pick) would disturb it.
+                if (displayMemberPath != path)
+                {
+                    path = displayMemberPath;
+                    picker.ItemDisplayBinding = string.IsNullOrEmpty(path) ? null : new Binding(path);
+                }
                 var list = source == null ? null : source as IList ?? source.ToList();
                 if (!ReferenceEquals(picker.ItemsSource, list))
                     picker.ItemsSource = list;
-                picker.SelectedIndex = IndexOf(source, selected);
+                var index = IndexOf(source, selected);
+                if (picker.SelectedIndex != index)
+                    picker.SelectedIndex = index;
             }
             finally { syncing = false; }
         }

@@ -140,10 +140,15 @@ namespace Syncfusion.SfPicker.XForms
                 }
                 for (int i = 0; i < lists.Length; i++)
                 {
+                    // A column is only touched where it differs: changing it while it raises its
+                    // own SelectedIndexChanged (a user's pick) would disturb it.
                     var p = (XPicker)columns.Children[i];
-                    p.ItemsSource = lists[i];
+                    if (!(p.ItemsSource is IList shown && shown.Cast<object>().SequenceEqual(lists[i].Cast<object>())))
+                        p.ItemsSource = lists[i];
                     p.TextColor = SelectedItemTextColor;
-                    p.SelectedIndex = selected != null && i < selected.Count ? lists[i].IndexOf(selected[i]) : -1;
+                    var index = selected != null && i < selected.Count ? p.ItemsSource.IndexOf(selected[i]) : -1;
+                    if (p.SelectedIndex != index)
+                        p.SelectedIndex = index;
                 }
             }
             finally { syncing = false; }

@@ -54,8 +54,6 @@ namespace Syncfusion.XForms.TextInputLayout
             foreach (var v in new[] { LeadingView, InputView, TrailingView })
                 if (v != null)
                     row.Children.Add(v);
-            if (InputView != null)
-                InputView.HorizontalOptions = LayoutOptions.FillAndExpand;
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Syncfusion.Pdf.Graphics (PdfGraphics, fonts, brushes, bitmaps): drawing hands on to
 // PdfSharpCore's XGraphics; positions are in points from the page's top-left margin corner.
-using System;
 using System.IO;
 using PdfSharpCore.Drawing;
 using Syncfusion.Drawing;
@@ -8,10 +7,9 @@ using Core = PdfSharpCore.Pdf;
 
 namespace Syncfusion.Pdf.Graphics
 {
-    public enum PdfFontFamily { Helvetica, Courier, TimesRoman }
+    public enum PdfFontFamily { Helvetica }
 
-    [Flags]
-    public enum PdfFontStyle { Regular = 0, Bold = 1, Italic = 2 }
+    public enum PdfFontStyle { Regular, Bold }
 
     public abstract class PdfFont
     {
@@ -34,7 +32,7 @@ namespace Syncfusion.Pdf.Graphics
         }
 
         internal override XFont ToXFont() =>
-            new XFont(family == PdfFontFamily.TimesRoman ? "Times New Roman" : family.ToString(), Size, (XFontStyle)(int)style);
+            new XFont(family.ToString(), Size, style == PdfFontStyle.Bold ? XFontStyle.Bold : XFontStyle.Regular);
     }
 
     public abstract class PdfBrush

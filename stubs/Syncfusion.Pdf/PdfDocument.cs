@@ -12,18 +12,18 @@ namespace Syncfusion.Pdf
 
     public class PdfMargins
     {
-        public float Left { get; set; } = 40;
-        public float Top { get; set; } = 40;
-        public float Right { get; set; } = 40;
-        public float Bottom { get; set; } = 40;
+        internal float Left = 40, Top = 40, Right = 40, Bottom = 40;
+
         public float All { get => Left; set => Left = Top = Right = Bottom = value; }
     }
 
     public class PdfPageSettings
     {
+        internal readonly PdfPageOrientation Orientation;
+
         public PdfPageSettings(PdfPageOrientation orientation) { Orientation = orientation; }
-        public PdfPageOrientation Orientation { get; set; }
-        public PdfMargins Margins { get; set; } = new PdfMargins();
+
+        public PdfMargins Margins { get; } = new PdfMargins();
     }
 
     public class PdfPage

@@ -19,7 +19,6 @@ namespace Syncfusion.Pdf.Tables
     {
         internal readonly List<PdfColumn> Items;
         internal PdfColumnCollection(List<PdfColumn> items) { Items = items; }
-        public int Count => Items.Count;
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
     }
 

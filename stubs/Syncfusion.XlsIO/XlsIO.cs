@@ -2,7 +2,6 @@
 // every call hands on to a ClosedXML workbook. A range is addressed in A1 form ("A3", "A3:E3").
 using System;
 using System.IO;
-using System.Linq;
 using ClosedXML.Excel;
 using Syncfusion.Drawing;
 
@@ -168,22 +167,22 @@ namespace Syncfusion.XlsIO
             set => style.Fill.BackgroundColor = XLColor.FromArgb(value.R, value.G, value.B);
         }
 
+        // Both enums list their values in the order of these arrays.
+        static readonly XLAlignmentHorizontalValues[] Horizontal =
+            { XLAlignmentHorizontalValues.General, XLAlignmentHorizontalValues.Left, XLAlignmentHorizontalValues.Center, XLAlignmentHorizontalValues.Right };
+        static readonly XLAlignmentVerticalValues[] Vertical =
+            { XLAlignmentVerticalValues.Top, XLAlignmentVerticalValues.Center, XLAlignmentVerticalValues.Bottom };
+
         public ExcelHAlign HorizontalAlignment
         {
-            get => style.Alignment.Horizontal == XLAlignmentHorizontalValues.Left ? ExcelHAlign.HAlignLeft
-                : style.Alignment.Horizontal == XLAlignmentHorizontalValues.Center ? ExcelHAlign.HAlignCenter
-                : style.Alignment.Horizontal == XLAlignmentHorizontalValues.Right ? ExcelHAlign.HAlignRight : ExcelHAlign.HAlignGeneral;
-            set => style.Alignment.Horizontal = value == ExcelHAlign.HAlignLeft ? XLAlignmentHorizontalValues.Left
-                : value == ExcelHAlign.HAlignCenter ? XLAlignmentHorizontalValues.Center
-                : value == ExcelHAlign.HAlignRight ? XLAlignmentHorizontalValues.Right : XLAlignmentHorizontalValues.General;
+            get => (ExcelHAlign)Math.Max(0, Array.IndexOf(Horizontal, style.Alignment.Horizontal));
+            set => style.Alignment.Horizontal = Horizontal[(int)value];
         }
 
         public ExcelVAlign VerticalAlignment
         {
-            get => style.Alignment.Vertical == XLAlignmentVerticalValues.Top ? ExcelVAlign.VAlignTop
-                : style.Alignment.Vertical == XLAlignmentVerticalValues.Center ? ExcelVAlign.VAlignCenter : ExcelVAlign.VAlignBottom;
-            set => style.Alignment.Vertical = value == ExcelVAlign.VAlignTop ? XLAlignmentVerticalValues.Top
-                : value == ExcelVAlign.VAlignCenter ? XLAlignmentVerticalValues.Center : XLAlignmentVerticalValues.Bottom;
+            get => (ExcelVAlign)Math.Max(0, Array.IndexOf(Vertical, style.Alignment.Vertical));
+            set => style.Alignment.Vertical = Vertical[(int)value];
         }
     }
 
