@@ -41,6 +41,7 @@ namespace Phone
         readonly Action<IProgressDialog> opened, closed;
         readonly Action<ToastConfig> toast;
         readonly Action<string, string> toast9;
+        readonly AppLog appLog;
 
         PhoneDevice(HeadlessPlatform platform, string dataDir, string filesDir)
         {
@@ -59,6 +60,16 @@ namespace Phone
             UserDialogs.ToastShown += toast;
             Forms9Patch.Toast.Shown += toast9;
             platform.Dialogs.Shown += OnDialog;
+            System.Diagnostics.Trace.Listeners.Add(appLog = new AppLog(this));
+        }
+
+        /// The app's own log (Debug.WriteLine, what a phone shows in its system log) as "log: ..." lines.
+        sealed class AppLog : System.Diagnostics.TraceListener
+        {
+            readonly PhoneDevice device;
+            public AppLog(PhoneDevice device) { this.device = device; }
+            public override void Write(string message) => WriteLine(message);
+            public override void WriteLine(string message) => device.Record("log: " + message);
         }
 
         /// Sets up the device's answers and recordings on the platform (after HeadlessForms.Init). filesDir may hold
@@ -119,7 +130,11 @@ namespace Phone
         public void Record(string line)
         {
             lock (Log) Log.Add(line);
-            if (Echo) Console.WriteLine(line);
+            if (Echo)       // a stack trace shows its first lines
+            {
+                var lines = line.Split('\n');
+                Console.WriteLine(lines.Length <= 8 ? line : string.Join("\n", lines.Take(8)) + "\n   ...");
+            }
             Recorded?.Invoke(line);
         }
 
@@ -144,12 +159,15 @@ namespace Phone
         /// Records what the app handed the device since the last look (the stand-ins keep lists, not events).
         internal void Look()
         {
-            New("launcher", Launcher.Opened, u => "open: " + u);
-            New("browser", Browser.Opened, u => "browser: " + u);
-            New("share", Share.Requests, r => "share: " + (r is ShareFileRequest f ? $"{f.Title} | {f.File?.FullPath}" : $"{r.Title} | {((ShareTextRequest)r).Text}"));
-            New("chat", Xamarin.Forms.OpenWhatsApp.Chat.Opened, c => $"chat: {c.Number} | {c.Message}");
-            New("uri", Platform.OpenedUris, u => "open: " + u);
-            New("notify", CrossLocalNotifications.Scheduled, n => $"notification: {n.Title} | {n.Body} at {n.NotifyTime:yyyy-MM-dd HH:mm}");
+            lock (seen)
+            {
+                New("launcher", Launcher.Opened, u => "open: " + u);
+                New("browser", Browser.Opened, u => "browser: " + u);
+                New("share", Share.Requests, r => "share: " + (r is ShareFileRequest f ? $"{f.Title} | {f.File?.FullPath}" : $"{r.Title} | {((ShareTextRequest)r).Text}"));
+                New("chat", Xamarin.Forms.OpenWhatsApp.Chat.Opened, c => $"chat: {c.Number} | {c.Message}");
+                New("uri", Platform.OpenedUris, u => "open: " + u);
+                New("notify", CrossLocalNotifications.Scheduled, n => $"notification: {n.Title} | {n.Body} at {n.NotifyTime:yyyy-MM-dd HH:mm}");
+            }
         }
 
         void New<T>(string key, IEnumerable<T> list, Func<T, string> line)
@@ -178,6 +196,7 @@ namespace Phone
             UserDialogs.ToastShown -= toast;
             Forms9Patch.Toast.Shown -= toast9;
             Platform.Dialogs.Shown -= OnDialog;
+            System.Diagnostics.Trace.Listeners.Remove(appLog);
             if (Current == this) Current = null;
         }
     }

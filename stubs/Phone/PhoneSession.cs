@@ -50,7 +50,7 @@ namespace Phone
 
         // ---- the page at the front ----
         /// The page the user sees: the top popup, else the top modal, else the main page's current one
-        /// (through NavigationPage, MasterDetailPage's Detail, TabbedPage).
+        /// (through NavigationPage, MasterDetailPage's Detail or its open menu, TabbedPage).
         public Page CurrentPage
         {
             get
@@ -67,6 +67,7 @@ namespace Phone
         static Page Inner(Page page) => page switch
         {
             NavigationPage n when n.CurrentPage != null => Inner(n.CurrentPage),
+            FlyoutPage f when f.IsPresented && f.Flyout != null => Inner(f.Flyout),   // the menu, while it is open
             FlyoutPage f when f.Detail != null => Inner(f.Detail),      // and MasterDetailPage
             TabbedPage t when t.CurrentPage != null => Inner(t.CurrentPage),
             _ => page,
@@ -121,7 +122,7 @@ namespace Phone
                 Step();
                 if (condition()) return;
                 if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException($"phone: condition not met; at {Describe(CurrentPage)}; last: {string.Join(" / ", Device.Log.TakeLast(5))}");
+                    throw new TimeoutException($"phone: condition not met; at {Describe(CurrentPage)}; last: {string.Join(" / ", Device.Lines("").TakeLast(5).Select(l => l.Split('\n')[0]))}");
                 Thread.Sleep(5);
             }
         }
@@ -196,6 +197,13 @@ namespace Phone
                 ?? Elements().OfType<Label>().FirstOrDefault(l => Same(l.Text, nameOrText) && Tappable(l) != null)
                 ?? Elements().OfType<Label>().FirstOrDefault(l => l.FormattedText?.Spans.Any(sp => sp.Text == nameOrText && sp.GestureRecognizers.Count > 0) == true);
             var toolbar = Pages(page).SelectMany(p => p.ToolbarItems).FirstOrDefault(t => Same(t.Text, nameOrText) || t.AutomationId == nameOrText);
+            if (target == null && toolbar == null && Row(nameOrText) is (ListView list, int row, Cell cell))
+            {
+                Device.Record("tap: " + nameOrText);
+                Guard(() => list.NotifyRowTapped(row, cell));
+                Check();
+                return;
+            }
             if (target == null && toolbar == null) throw new InvalidOperationException($"phone: nothing to tap named or reading '{nameOrText}' on {Describe(page)}");
             Device.Record("tap: " + nameOrText);
             Guard(() =>
@@ -215,6 +223,32 @@ namespace Phone
                         break;
                 }
             });
+            Check();
+        }
+
+        /// A ListView row showing the text (rows are made from the ListView's template as a renderer would).
+        (ListView, int, Cell)? Row(string text)
+        {
+            foreach (var list in Elements().OfType<ListView>().Where(l => !l.IsGroupingEnabled))
+            {
+                var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    var cell = rows[i];
+                    var texts = cell is TextCell t ? new[] { t.Text, t.Detail }
+                        : (cell as ViewCell)?.View?.Descendants().OfType<Label>().Select(l => l.Text).Append((cell as ViewCell).View is Label v ? v.Text : null);
+                    if (texts != null && texts.Any(x => Same(x, text))) return (list, i, cell);
+                }
+            }
+            return null;
+        }
+
+        /// Opens the menu of the MasterDetailPage (FlyoutPage) the front page is in, as a swipe from the edge does.
+        public void OpenMenu()
+        {
+            var flyout = Pages(CurrentPage).OfType<FlyoutPage>().FirstOrDefault() ?? throw new InvalidOperationException("phone: no menu here");
+            Device.Record("menu");
+            Guard(() => flyout.IsPresented = true);
             Check();
         }
 
@@ -279,8 +313,10 @@ namespace Phone
             Guard(() =>
             {
                 var popups = PopupNavigation.Instance.PopupStack;
-                if (popups.Count > 0 && !popups[popups.Count - 1].SendBackButtonPressed()) PopupNavigation.Instance.PopAsync();
-                else if (popups.Count == 0) App.MainPage?.SendBackButtonPressed();
+                var modals = App.MainPage?.Navigation.ModalStack;
+                if (popups.Count > 0) { if (!popups[popups.Count - 1].SendBackButtonPressed()) PopupNavigation.Instance.PopAsync(); }
+                else if (modals?.Count > 0) { if (!modals[modals.Count - 1].SendBackButtonPressed()) App.MainPage.Navigation.PopModalAsync(); }
+                else App.MainPage?.SendBackButtonPressed();
             });
             Check();
         }

@@ -3,7 +3,7 @@
 //                                       [--answer accept|cancel] [--speed N]
 // It prints each page that comes to the front, each alert, toast, loading dialog and address opened. While it runs,
 // lines on standard input act as the user: tap TEXT|NAME, type NAME|PLACEHOLDER TEXT, enter NAME|PLACEHOLDER TEXT,
-// yes, no, pick BUTTON, back, page, quit.
+// yes, no, pick BUTTON, back, menu, page, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -86,10 +86,11 @@ namespace Phone
                         case "no": s.AnswerAlert(false); break;
                         case "pick": s.AnswerActionSheet(rest); break;
                         case "back": s.Back(); break;
+                        case "menu": s.OpenMenu(); break;
                         case "page": Dump(s); break;
                         case "quit": stop.Cancel(); break;
                         case "": break;
-                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | yes | no | pick BUTTON | back | page | quit"); break;
+                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | yes | no | pick BUTTON | back | menu | page | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("phone: " + e.Message); }
