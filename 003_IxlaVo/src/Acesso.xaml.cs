@@ -10,7 +10,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio;
 using DraroVio.UI;
 using DraroVio.UI.SyncFusion;
 using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;

@@ -254,7 +254,7 @@ namespace IxlaVo
 							// downloading it returns false.
 							if (string.IsNullOrEmpty(s) || !await logo.BaixarLogo(s))
 							{
-								await logo.BaixarLogo("https://brand.example/img/logo/logo-movel.jpg");
+								await logo.BaixarLogo(global::IxlaVo.Classes.LogoGerenciar.UrlLogoPadrao);
 							}
 						}
 						await this.sincroniaSucesso(false);

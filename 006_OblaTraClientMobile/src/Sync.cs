@@ -352,6 +352,9 @@ namespace OblaTra.Client.Mobile
 					label.Text = "Buscando suas imagens.";
 				}
 
+				// The sent XML goes with its uid: uids change only once a second, so a later sync
+				// in the same second would otherwise resend it in place of the new changes.
+				File.Delete(nomeArquivoXmlSincronia);
 				Config.CurrentSyncUid = null;
 
 				if (imageCachePath != null)

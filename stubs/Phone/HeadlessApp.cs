@@ -43,7 +43,7 @@ namespace Phone
             return app;
         }
 
-        static void Attach(Element element)
+        internal static void Attach(Element element)
         {
             if (element == null) return;
             foreach (var e in new[] { element }.Concat(element.Descendants()))
@@ -51,6 +51,11 @@ namespace Phone
                 if (e is Page page && !page.IsPlatformEnabled)
                 {
                     page.IsPlatformEnabled = true;            // flushes queued DisplayAlert calls
+                    page.Appearing += (_, a) =>               // a TableView's cells appear with their page
+                    {
+                        foreach (var cell in page.Descendants().OfType<TableView>().SelectMany(t => t.Root.SelectMany(section => section)).ToList())
+                            cell.SendAppearing();
+                    };
                     if (page is NavigationPage nav)
                     {
                         nav.Pushed += (_, a) =>
@@ -74,6 +79,17 @@ namespace Phone
                             old?.SendDisappearing();
                             Attach(detail);
                             detail?.SendAppearing();
+                        };
+                    }
+                    if (page is TabbedPage tabs)            // the tab the user picks appears, the one it covers goes
+                    {
+                        var tab = tabs.CurrentPage;
+                        tabs.CurrentPageChanged += (_, a) =>
+                        {
+                            if (tabs.CurrentPage == tab) return;
+                            tab?.SendDisappearing();
+                            tab = tabs.CurrentPage;
+                            tab?.SendAppearing();
                         };
                     }
                 }

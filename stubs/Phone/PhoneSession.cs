@@ -32,6 +32,10 @@ namespace Phone
             System.IO.Directory.CreateDirectory(dataDir);
             // .NET answers LocalApplicationData from XDG_DATA_HOME on Linux, and only for a folder that exists.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataDir);
+            // and MyDocuments from XDG_DOCUMENTS_DIR in $XDG_CONFIG_HOME/user-dirs.dirs: the phone's Documents lie there too.
+            var config = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dataDir, "config")).FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(config, "user-dirs.dirs"), $"XDG_DOCUMENTS_DIR=\"{System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dataDir, "Documents")).FullName}\"\n");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             var platform = HeadlessForms.Init(options);
             platform.PropertyStore.FilePath = System.IO.Path.Combine(dataDir, "PropertyStore.forms");
             var s = new PhoneSession(platform, PhoneDevice.Start(platform, dataDir, filesDir));
@@ -46,7 +50,12 @@ namespace Phone
             return s;
         }
 
-        void OnPopup(object sender, EventArgs e) => Check();
+        void OnPopup(object sender, EventArgs e)
+        {
+            // A popup is shown by the platform as a page is: its DisplayAlert calls go out.
+            if (e is Rg.Plugins.Popup.Events.PopupNavigationEventArgs pushed) HeadlessApp.Attach(pushed.Page);
+            Check();
+        }
 
         // ---- the page at the front ----
         /// The page the user sees: the top popup, else the top modal, else the main page's current one
@@ -171,7 +180,12 @@ namespace Phone
         IEnumerable<Element> Elements(Page page = null)
         {
             page = page ?? CurrentPage;
-            return page == null ? Enumerable.Empty<Element>() : new Element[] { page }.Concat(page.Descendants());
+            if (page == null) return Enumerable.Empty<Element>();
+            var all = new Element[] { page }.Concat(page.Descendants()).ToList();
+            // A TableView's cells are not its logical children; a renderer shows them all the same.
+            foreach (var cell in all.OfType<TableView>().SelectMany(t => t.Root.SelectMany(section => section)).ToList())
+                all.AddRange(new Element[] { cell }.Concat(cell.Descendants()));
+            return all;
         }
 
         /// An element of the front page by x:Name (any name scope inside it) or AutomationId; null if none.
@@ -188,7 +202,7 @@ namespace Phone
         /// Every element of type T on the front page.
         public IEnumerable<T> All<T>() where T : Element => Elements().OfType<T>();
 
-        /// Taps a button, toolbar item or tappable view, found by x:Name or by its text.
+        /// Taps a button, toolbar item, tappable view or tab, found by x:Name or by its text.
         public void Tap(string nameOrText)
         {
             var page = CurrentPage ?? throw new InvalidOperationException("phone: no page");
@@ -200,7 +214,24 @@ namespace Phone
             if (target == null && toolbar == null && Row(nameOrText) is (ListView list, int row, Cell cell))
             {
                 Device.Record("tap: " + nameOrText);
-                Guard(() => list.NotifyRowTapped(row, cell));
+                Guard(() =>
+                {
+                    // A FlowListView's row holds several items: the tap goes to the item showing the text.
+                    if (list is DLToolkit.Forms.Controls.FlowListView flow
+                        && ((ViewCell)cell).View.Descendants().OfType<Label>().FirstOrDefault(l => Same(l.Text, nameOrText)) is Label shown)
+                        flow.SendFlowItemTapped(shown.BindingContext);
+                    else list.NotifyRowTapped(row, cell);
+                });
+                Check();
+                return;
+            }
+            if (target == null && toolbar == null && Item(nameOrText) is View item)
+                target = item;
+            var tabs = Pages(page).OfType<TabbedPage>().FirstOrDefault();
+            if (target == null && toolbar == null && tabs?.Children.FirstOrDefault(t => Same(t.Title, nameOrText)) is Page tab)
+            {
+                Device.Record("tap: " + nameOrText);
+                Guard(() => tabs.CurrentPage = tab);          // a tab of the tab bar
                 Check();
                 return;
             }
@@ -240,6 +271,23 @@ namespace Phone
                     if (texts != null && texts.Any(x => Same(x, text))) return (list, i, cell);
                 }
             }
+            return null;
+        }
+
+        /// A CollectionView item showing the text, its view made from the item template (or template selector) and
+        /// bound to the item as a renderer would make it.
+        View Item(string text)
+        {
+            foreach (var list in Elements().OfType<CollectionView>())
+                foreach (var item in list.ItemsSource?.Cast<object>().ToList() ?? new List<object>())
+                {
+                    var template = list.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(item, list) : list.ItemTemplate;
+                    if (!(template?.CreateContent() is View view)) continue;
+                    view.Parent = list;
+                    view.BindingContext = item;
+                    if (new Element[] { view }.Concat(view.Descendants()).OfType<Label>().Any(l => Same(l.Text, text))) return view;
+                    view.Parent = null;
+                }
             return null;
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the company server the app signs in to and syncs with (issue 3): ASP.NET Core on 127.0.0.1.
 // Sign-in (api/Auth) is a plain stand-in over its own accounts and tokens; the sync endpoints work on the
 // tenant's SQLite database (TenantDb); api/log appends to a file; api/cliente/status is the billing status,
-// which answers unpaid ("NP") unless a test sets BillingStatus.
+// which answers unpaid ("NP") unless a test sets BillingStatus; api/drive/* answer the tenant's drive settings.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -34,6 +34,8 @@ namespace IxlaVo.Server
 
         /// <summary>What api/cliente/status answers: "NP" (unpaid) unless a test sets it ("AT" = active).</summary>
         public string BillingStatus { get; set; } = "NP";
+        /// <summary>A paid ("AT") account's next due date; 30 days from today unless a test sets it.</summary>
+        public DateTime? PaidUntil { get; set; }
 
         public static void Main(string[] args)
         {
@@ -136,7 +138,7 @@ namespace IxlaVo.Server
         (bool test, DateTime expiration) Billing(string schema)
         {
             if (BillingStatus == "AT")
-                return (false, DateTime.Today.AddDays(30));
+                return (false, PaidUntil ?? DateTime.Today.AddDays(30));
             var created = DateTime.SpecifyKind(DateTime.ParseExact(Query("SELECT criado FROM tenant WHERE schema=@s", ("@s", schema)).Rows[0][0].ToString(),
                 "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture), DateTimeKind.Utc).ToLocalTime();
             return (true, created.AddDays(Convert.ToInt32(Tenant(schema).Scalar("SELECT clie_dias_teste_liberado FROM public__cliente LIMIT 1"))));
@@ -255,6 +257,38 @@ namespace IxlaVo.Server
                 await Json(ctx, new { });
             });
 
+            // The app's default logo (IxlaVo.Classes.LogoGerenciar.UrlLogoPadrao): a blank 1x1 image.
+            app.MapGet("/img/logo/{name}", ctx => ctx.Response.Body.WriteAsync(Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==")).AsTask());
+
+            // The drive settings BrinoDor.RegrasNegocio.Api.Azure asks, from the tenant's row in server.sql's drive table.
+            app.MapGet("/api/drive/espacoGratuito", ctx => Signed(ctx, account =>
+                Json(ctx, new { espacoGratuito = Convert.ToInt32(Drive(account)["espaco_gratuito_mb"]) })));
+            app.MapGet("/api/drive/extensoesValidas", ctx => Signed(ctx, account =>
+                Json(ctx, new { extensoesValidas = Drive(account)["extensoes_validas"].ToString() })));
+
+            // The stock API (IxlaVo.Modulo.EstoquePopup.UrlApi): a product's stock, and a purchase entry that adds to it.
+            app.MapGet("/api/Estoque/{id:int}", ctx => Signed(ctx, account =>
+                Json(ctx, new { estoque = Tenant(account["schema"].ToString()).Scalar("SELECT prod_estoque FROM produto WHERE prod_id=@id",
+                    ("@id", ctx.Request.RouteValues["id"].ToString())) })));
+            app.MapPut("/api/estoque", ctx => Signed(ctx, async account =>
+            {
+                var e = (await System.Text.Json.JsonDocument.ParseAsync(ctx.Request.Body)).RootElement;
+                var db = Tenant(account["schema"].ToString());
+                var id = e.GetProperty("prod_id").GetInt32();
+                var qtde = e.GetProperty("quantidade").GetDecimal();
+                if (db.Execute("UPDATE produto SET prod_estoque=IFNULL(prod_estoque, 0)+@q WHERE prod_id=@id AND excluido=0", ("@q", qtde), ("@id", id)) == 0)
+                {
+                    await Json(ctx, new { error = "Produto não encontrado." }, 400);
+                    return;
+                }
+                db.Execute("INSERT INTO produto_estoque (pres_prod_id, pres_prod_codigo, pres_data, pres_qtde_novo, pres_preco_compra, pres_obs, ys_cola_id) " +
+                    "SELECT prod_id, prod_codigo, @d, @q, @p, @o, @c FROM produto WHERE prod_id=@id", ("@id", id), ("@q", qtde),
+                    ("@d", e.GetProperty("data_compra").GetDateTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)),
+                    ("@p", e.GetProperty("preco").GetDecimal()), ("@o", e.GetProperty("obs").GetString()), ("@c", account["cola_id"]));
+                await Json(ctx, new { });
+            }));
+
             // The billing status DraroVio.Utilities.ConsultarStatusDoCliente asks: {"status":"NP"|"AT","proximoVencimento":...}.
             app.MapGet("/api/cliente/status", ctx =>
             {
@@ -263,6 +297,8 @@ namespace IxlaVo.Server
                 return Json(ctx, new { status = BillingStatus, proximoVencimento = Iso(billing.expiration) });
             });
         }
+
+        DataRow Drive(DataRow account) => Query("SELECT * FROM drive WHERE schema=@s", ("@s", account["schema"])).Rows[0];
 
         static DateTime Truncate(DateTime d) => d.AddTicks(-(d.Ticks % TimeSpan.TicksPerMillisecond));
 

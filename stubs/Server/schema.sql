@@ -72,6 +72,8 @@ CREATE TABLE form_layout_mobile (flmo_id INTEGER PRIMARY KEY, flmo_foca_id INTEG
 CREATE TABLE pedido_layout (pela_id INTEGER PRIMARY KEY, pela_forn_id INTEGER, pela_peop_id INTEGER, pela_valor TEXT);
 
 -- accounts: clients, suppliers, carriers; users and contacts
+-- (the customer and contact forms set no kind: a conta the app adds is a CLIENTE, a colaborador a CONTATO;
+-- a contact's birthday is the form's text dd/mm)
 CREATE TABLE zona (zona_id INTEGER PRIMARY KEY, zona_nome TEXT);
 CREATE TABLE segmento (segm_id INTEGER PRIMARY KEY, segm_nome TEXT);
 CREATE TABLE conta (cont_id INTEGER PRIMARY KEY, cont_tipo TEXT DEFAULT 'CLIENTE', cont_pessoa TEXT, cont_codigo TEXT, cont_nome_fantasia TEXT,
@@ -166,8 +168,10 @@ CREATE TABLE visita_check (vich_id INTEGER PRIMARY KEY, vich_cont_id INTEGER, vi
   vich_data DATETIME, vich_latitude NUMERIC, vich_longitude NUMERIC);
 CREATE TABLE visita (visi_id INTEGER PRIMARY KEY, visi_cont_id INTEGER, visi_agen_id INTEGER, visi_vich_id_in INTEGER,
   visi_vich_id_out INTEGER, visi_motivo_nao_venda TEXT);
+-- (an anexo row is dated when it is recorded: the drive's quota, R124000, counts only dated files)
 CREATE TABLE anexo (anex_id INTEGER PRIMARY KEY, anex_nome TEXT, anex_caminho TEXT, anex_caminho2 TEXT, anex_tamanho TEXT,
-  anex_modu_id INTEGER, anex_origem TEXT, anex_clie_id INTEGER, anex_pedi_id INTEGER, anex_prfo_id INTEGER);
+  anex_modu_id INTEGER, anex_origem TEXT, anex_clie_id INTEGER, anex_pedi_id INTEGER, anex_prfo_id INTEGER,
+  ys_datahora DATETIME DEFAULT CURRENT_TIMESTAMP);
 
 -- online store
 CREATE TABLE vitrine (vitr_id INTEGER PRIMARY KEY, vitr_nome_url TEXT, vitr_status TEXT, vitr_retirar_local BOOLEAN DEFAULT 0,

@@ -42,11 +42,11 @@ INSERT INTO conta (cont_id, cont_tipo, cont_pessoa, cont_codigo, cont_nome_fanta
   cont_limite_credito, cont_casas_decimais, ys_cola_id) VALUES
  (1, 'FORNECEDOR', 'PJ', 'F1', 'Tecidos Aurora', 'Aurora Indústria Têxtil Ltda', '11.222.333/0001-81', 'Av. Industrial', '500',
   'CIC', '81000-000', 'Curitiba', 'PR', 1, 1, '(41) 3222-1000', 'vendas@aurora.example', 'Ativo', 0, 2, 2),
- (2, 'FORNECEDOR', 'PJ', 'F2', 'Calçados Boa Vista', 'Boa Vista Calçados S.A.', '22.333.444/0001-90', 'Rua do Couro', '12',
+ (2, 'FORNECEDOR', 'PJ', 'F2', 'Calçados Boa Vista', 'Boa Vista Calçados S.A.', '22.333.444/0001-81', 'Rua do Couro', '12',
   'Centro', '86010-000', 'Londrina', 'PR', 2, 2, '(43) 3333-2000', 'comercial@boavista.example', 'Ativo', 0, 2, 2),
- (3, 'CLIENTE', 'PJ', 'C1', 'Loja Primavera', 'Primavera Comércio de Roupas Ltda', '33.444.555/0001-02', 'Rua XV de Novembro', '800',
+ (3, 'CLIENTE', 'PJ', 'C1', 'Loja Primavera', 'Primavera Comércio de Roupas Ltda', '33.444.555/0001-81', 'Rua XV de Novembro', '800',
   'Centro', '80020-310', 'Curitiba', 'PR', 1, 1, '(41) 3030-3030', 'compras@primavera.example', 'Ativo', 20000, 2, 2),
- (4, 'CLIENTE', 'PJ', 'C2', 'Mercado Sol Nascente', 'Sol Nascente Supermercados Ltda', '44.555.666/0001-13', 'Av. Brasil', '2500',
+ (4, 'CLIENTE', 'PJ', 'C2', 'Mercado Sol Nascente', 'Sol Nascente Supermercados Ltda', '44.555.666/0001-81', 'Av. Brasil', '2500',
   'Jardim América', '86020-000', 'Londrina', 'PR', 2, 2, '(43) 3040-4040', 'contato@solnascente.example', 'Ativo', 15000, 2, 2),
  (5, 'CLIENTE', 'PF', 'C3', 'Ana Souza', 'Ana Souza', '123.456.789-09', 'Rua das Acácias', '45',
   'Batel', '80420-000', 'Curitiba', 'PR', 1, 1, '(41) 98888-1111', 'ana.souza@mail.example', 'Ativo', 3000, 2, 2);
@@ -117,7 +117,8 @@ INSERT INTO mobile__menu_item (menu_id, menu_megr_id, menu_nome, menu_icone, men
 -- clause ("AND <grad_tabela>.ys_cola_id IN (...)" after a WHERE) or nothing; every grco_campo must be a
 -- column of the result, plus the columns the page reads from a tapped row. Grids opened by a field
 -- picker (31, 84) or with no page query of their own (88) bind no parameters; Clientes (77) keeps the
--- join text its page rewrites. Deletes are soft (excluido=1).
+-- join text its page rewrites. A grad_form_page_url shows the New button (SvDrive handles it itself).
+-- Deletes are soft (excluido=1).
 INSERT INTO mobile__grade (grad_id, grad_titulo, grad_sql_consulta, grad_tabela, grad_chave_primaria, grad_modu_id, grad_form_page_url,
   grad_genero, grad_entidade_nome, grad_entidade_nome_plural, grad_sql_exclusao, grad_ordem_padrao) VALUES
  (18, 'SV.Drive', 'SELECT anex_id, anex_nome, anex_caminho, IFNULL(anex_caminho2, anex_caminho) AS anex_caminho2,
@@ -152,7 +153,10 @@ INSERT INTO mobile__grade (grad_id, grad_titulo, grad_sql_consulta, grad_tabela,
   'produto', 'prod_id', 1009, 'IxlaVo.Modulo.ProdutoForm', 'Masculino', 'Produto', 'Produtos', 'UPDATE produto SET excluido=1 WHERE prod_id=@id', 'prod_descricao ASC'),
  (79, 'Pedidos', 'SELECT pedi_id, IFNULL(pedi_bloqueado, 0) AS pedi_bloqueado, IFNULL(pedi_cancelado, 0) AS pedi_cancelado, pedi_vitr_id, pedi_vice_id,
     cont_id, cont_pessoa, IFNULL(cont_nome_fantasia, ''(sem cliente)'') AS cont_nome_fantasia, pedi_data_cadastro, pest_nome,
-    IFNULL((SELECT SUM(peit_qtde * peit_preco) FROM pedido_item WHERE peit_pedi_id = pedi_id AND pedido_item.excluido = 0), 0) AS pedi_valor
+    IFNULL((SELECT SUM(ROUND(peit_qtde * (CASE WHEN (SELECT clie_st_com_ipi FROM public.cliente) = 1
+      THEN (peit_preco + peit_preco * IFNULL(peit_ipi, 0) / 100.0) * (1 + IFNULL(peit_st, 0) / 100.0)
+      ELSE peit_preco + peit_preco * IFNULL(peit_ipi, 0) / 100.0 + peit_preco * IFNULL(peit_st, 0) / 100.0 END), 2))
+      FROM pedido_item WHERE peit_pedi_id = pedi_id AND pedido_item.excluido = 0), 0) + IFNULL(pedi_acrescimo, 0) - IFNULL(pedi_desconto, 0) AS pedi_valor
   FROM pedido
   LEFT JOIN conta ON (cont_id = pedi_cont_id)
   LEFT JOIN pedido_status ON (pest_id = pedi_pest_id)
@@ -160,7 +164,10 @@ INSERT INTO mobile__grade (grad_id, grad_titulo, grad_sql_consulta, grad_tabela,
   'pedido', 'pedi_id', 35, NULL, 'Masculino', 'Pedido', 'Pedidos', 'UPDATE pedido SET excluido=1 WHERE pedi_id=@id', ''),
  (82, 'Orçamentos', 'SELECT pedi_id, IFNULL(pedi_bloqueado, 0) AS pedi_bloqueado, IFNULL(pedi_cancelado, 0) AS pedi_cancelado, pedi_vitr_id, pedi_vice_id,
     pedi_validade, cont_id, cont_pessoa, IFNULL(cont_nome_fantasia, ''(sem cliente)'') AS cont_nome_fantasia, pedi_data_cadastro, pest_nome,
-    IFNULL((SELECT SUM(peit_qtde * peit_preco) FROM pedido_item WHERE peit_pedi_id = pedi_id AND pedido_item.excluido = 0), 0) AS pedi_valor
+    IFNULL((SELECT SUM(ROUND(peit_qtde * (CASE WHEN (SELECT clie_st_com_ipi FROM public.cliente) = 1
+      THEN (peit_preco + peit_preco * IFNULL(peit_ipi, 0) / 100.0) * (1 + IFNULL(peit_st, 0) / 100.0)
+      ELSE peit_preco + peit_preco * IFNULL(peit_ipi, 0) / 100.0 + peit_preco * IFNULL(peit_st, 0) / 100.0 END), 2))
+      FROM pedido_item WHERE peit_pedi_id = pedi_id AND pedido_item.excluido = 0), 0) + IFNULL(pedi_acrescimo, 0) - IFNULL(pedi_desconto, 0) AS pedi_valor
   FROM pedido
   LEFT JOIN conta ON (cont_id = pedi_cont_id)
   LEFT JOIN pedido_status ON (pest_id = pedi_pest_id)
@@ -355,3 +362,106 @@ INSERT INTO mobile__relatorio_coluna (reco_id, reco_rela_id, reco_campo, reco_ro
  (401, 4, 'zona_nome', 'Região', 'ColunaSimples.Coluna1', 1, NULL, 1, 1, 0),
  (402, 4, 'qtde_pedidos', 'Pedidos', 'ColunaSimples.Coluna2', 2, '{0} pedido(s)', 0, 0, 1),
  (403, 4, 'valor', 'Total', 'ColunaSimples.Coluna3', 3, '{0:C}', 0, 0, 1);
+
+-- Record dashboards (DraroVio.UI.DashBoard), opened for an order (7), a quote (9) and from them a customer
+-- (1); each page builds its own first panel from these rows (dapa_manipulado=1), whose dapa_sql reads the
+-- record by @id.
+INSERT INTO mobile__dashboard (dash_id, dash_titulo, dash_grad_id, dash_form_id, dash_modu_id) VALUES
+ (1, 'Cliente', 77, 12, 26), (7, 'Pedido', 79, 17, 35), (9, 'Orçamento', 82, 17, 127);
+INSERT INTO mobile__dashboard_painel (dapa_id, dapa_dash_id, dapa_ordem, dapa_titulo, dapa_icone, dapa_sql, dapa_sql_exclusao, dapa_campo_titulo,
+  dapa_campo_subtitulo, dapa_campo_email, dapa_campo_telefone, dapa_principal, dapa_manipulado) VALUES
+ (1, 1, 1, 'Cliente', 'User', 'SELECT cont_id, cont_nome_fantasia, IFNULL(cont_razao_social, '''') AS cont_razao_social, IFNULL(cont_cnpj_cpf, '''') AS cont_cnpj_cpf,
+    cont_email, cont_telefone, (IFNULL(cont_cidade, '''') || (CASE WHEN cont_uf IS NULL THEN '''' ELSE ''-'' || cont_uf END)) AS cont_cidade_uf,
+    IFNULL(cont_limite_credito, 0) AS cont_limite_credito
+  FROM conta WHERE cont_id=@id', 'UPDATE conta SET excluido=1 WHERE cont_id=@id', 'cont_nome_fantasia', 'cont_razao_social', 'cont_email', 'cont_telefone', 1, 1),
+ (7, 7, 1, 'Pedido', 'ShoppingBag', 'SELECT pedi_id, (''Pedido nº '' || pedi_id) AS pedi_titulo, IFNULL(cont_nome_fantasia, '''') AS cont_nome_fantasia,
+    cont_email, cont_telefone, pedi_data_cadastro, IFNULL(pest_nome, '''') AS pest_nome,
+    IFNULL((SELECT SUM(peit_qtde * peit_preco) FROM pedido_item WHERE peit_pedi_id = pedi_id AND pedido_item.excluido = 0), 0) AS pedi_valor
+  FROM pedido LEFT JOIN conta ON (cont_id = pedi_cont_id) LEFT JOIN pedido_status ON (pest_id = pedi_pest_id) WHERE pedi_id=@id',
+  '', 'pedi_titulo', 'cont_nome_fantasia', 'cont_email', 'cont_telefone', 1, 1),
+ (9, 9, 1, 'Orçamento', 'ShoppingBag', 'SELECT pedi_id, (''Orçamento nº '' || pedi_id) AS pedi_titulo, IFNULL(cont_nome_fantasia, '''') AS cont_nome_fantasia,
+    cont_email, cont_telefone, pedi_data_cadastro, pedi_validade, IFNULL(pest_nome, '''') AS pest_nome,
+    IFNULL((SELECT SUM(peit_qtde * peit_preco) FROM pedido_item WHERE peit_pedi_id = pedi_id AND pedido_item.excluido = 0), 0) AS pedi_valor
+  FROM pedido LEFT JOIN conta ON (cont_id = pedi_cont_id) LEFT JOIN pedido_status ON (pest_id = pedi_pest_id) WHERE pedi_id=@id',
+  '', 'pedi_titulo', 'cont_nome_fantasia', 'cont_email', 'cont_telefone', 1, 1);
+INSERT INTO mobile__dashboard_grupo (dagr_id, dagr_dapa_id, dagr_nome, dagr_ordem) VALUES (11, 1, 'Dados do cliente', 1), (71, 7, 'Pedido', 1), (91, 9, 'Orçamento', 1);
+INSERT INTO mobile__dashboard_resumo (dare_id, dare_dagr_id, dare_rotulo, dare_campo_bd, dare_tipo, dare_ordem) VALUES
+ (111, 11, 'CNPJ/CPF', 'cont_cnpj_cpf', 'CampoTextoSimples', 1), (112, 11, 'Cidade', 'cont_cidade_uf', 'CampoTextoSimples', 2),
+ (113, 11, 'Limite de crédito', 'cont_limite_credito', 'CampoMoeda', 3),
+ (711, 71, 'Emissão', 'pedi_data_cadastro', 'CampoData', 1), (712, 71, 'Situação', 'pest_nome', 'CampoTextoSimples', 2),
+ (713, 71, 'Total', 'pedi_valor', 'CampoMoeda', 3),
+ (911, 91, 'Emissão', 'pedi_data_cadastro', 'CampoData', 1), (912, 91, 'Validade', 'pedi_validade', 'CampoData', 2),
+ (913, 91, 'Situação', 'pest_nome', 'CampoTextoSimples', 3), (914, 91, 'Total', 'pedi_valor', 'CampoMoeda', 4);
+
+-- issue 7: start and menu. A menu entry whose url names a page class with its int argument (a plain grid page).
+INSERT INTO mobile__menu_item (menu_id, menu_megr_id, menu_nome, menu_icone, menu_url, menu_tipo_pagina, menu_modu_id, menu_acao_id,
+  menu_status, menu_sistema, menu_ordem) VALUES
+ (7001, 2, 'Equipe', 'UserTie', 'DraroVio.UI.GridPage(89)', 'Content Page', 29, 1, 'AT', 'IxlaVo', 6);
+
+-- issue 13: home dashboard and reports. Two showcase sales for the Dashboard's "Últimas Vendas" (a draft and a
+-- placed order), and the seller's visits for the visits map: one yesterday-to-now, one ten days ago, and one of
+-- another seller.
+INSERT INTO pedido (pedi_id, pedi_tipo, pedi_orcamento, pedi_rascunho, pedi_bloqueado, pedi_cancelado, pedi_status_envio, pedi_status,
+  pedi_pest_id, pedi_cont_id, pedi_forn_id, pedi_vitr_id, pedi_data_cadastro, pedi_condicao, pedi_origem, pedi_obs, ys_cola_id) VALUES
+ (13001, 'Pedido', 0, 1, 0, 0, 'N', 'Em aberto', 1, 5, 2, 1, '2026-12-05 11:00:00', 'À vista', 'Vitrine', '', 2),
+ (13002, 'Pedido', 0, 0, 0, 0, 'S', 'Em aberto', 1, 4, 2, 1, '2026-12-06 16:20:00', 'À vista', 'Vitrine', '', 2);
+INSERT INTO pedido_item (peit_id, peit_pedi_id, peit_prod_id, peit_qtde, peit_preco, peit_preco_real, peit_ipi, peit_embalagem, ys_cola_id) VALUES
+ (13001, 13001, 4, 2, 59.90, 59.90, 0, 12, 2), (13002, 13002, 3, 1, 129.90, 129.90, 0, 6, 2);
+INSERT INTO visita_check (vich_id, vich_cont_id, vich_cola_id, vich_check, vich_data, vich_latitude, vich_longitude, ys_cola_id) VALUES
+ (13001, 3, 2, 0, strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime', '-2 hours'), -25.4284, -49.2733, 2),
+ (13002, 4, 2, 0, strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime', '-10 days'), -23.3045, -51.1696, 2),
+ (13003, 5, 3, 0, strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime', '-1 hours'), -25.4411, -49.2908, 3);
+INSERT INTO visita (visi_id, visi_cont_id, visi_vich_id_in, ys_cola_id) VALUES (13001, 3, 13001, 2), (13002, 4, 13002, 2), (13003, 5, 13003, 3);
+
+-- issue 10: orders and quotes. A showcase (Vitrine) sale: its basket with the buyer, delivery, payment, fee and
+-- discount, its items and its payment; and the payment conditions a customer's new order defaults to (R35010).
+INSERT INTO vitrine_cesta (vice_id, vice_tipo_entrega, vice_nome, vice_cnpj_cpf, vice_whatsapp, vice_endereco, vice_endereco_numero,
+  vice_endereco_complemento, vice_endereco_bairro, vice_endereco_cidade, vice_endereco_uf, vice_endereco_cep, vice_forma_pagamento,
+  vice_frete, vice_desconto, vice_pagamento_troco, vice_data_finalizacao) VALUES
+ (10001, 'Entregar', 'Ana Souza', '123.456.789-09', '(41) 98888-1111', 'Rua das Acácias', '45', 'Casa', 'Batel', 'Curitiba', 'PR',
+  '80420-000', 'PIX', 10, 5, 0, '2026-12-05 18:20:00');
+INSERT INTO pedido (pedi_id, pedi_tipo, pedi_orcamento, pedi_rascunho, pedi_bloqueado, pedi_cancelado, pedi_status, pedi_pest_id, pedi_cont_id,
+  pedi_vitr_id, pedi_vice_id, pedi_data_cadastro, pedi_origem, pedi_obs, ys_cola_id) VALUES
+ (10001, 'Pedido', 0, 0, 0, 0, 'Em aberto', 1, 5, 1, 10001, '2026-12-05 18:20:00', 'Vitrine', '', 2);
+INSERT INTO pedido_item (peit_id, peit_pedi_id, peit_prod_id, peit_qtde, peit_preco, peit_preco_real, peit_ipi, peit_embalagem, peit_cor, peit_obs, ys_cola_id) VALUES
+ (10001, 10001, 3, 2, 129.90, 129.90, 0, 6, 'Marrom', '', 2);
+INSERT INTO pedido_faturamento (pefa_id, pefa_pedi_id, pefa_data, pefa_valor, pefa_status, ys_cola_id) VALUES (10001, 10001, '2026-12-05', 259.80, 'NC', 2);
+INSERT INTO pedido_parcelas (pepa_id, pepa_pedi_id, pepa_data, pepa_valor, pepa_status, pepa_tipo_documento, ys_cola_id) VALUES
+ (10001, 10001, '2026-12-05', 264.80, 'NP', 'PIX', 2);
+INSERT INTO condicao_pagamento (copa_id, copa_cont_id, copa_nome, copa_parcelas, copa_intervalo_dias, copa_desconto, copa_pedido_minimo,
+  copa_parcela_minima, ys_cola_id) VALUES (10001, 3, '28/56', 2, 28, 0, 500, 250, 2), (10002, 5, 'À vista', 1, 0, 2, 0, 0, 2);
+
+-- issue 8: lists and forms. Clientes (77) also in the photo and side-by-side modes, so "Tipo de Exibição"
+-- offers them and the user's saved mode applies (it does only when all three are configured); its city is a
+-- text filter.
+INSERT INTO mobile__grade_coluna (grco_id, grco_grad_id, grco_campo, grco_rotulo, grco_modo, grco_ordem, grco_formato, grco_removivel,
+  grco_buscavel, grco_ordenavel) VALUES
+ (8001, 77, 'cont_nome_mostrar', 'Cliente', 'ColunaFoto.Coluna1', 5, NULL, 0, 1, 1),
+ (8002, 77, 'cont_cidade_uf', 'Cidade', 'ColunaFoto.Coluna2', 6, NULL, 1, 1, 1),
+ (8003, 77, 'cont_nome_mostrar', 'Cliente', 'ColunaLadoALado.Coluna1', 7, NULL, 0, 1, 1),
+ (8004, 77, 'cont_cidade_uf', 'Cidade', 'ColunaLadoALado.Coluna2', 8, NULL, 1, 1, 1);
+UPDATE mobile__grade_coluna SET grco_filtro = 'GridViewFiltroTexto' WHERE grco_id = 7703;
+
+-- issue 11: agenda. The agenda lists the rows of the users named in the user's view permission (72/2) by
+-- pasting perm_ids_colaboradores into an IN list, so that row names the user.
+UPDATE permissao SET perm_ids_colaboradores='2' WHERE perm_cola_id=2 AND perm_modu_id=72 AND perm_acao_id=2;
+-- AgendaForm reads the chosen type by its position in the type list (after "[NENHUM]"), so type ids run 1, 2, 3...
+INSERT INTO agenda_tipo (agti_id, agti_nome, ys_cola_id) VALUES (3, 'E-mail', 2), (4, 'Reunião', 2), (5, 'Follow-up', 2), (6, '(Outro)', 2);
+-- the customer timeline entries the app writes with an appointment (AgendaForm), for the two seed appointments
+INSERT INTO timeline (time_id, time_agen_id, time_clie_id, time_assunto, time_origem, time_mensagem, time_data, ys_cola_id) VALUES
+ (11001, 1, 3, 'Visita', 'Agenda', 'Titulo: Visitar Loja Primavera - Descrição: Apresentar a coleção de verão', strftime('%Y-%m-%d 10:00:00', 'now', '+1 day'), 2),
+ (11002, 2, 4, 'Ligação', 'Agenda', 'Titulo: Ligar para Sol Nascente - Descrição: Confirmar a entrega do pedido 2', strftime('%Y-%m-%d 14:00:00', 'now', '+2 day'), 2);
+
+-- issue 12: drive. The tenant's SV.Drive service (108) with its 500 MB quota on the drive module (124), which
+-- R124000 reads for the footer's total and the upload's free space.
+INSERT INTO public__servico (serv_id, serv_svd, serv_plano) VALUES (108, 1, 0);
+INSERT INTO public__servico_x_cota (sxco_id, sxco_serv_id, sxco_modu_id, sxco_qtde_max, sxco_qtde_sql, sxco_mensal) VALUES (12001, 108, 124, 500, NULL, 0);
+INSERT INTO public__cliente_x_servico (cxse_id, cxse_clie_id, cxse_serv_id, cxse_qtde) VALUES (12001, 1, 108, 1);
+INSERT INTO public__cliente_x_cota (cxco_id, cxco_clie_id, cxco_modu_id, cxco_qtde) VALUES (12001, 1, 124, 1);
+
+-- issue 9: products and showcase. ProdutoForm's barcode field (CampoCodigoBarras: typed or scanned into prod_cod_barras).
+INSERT INTO mobile__form_campo (foca_id, foca_form_id, foca_fogr_id, foca_rotulo, foca_tipo, foca_campo_db, foca_obrigatorio, foca_ordem,
+  foca_removivel, foca_dica, foca_expressao_regular, foca_data_source) VALUES
+ (9001, 13, 131, 'Código de barras', 'CampoCodigoBarras', 'prod_cod_barras', 0, 9, 1, NULL, NULL, NULL);
+-- the sellers whose orders the user sees (perm_ids_colaboradores of "Pedidos", view): the user's own
+UPDATE permissao SET perm_ids_colaboradores='2' WHERE perm_cola_id=2 AND perm_modu_id=35 AND perm_acao_id=2;

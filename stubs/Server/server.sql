@@ -5,3 +5,7 @@ CREATE TABLE token (token TEXT PRIMARY KEY, email TEXT, system TEXT, expiracao T
 CREATE TABLE tenant (schema TEXT PRIMARY KEY, criado TEXT NOT NULL);
 CREATE TABLE sincronia (sync_id INTEGER PRIMARY KEY, token TEXT, tipo TEXT, inicio TEXT, fim TEXT);
 INSERT INTO conta_acesso (email, senha, schema, clie_id, cola_id) VALUES ('vera@demo.example', 'demo1234', 'demo', 1, 2);
+-- issue 12: each tenant's drive settings the drive API answers (api/drive/espacoGratuito, api/drive/extensoesValidas):
+-- the free allowance in MB and the file types an upload may have (the demo tenant takes no archives).
+CREATE TABLE drive (schema TEXT PRIMARY KEY, espaco_gratuito_mb INTEGER NOT NULL, extensoes_validas TEXT NOT NULL);
+INSERT INTO drive VALUES ('demo', 100, 'cdr,csv,doc,docx,emb,html,jpeg,jpg,gif,ods,ots,ott,pdf,png,ppt,pptx,rtf,txt,xls,xlsx,xml');

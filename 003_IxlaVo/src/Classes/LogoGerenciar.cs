@@ -10,6 +10,9 @@ namespace IxlaVo.Classes
 {
     public class LogoGerenciar
     {
+        /// <summary>The logo downloaded when the customer has none of its own (a setting; the literal is the default).</summary>
+        public static string UrlLogoPadrao { get; set; } = "https://brand.example/img/logo/logo-movel.jpg";
+
         public async Task<string> BaixarArquivo(string url)
         {
             try

@@ -19,11 +19,11 @@ namespace IxlaVo.Classes
             {
                 MailMessage mail = new MailMessage();
 
-                SmtpClient smtpServer = new SmtpClient("cloud29.mailgrid.net.br", 587);
+                SmtpClient smtpServer = new SmtpClient(SmtpConfig.Host, SmtpConfig.Porta);
 
                 smtpServer.Credentials = new NetworkCredential("mailer@mailer.example", "<SMTP_PASSWORD>");
                 // Port 587 is used with SSL enabled on the client.
-                smtpServer.EnableSsl = true;
+                smtpServer.EnableSsl = SmtpConfig.Ssl;
 
                 mail.From = new MailAddress("noreply@mailer.example");
                 mail.To.Add(recipients);

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using System;
 using System.Threading.Tasks;
 using DraroVio;
-using DraroVio;
 using DraroVio.Dados.SQLite;
 using System.Data;
 

@@ -34,7 +34,7 @@ namespace IxlaVo.Classes
         }
 
         /// <summary>
-        /// The visits whose check-in falls between the two dates (text in the current culture, in
+        /// The user's visits whose check-in falls between the two dates (text in the current culture, in
         /// either order), oldest first.
         /// </summary>
         public async Task<List<Visita>> BuscarVisitaFiltro(string dataInicial, string dataFinal)
@@ -52,8 +52,9 @@ namespace IxlaVo.Classes
                               INNER JOIN visita_check ON (vich_id = visi_vich_id_in)
                               INNER JOIN conta ON (cont_id = visi_cont_id)
                               LEFT JOIN public.cliente ON (clie_id = @clie_id)
-                              WHERE visita.excluido = 0";
+                              WHERE visita.excluido = 0 AND vich_cola_id = @cola_id";
                 dados.AddParameter("@clie_id", UserSession.CustomerID);
+                dados.AddParameter("@cola_id", UserSession.UserID);
                 var tabela = await dados.GetDataTable();
                 return tabela.AsEnumerable()
                     .Select(l => new Visita

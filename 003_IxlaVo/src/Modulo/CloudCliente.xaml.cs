@@ -309,7 +309,7 @@ namespace IxlaVo.Modulo
 
             using (UserDialogs.Instance.Loading("Salvando Imagem", null, null, true, MaskType.None))
             {
-                CloudStorageAccount cloudStorageAccount = CloudStorageAccount.Parse("DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>");
+                CloudStorageAccount cloudStorageAccount = CloudStorageAccount.Parse(IxlaVo.Classes.StorageConfig.ConnectionString);
 
                 CloudBlobClient cloudBlobClient = cloudStorageAccount.CreateCloudBlobClient();
 

@@ -441,11 +441,11 @@ namespace IxlaVo.Modulo
 
         private async void ObterBaseDeDadosTeste()
         {
-            System.Net.Mail.SmtpClient smtpClient = new System.Net.Mail.SmtpClient("cloud29.mailgrid.net.br", 587);
+            System.Net.Mail.SmtpClient smtpClient = new System.Net.Mail.SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
 
             smtpClient.Credentials = new System.Net.NetworkCredential("conta@empresa.example", "<SMTP_PASSWORD>");
 
-            smtpClient.EnableSsl = true;
+            smtpClient.EnableSsl = IxlaVo.Classes.SmtpConfig.Ssl;
 
             System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage();
 

@@ -63,7 +63,7 @@ namespace IxlaVo.Modulo
                         // Send runs on this thread.
                         await Task.Delay(10);
 
-                        SmtpClient mailClient = new SmtpClient("cloud29.mailgrid.net.br", 587);
+                        SmtpClient mailClient = new SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
                         mailClient.Credentials = new NetworkCredential("smtp-user@company.example", "<SMTP_PASSWORD>");
 
                         string String_MARCA_CELULAR = string.Format("{0} - {1} - {2}", DeviceInfo.Platform, DeviceInfo.Manufacturer.ToUpper(), DeviceInfo.Model);
@@ -78,7 +78,7 @@ namespace IxlaVo.Modulo
                         else
                             BUILD_NUMBER = VersionTracking.CurrentVersion;
 
-                        mailClient.EnableSsl = true;
+                        mailClient.EnableSsl = IxlaVo.Classes.SmtpConfig.Ssl;
 
                         MailMessage mail = new MailMessage();
                         mail.To.Add("support1@company.example");
@@ -127,7 +127,7 @@ namespace IxlaVo.Modulo
                         {
                             await Task.Delay(10);
 
-                            SmtpClient mailClient = new SmtpClient("cloud29.mailgrid.net.br", 587);
+                            SmtpClient mailClient = new SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
                             mailClient.Credentials = new NetworkCredential("smtp-user@company.example", "<SMTP_PASSWORD>");
 
                             string String_MARCA_CELULAR = string.Format("{0} - {1} - {2}", DeviceInfo.Platform, DeviceInfo.Manufacturer.ToUpper(), DeviceInfo.Model);
@@ -140,7 +140,7 @@ namespace IxlaVo.Modulo
                             else
                                 BUILD_NUMBER = VersionTracking.CurrentVersion;
 
-                            mailClient.EnableSsl = true;
+                            mailClient.EnableSsl = IxlaVo.Classes.SmtpConfig.Ssl;
 
                             MailMessage mail = new MailMessage();
                             mail.To.Add("support1@company.example");
@@ -200,7 +200,7 @@ namespace IxlaVo.Modulo
             using (Acr.UserDialogs.UserDialogs.Instance.Loading("Enviando Base", null, null, true, Acr.UserDialogs.MaskType.Black))
             {
                 // envia imagem para o blob azure
-                var StorageAccount = Microsoft.WindowsAzure.Storage.CloudStorageAccount.Parse("DefaultEndpointsProtocol=https;AccountName=exampleattachments;AccountKey=<STORAGE_ACCOUNT_KEY>");
+                var StorageAccount = Microsoft.WindowsAzure.Storage.CloudStorageAccount.Parse(IxlaVo.Classes.StorageConfig.ConnectionString);
                 var Client = StorageAccount.CreateCloudBlobClient();
                 var container = Client.GetContainerReference("arquivo");
 

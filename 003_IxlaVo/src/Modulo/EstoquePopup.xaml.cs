@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraroVio;
-using DraroVio;
 using DraroVio.Logs;
 using DraroVio.UI;
 using DraroVio.UI.Form;
@@ -22,6 +21,9 @@ namespace IxlaVo.Modulo
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EstoquePopup : Rg.Plugins.Popup.Pages.PopupPage
     {
+        /// <summary>The stock API's address (a setting; the literal is the default).</summary>
+        public static string UrlApi { get; set; } = "https://api.vitrine.example";
+
         /// <summary>
         /// Exposed for callers, yet nothing shown here sets or reads it.
         /// </summary>
@@ -65,7 +67,7 @@ namespace IxlaVo.Modulo
 
             try
             {
-                using (YsHttpClient client = new YsHttpClient("https://api.vitrine.example", Reg.Token))
+                using (YsHttpClient client = new YsHttpClient(UrlApi, Reg.Token))
                 {
                     // The GET blocks the UI thread until it returns; a missing "estoque" field is
                     // shown as 0.
@@ -113,7 +115,7 @@ namespace IxlaVo.Modulo
 
             try
             {
-                using (YsHttpClient client = new YsHttpClient("https://api.vitrine.example", Reg.Token))
+                using (YsHttpClient client = new YsHttpClient(UrlApi, Reg.Token))
                 {
                     string json = JsonConvert.SerializeObject(dadosEnvio);
                     StringContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");

@@ -11,7 +11,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using DraroVio;
-using DraroVio;
 using DraroVio.Dados;
 using DraroVio.UI.SyncFusion;
 using OblaTra.Common;

@@ -3,7 +3,6 @@ using System.Web;
 using Xamarin.Essentials;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio;
 using VALNOTRA.Security;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

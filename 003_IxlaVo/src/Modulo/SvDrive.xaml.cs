@@ -36,6 +36,9 @@ namespace IxlaVo.Modulo
 
         public SvDriveRodape Rodape { get; set; }
 
+        /// <summary>Android's Download folder, where a picked file is copied before upload (a setting; the literal is the default).</summary>
+        public static string PastaDownload { get; set; } = "/storage/emulated/0/Download/";
+
         public SvDrive() : base(18)
         {
             InitializeComponent();
@@ -256,7 +259,7 @@ namespace IxlaVo.Modulo
                             // and that copy is uploaded. Other platforms upload fileData.FilePath.
                             if (Device.RuntimePlatform == Device.Android)
                             {
-                                caminhoArquivoSelecionado = Path.Combine("/storage/emulated/0/Download/", nomeArquivo);
+                                caminhoArquivoSelecionado = Path.Combine(PastaDownload, nomeArquivo);
                                 using (var memoryStream = new MemoryStream())
                                 {
                                     File.WriteAllBytes(caminhoArquivoSelecionado, conteudoArquivo);
@@ -395,6 +398,21 @@ namespace IxlaVo.Modulo
             string anex_modu_id = "anex_modu_id";
             string anex_origem = "anex_origem"; 
             
+            // Only the file types the drive allows (the server's list) go up, and only into the free space
+            // (the total, or the free allowance when there is none, less what is used).
+            string extensoesValidas = DraroVio.BusinessRule.Get(new BrinoDor.RegrasNegocio.R124004());
+            if (!extensoesValidas.Split(',').Contains(System.IO.Path.GetExtension(caminhoFoto).TrimStart('.').ToLowerInvariant()))
+            {
+                await DisplayAlert(AppInfo.Name, "Tipo de arquivo não permitido.", "OK");
+                return;
+            }
+            var cota = DraroVio.BusinessRule.Get(new BrinoDor.RegrasNegocio.R124000());
+            decimal espacoLivre = (cota.EspacoTotalMb.GetValueOrDefault() == 0 ? cota.EspacoGratuitoMb : cota.EspacoTotalMb.Value) - cota.EspacoUtilizadoMb.GetValueOrDefault();
+            if ((decimal)new FileInfo(caminhoFoto).Length / 1000000 > espacoLivre)
+            {
+                await DisplayAlert(AppInfo.Name, "Espaço de armazenamento excedido.", "OK");
+                return;
+            }
 
             // The loading overlay covers the upload, the insert and the list refresh, and it
             // closes even if one of them throws.
@@ -403,7 +421,7 @@ namespace IxlaVo.Modulo
                 #region "Azure"
 
                 // storageConnectionString é encontrada na chave de acesso (Access Key) em Settings no seu serviço de Storage
-                string storageConnectionString = "DefaultEndpointsProtocol=https;AccountName=<STORAGE_ACCOUNT_NAME>;AccountKey=<STORAGE_ACCOUNT_KEY>";
+                string storageConnectionString = IxlaVo.Classes.StorageConfig.ConnectionString;
 
                 // Recupera a storage account
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(storageConnectionString);

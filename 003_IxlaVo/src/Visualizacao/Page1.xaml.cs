@@ -13,7 +13,6 @@ using IxlaVo.Controles;
 using IxlaVo.Modulo.Visualizacoes;
 using DraroVio;
 using DraroVio.AccessControl;
-using DraroVio;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
 using OblaTra.Client.Mobile;
@@ -813,10 +812,10 @@ namespace IxlaVo.Visualizacao
                     {
                         await Task.Delay(10);
 
-                        var client = new System.Net.Mail.SmtpClient("cloud29.mailgrid.net.br", 587);
+                        var client = new System.Net.Mail.SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
 
                         client.Credentials = new NetworkCredential("<SMTP_USERNAME>", "<SMTP_PASSWORD>");
-                        client.EnableSsl = true;
+                        client.EnableSsl = IxlaVo.Classes.SmtpConfig.Ssl;
 
                         var msg = new System.Net.Mail.MailMessage();
                         foreach (string destinatario in destinatarios)

@@ -107,7 +107,14 @@ namespace DraroVio.Relatorio
                     MensagemNenhumRegistroSubTitulo = MensagemNenhumRegistroSubTitulo
                 };
 
-                if (Navigation.NavigationStack.Count > 0 && Navigation.NavigationStack.Last() == this)
+                var raiz = Application.Current.MainPage.Navigation;
+                if (raiz.ModalStack.LastOrDefault() == this)
+                {
+                    // Opened modally: the grid takes this page's place in a navigation page of its own.
+                    await raiz.PopModalAsync(false);
+                    await raiz.PushModalAsync(new NavigationPage(grade));
+                }
+                else if (Navigation.NavigationStack.Count > 0 && Navigation.NavigationStack.Last() == this)
                 {
                     Navigation.InsertPageBefore(grade, this);
                     await Navigation.PopAsync(false);

@@ -41,6 +41,7 @@ namespace DraroVio.UI
         public static readonly string Calendar = "\uF133";
         public static readonly string CalendarAlt = "\uF073";
         public static readonly string CalendarCheck = "\uF274";
+        public static readonly string CalendarStar = "\uF736";
         public static readonly string Camera = "\uF030";
         public static readonly string CartArrowDown = "\uF218";
         public static readonly string CartPlus = "\uF217";

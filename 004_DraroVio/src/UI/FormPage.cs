@@ -299,7 +299,8 @@ namespace DraroVio.UI
         protected async Task<bool> ValidarCampos()
         {
             var invalidos = new List<FormCampo>();
-            foreach (var campo in Campos.Where(c => c.IsVisible))
+            // Only the form's configured fields (those with a type); a page's own views added as fields hold no value.
+            foreach (var campo in Campos.Where(c => c.IsVisible && c.Tipo != null))
                 if (!await campo.Validar())
                     invalidos.Add(campo);
 

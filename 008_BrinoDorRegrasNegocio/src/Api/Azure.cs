@@ -12,11 +12,14 @@ namespace BrinoDor.RegrasNegocio.Api
     /// </summary>
     public class Azure
     {
+        /// <summary>The drive API's address (a setting; the literal is the default).</summary>
+        public static string UrlApi { get; set; } = "https://api.salesplatform.example/";
+
         static string urlApi
         {
             get
             {
-                return "https://api.salesplatform.example/";
+                return UrlApi;
             }
         }
 

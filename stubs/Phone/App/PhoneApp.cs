@@ -22,6 +22,17 @@ namespace Phone
             DraroVio.Utilities.UrlBaseStatusCliente = url;
             DraroVio.Utilities.UrlConsultaCep = url + "cep/";
             DraroVio.Utilities.UrlConsultaCnpj = url + "cnpj/";
+            IxlaVo.Classes.LogoGerenciar.UrlLogoPadrao = url + "img/logo/logo-movel.jpg";
+            BrinoDor.RegrasNegocio.Api.Azure.UrlApi = url;
+            IxlaVo.Modulo.EstoquePopup.UrlApi = url;
+            // A new app process: no sync left running by the one before (the tests start many in one process).
+            OblaTra.Client.Mobile.Sync.IsSyncing = false;
+            // Blob storage: the storage emulator (Azurite) at its standard address; e-mail: an SMTP server on this machine.
+            IxlaVo.Classes.StorageConfig.ConnectionString = "UseDevelopmentStorage=true";
+            IxlaVo.Classes.SmtpConfig.Host = "127.0.0.1";
+            IxlaVo.Classes.SmtpConfig.Porta = 25;
+            IxlaVo.Classes.SmtpConfig.Ssl = false;
+            IxlaVo.Modulo.SvDrive.PastaDownload = Directory.CreateDirectory(Path.Combine(Path.GetFullPath(dataDir), "storage", "Download")).FullName;
             DependencyService.Register<IShare, PhoneShare>();
             DependencyService.Register<IFileHelperService, PhoneFiles>();
             DependencyService.Register<ILocalFileProvider, PhoneFiles>();

@@ -330,7 +330,7 @@ namespace IxlaVo.Modulo.DashBoardPedido
 
             using (UserDialogs.Instance.Loading("Salvando Imagem"))
             {
-                var container = Microsoft.WindowsAzure.Storage.CloudStorageAccount.Parse("DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>")
+                var container = Microsoft.WindowsAzure.Storage.CloudStorageAccount.Parse(IxlaVo.Classes.StorageConfig.ConnectionString)
                                             .CreateCloudBlobClient().GetContainerReference("arquivo");
                 var fileName = System.IO.Path.GetFileName(caminhoFoto);
 

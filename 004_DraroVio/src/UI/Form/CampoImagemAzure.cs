@@ -24,6 +24,9 @@ namespace DraroVio.UI.Form
 {
     public class CampoImagemAzure : FormCampo
     {
+        /// <summary>The storage account photos go to in place of the form's azureConnectionString (a setting; null keeps the form's).</summary>
+        public static string ConnectionString { get; set; }
+
         #region Campos DataSource
 
         private int qtdeMaxima = 1;
@@ -696,7 +699,7 @@ namespace DraroVio.UI.Form
             using (UserDialogs.Instance.Loading("Salvando suas imagens"))
             {
 
-                CloudStorageAccount storageAccount = CloudStorageAccount.Parse(azureConnectionString);
+                CloudStorageAccount storageAccount = CloudStorageAccount.Parse(ConnectionString ?? azureConnectionString);
 
                 Microsoft.WindowsAzure.Storage.Blob.CloudBlobClient cloudBlobClient = storageAccount.CreateCloudBlobClient();
 

@@ -379,8 +379,8 @@ namespace DraroVio.UI.SyncFusion
         {
             Combobox, Autocomplete,
             // Other names the callers use for the same two kinds.
-            ComboBox = Combobox, Selecao = Combobox,
-            Auto = Autocomplete, TODOS_DADOS_LOCAL = Autocomplete
+            ComboBox = Combobox, Selecao = Combobox, TODOS_DADOS_LOCAL = Combobox,
+            Auto = Autocomplete
         }
 
         /// <summary>
