@@ -2,7 +2,6 @@
 // on the phone stand-in against the server stand-in. The grids and forms are the seed's rows in
 // mobile.grade/grade_coluna and mobile.form/form_grupo/form_campo.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using DraroVio.UI;
 using DraroVio.UI.Form;
@@ -17,6 +16,14 @@ namespace IxlaVo.Tests
         public ListFormTests()
         {
             // A new app process starts with no cached seller answer or permissions (the tests share one process).
+            IxlaVo.Classes.Vendedor.EuSouVendedor = null;
+            DraroVio.AccessControl.User.ClearCache();
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            // and ends with them: the next test's app must not take this one's seller for its own.
             IxlaVo.Classes.Vendedor.EuSouVendedor = null;
             DraroVio.AccessControl.User.ClearCache();
         }

@@ -28,7 +28,9 @@ namespace IxlaVo.Tests
         {
             foreach (var l in S.Device.Log) output.WriteLine(l);
             foreach (var e in S.Device.Errors) output.WriteLine("ERR " + e);
+            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "x\n");
             base.Dispose();
+            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "y\n");
         }
 
         /// A list row showing text (an order or quote: its number), drawn from the grid's template as a CollectionView
@@ -43,6 +45,7 @@ namespace IxlaVo.Tests
             row.BindingContext = item;
             System.IO.File.AppendAllText("/tmp/h10/trace.txt", "d\n");
             S.RunUntilIdle(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(5));
+            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "e\n");
             return row;
         }
 
@@ -103,7 +106,9 @@ namespace IxlaVo.Tests
             System.IO.File.AppendAllText("/tmp/h10/trace.txt", "b\n");
             Assert.Equal(Color.FromHex("#AAAAAA"), blocked.Label1.TextColor);
             Assert.Null(blocked.Icone.Source);
+            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "f\n");
             var cancelled = (ColunaSimples)Row(2);
+            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "g " + cancelled.Icone.Source + cancelled.Label1.TextColor + "\n");
             Assert.NotNull(cancelled.Icone.Source);
             Assert.Equal(Color.Black, cancelled.Label1.TextColor);
         }
