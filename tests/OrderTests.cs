@@ -28,9 +28,7 @@ namespace IxlaVo.Tests
         {
             foreach (var l in S.Device.Log) output.WriteLine(l);
             foreach (var e in S.Device.Errors) output.WriteLine("ERR " + e);
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "x\n");
             base.Dispose();
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "y\n");
         }
 
         /// A list row showing text (an order or quote: its number), drawn from the grid's template as a CollectionView
@@ -40,12 +38,9 @@ namespace IxlaVo.Tests
             var list = ((GridPage)S.CurrentPage).Lista.CollectionView;
             var item = list.ItemsSource.Cast<YsDataRow>().First(r => key is int id ? Convert.ToInt32(r["pedi_id"]) == id : r.Values.Any(v => v?.ToString() == (string)key));
             var template = list.ItemTemplate is DataTemplateSelector sel ? sel.SelectTemplate(item, list) : list.ItemTemplate;
-            var row = (View)template.CreateContent();
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "c\n");
-            row.BindingContext = item;
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "d\n");
+            View row = null;
+            S.Platform.Run(() => { row = (View)template.CreateContent(); row.BindingContext = item; });   // on the UI thread
             S.RunUntilIdle(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(5));
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "e\n");
             return row;
         }
 
@@ -55,7 +50,7 @@ namespace IxlaVo.Tests
             var tap = new[] { row }.Concat(row.Descendants().OfType<View>())
                 .SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => (v, g))).First();
             S.Device.Record("tap row: " + text);
-            tap.g.SendTapped(tap.v);
+            S.Platform.Run(() => tap.g.SendTapped(tap.v));
             S.Check();
         }
 
@@ -101,14 +96,10 @@ namespace IxlaVo.Tests
             Assert.Equal(1558.80m, Value(page, 2));
             var total = page.DataSourceFiltrado.Sum(r => Convert.ToDecimal(r["pedi_valor"]));
             Assert.Equal("Total: " + total.ToString("C2"), ((Label)page.Rodape.FindByName("lblTotal")).Text);
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "a\n");
             var blocked = (ColunaSimples)Row(1);
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "b\n");
             Assert.Equal(Color.FromHex("#AAAAAA"), blocked.Label1.TextColor);
             Assert.Null(blocked.Icone.Source);
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "f\n");
             var cancelled = (ColunaSimples)Row(2);
-            System.IO.File.AppendAllText("/tmp/h10/trace.txt", "g " + cancelled.Icone.Source + cancelled.Label1.TextColor + "\n");
             Assert.NotNull(cancelled.Icone.Source);
             Assert.Equal(Color.Black, cancelled.Label1.TextColor);
         }
@@ -195,7 +186,7 @@ namespace IxlaVo.Tests
             S.RunUntilPage<PedidoForm>();
             S.RunUntil(() => form.CampoContato.txt.Text == "Carla Primavera");
             Assert.True(form.CampoStatus.cmb.IsEnabled);
-            form.CampoStatus.cmb.SelectedItem = form.CampoStatus.cmb.DataSource.Cast<DraroVio.UI.Form.CampoComboBoxItem>().First(i => i.Descricao == "Em aberto");
+            S.Platform.Run(() => form.CampoStatus.cmb.SelectedItem = form.CampoStatus.cmb.DataSource.Cast<DraroVio.UI.Form.CampoComboBoxItem>().First(i => i.Descricao == "Em aberto"));
             S.Tap("Salvar");
             S.RunUntilPage<Pedidos>();
 
@@ -261,10 +252,13 @@ namespace IxlaVo.Tests
         void Press(FlowListView list, string product, string icon)
         {
             var item = list.FlowItemsSource.Cast<VendaItem>().First(i => i.NomeProduto == product);
-            var view = (View)list.FlowColumnTemplate.CreateContent();
-            view.BindingContext = item;
             S.Device.Record($"tap {icon}: {product}");
-            view.Descendants().OfType<RalviLor>().First(b => b.Icone == icon).SendClicked();
+            S.Platform.Run(() =>
+            {
+                var view = (View)list.FlowColumnTemplate.CreateContent();
+                view.BindingContext = item;
+                view.Descendants().OfType<RalviLor>().First(b => b.Icone == icon).SendClicked();
+            });
             S.Check();
         }
 
@@ -275,7 +269,7 @@ namespace IxlaVo.Tests
             Choose(10001, "Visualizar");
             var view = S.RunUntilPage<VisualizacaoSimplificada>();
             S.RunUntil(() => S.All<Label>().Any(l => l.Text?.StartsWith("USE O SV.VITRINE") == true));
-            ((IMenuItemController)view.ToolbarItems[0]).Activate();
+            S.Platform.Run(() => ((IMenuItemController)view.ToolbarItems[0]).Activate());
             S.RunUntil(() => S.Device.ShareRequests.Count > 0);
             var text = ((Xamarin.Essentials.ShareTextRequest)S.Device.ShareRequests.Last()).Text;
             Assert.Contains("PEDIDO N. 10001 - Entregar", text);
