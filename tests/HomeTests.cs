@@ -27,13 +27,6 @@ namespace IxlaVo.Tests
 
         void Idle() => S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
 
-        public override void Dispose()
-        {
-            Directory.CreateDirectory("/tmp/h13/logs");
-            File.WriteAllLines($"/tmp/h13/logs/{DateTime.UtcNow.Ticks}.log", S.Device.Log);
-            base.Dispose();
-        }
-
         /// The tile (card) of the Dashboard holding the button that reads text.
         YsMaterialCard Tile(string text)
         {

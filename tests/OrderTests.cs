@@ -7,7 +7,6 @@ using DraroVio.UI.GridViewColumns;
 using DLToolkit.Forms.Controls;
 using IxlaVo.Classes;
 using IxlaVo.Modulo;
-using IxlaVo.Modulo.Controles;
 using IxlaVo.Visualizacao;
 using Xamarin.Forms;
 using Xunit;
@@ -31,12 +30,11 @@ namespace IxlaVo.Tests
             base.Dispose();
         }
 
-        /// A list row showing text (an order or quote: its number), drawn from the grid's template as a CollectionView
-        /// renderer draws it.
-        View Row(object key)
+        /// The list row of an order, drawn from the grid's template as a CollectionView renderer draws it.
+        View Row(int id)
         {
             var list = ((GridPage)S.CurrentPage).Lista.CollectionView;
-            var item = list.ItemsSource.Cast<YsDataRow>().First(r => key is int id ? Convert.ToInt32(r["pedi_id"]) == id : r.Values.Any(v => v?.ToString() == (string)key));
+            var item = list.ItemsSource.Cast<YsDataRow>().First(r => Convert.ToInt32(r["pedi_id"]) == id);
             var template = list.ItemTemplate is DataTemplateSelector sel ? sel.SelectTemplate(item, list) : list.ItemTemplate;
             View row = null;
             S.Platform.Run(() => { row = (View)template.CreateContent(); row.BindingContext = item; });   // on the UI thread
@@ -44,15 +42,9 @@ namespace IxlaVo.Tests
             return row;
         }
 
-        void TapRow(object text)
-        {
-            var row = Row(text);
-            var tap = new[] { row }.Concat(row.Descendants().OfType<View>())
-                .SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => (v, g))).First();
-            S.Device.Record("tap row: " + text);
-            S.Platform.Run(() => tap.g.SendTapped(tap.v));
-            S.Check();
-        }
+        /// Taps a list row: an order or quote by its number as the list shows it, else by the text it shows.
+        void TapRow(object row) =>
+            S.Tap(row is int id ? (S.CurrentPage is Orcamentos ? "Orçamento nº " : "Pedido nº ") + id : (string)row);
 
         /// Taps the row, waits for the action sheet and picks the action.
         void Choose(object row, string action)
@@ -124,7 +116,8 @@ namespace IxlaVo.Tests
             SignIn();
             var page = OpenMenu<Orcamentos>("Orçamentos");
             S.RunUntil(() => page.Rodape != null);
-            Assert.Equal("Total: " + (24 * 59.90m).ToString("C2"), ((Label)page.Rodape.FindByName("lblTotal")).Text);
+            Assert.Equal(24 * 59.90m, Value(page, 3));
+            Assert.Equal("Total: " + page.DataSourceFiltrado.Sum(r => Convert.ToDecimal(r["pedi_valor"])).ToString("C2"), ((Label)page.Rodape.FindByName("lblTotal")).Text);
 
             Choose(3, "Visualizar");
             Assert.StartsWith("Não é possível visualizar um orçamento vencido", Toast());
@@ -146,6 +139,8 @@ namespace IxlaVo.Tests
 
             Choose(2, "Editar");
             Assert.Equal("Pedido bloqueado para edição.", Toast());
+            Choose(1, "Visualizar");
+            S.RunUntil(() => S.Device.Toasts.Contains("Só é possível visualizar uma venda da vitrine."));
             Assert.IsType<Pedidos>(S.CurrentPage);
 
             Choose(10001, "Visualizar");

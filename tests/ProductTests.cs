@@ -344,13 +344,6 @@ namespace IxlaVo.Tests
 
         // ---- helpers: what the user sees and does ----
 
-        public override void Dispose()
-        {
-            Directory.CreateDirectory("/tmp/h9/logs");
-            File.WriteAllLines($"/tmp/h9/logs/{DateTime.UtcNow.Ticks}.log", S.Device.Log);
-            base.Dispose();
-        }
-
         T OpenList<T>(string entry) where T : GridPage
         {
             var grid = OpenMenu<T>(entry);

@@ -412,6 +412,9 @@ INSERT INTO visita_check (vich_id, vich_cont_id, vich_cola_id, vich_check, vich_
  (13002, 4, 2, 0, strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime', '-10 days'), -23.3045, -51.1696, 2),
  (13003, 5, 3, 0, strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime', '-1 hours'), -25.4411, -49.2908, 3);
 INSERT INTO visita (visi_id, visi_cont_id, visi_vich_id_in, ys_cola_id) VALUES (13001, 3, 13001, 2), (13002, 4, 13002, 2), (13003, 5, 13003, 3);
+-- the sellers whose orders the user sees (perm_ids_colaboradores of "Pedidos", view; the Dashboard's last sales put it in an
+-- IN list): the user's own
+UPDATE permissao SET perm_ids_colaboradores='2' WHERE perm_cola_id=2 AND perm_modu_id=35 AND perm_acao_id=2;
 
 -- issue 10: orders and quotes. A showcase (Vitrine) sale: its basket with the buyer, delivery, payment, fee and
 -- discount, its items and its payment; and the payment conditions a customer's new order defaults to (R35010).
@@ -463,5 +466,3 @@ INSERT INTO public__cliente_x_cota (cxco_id, cxco_clie_id, cxco_modu_id, cxco_qt
 INSERT INTO mobile__form_campo (foca_id, foca_form_id, foca_fogr_id, foca_rotulo, foca_tipo, foca_campo_db, foca_obrigatorio, foca_ordem,
   foca_removivel, foca_dica, foca_expressao_regular, foca_data_source) VALUES
  (9001, 13, 131, 'Código de barras', 'CampoCodigoBarras', 'prod_cod_barras', 0, 9, 1, NULL, NULL, NULL);
--- the sellers whose orders the user sees (perm_ids_colaboradores of "Pedidos", view): the user's own
-UPDATE permissao SET perm_ids_colaboradores='2' WHERE perm_cola_id=2 AND perm_modu_id=35 AND perm_acao_id=2;
