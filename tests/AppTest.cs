@@ -33,6 +33,10 @@ namespace IxlaVo.Tests
         protected void Start()
         {
             S?.Dispose();
+            // A new app process starts with empty caches: the permissions, the forms and the seller answer are static.
+            DraroVio.AccessControl.User.ClearCache();
+            DraroVio.UI.Form.Formularios.ClearCache();
+            IxlaVo.Classes.Vendedor.EuSouVendedor = null;
             Directory.CreateDirectory(Files);
             S = PhoneApp.Start(Server.BaseUrl, Path.Combine(Root, "phone"), Files);
             S.TimeScale = 20;
