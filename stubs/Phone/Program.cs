@@ -52,7 +52,9 @@ namespace Phone
             while (!stop.IsCancellationRequested)
             {
                 s.Step();
-                Commands(s, commands, stop);
+                // Like a user, the next line acts once the screen has settled.
+                if (s.QuietFor >= TimeSpan.FromSeconds(1.5))
+                    Commands(s, commands, stop);
                 if (untilIdle && (s.QuietFor >= quiet && commands.IsEmpty || DateTime.UtcNow > end)) break;
                 Thread.Sleep(10);
             }
@@ -64,7 +66,7 @@ namespace Phone
 
         static void Commands(PhoneSession s, ConcurrentQueue<string> commands, CancellationTokenSource stop)
         {
-            while (commands.TryDequeue(out var line))
+            if (commands.TryDequeue(out var line))
             {
                 var parts = line.Trim().Split(' ', 2);
                 var rest = parts.Length > 1 ? parts[1] : "";
