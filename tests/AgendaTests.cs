@@ -22,8 +22,8 @@ namespace IxlaVo.Tests
             Assert.DoesNotContain(Shown(schedule), t => t.Contains("Visitar Loja Primavera"));
         }
 
-        [Fact]
-        public void New_appointment_from_the_plus_button_saves_it_with_its_reminder_and_timeline_entry()
+        /// Signs in and opens a new appointment with the day view's "+" (from the Dashboard's Agenda tile).
+        AgendaForm NewFromDayView()
         {
             SignIn();
             S.Tap("Agenda");
@@ -31,6 +31,13 @@ namespace IxlaVo.Tests
             S.Tap("btnNovo");
             var form = S.RunUntilPage<AgendaForm>();
             S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            return form;
+        }
+
+        [Fact]
+        public void New_appointment_from_the_plus_button_saves_it_with_its_reminder_and_timeline_entry()
+        {
+            var form = NewFromDayView();
             var start = DateTime.Today.AddDays(3).AddHours(15);
             Fill(form, "Reunião de pedido", "Levar o catálogo novo", start, start.AddHours(1), tipo: 1);
             PickCustomer(form, "Loja Primavera");
@@ -192,12 +199,7 @@ namespace IxlaVo.Tests
         [Fact]
         public void An_end_before_the_start_is_refused()
         {
-            SignIn();
-            S.Tap("Agenda");
-            S.RunUntilPage<CompromissosDia>();
-            S.Tap("btnNovo");
-            var form = S.RunUntilPage<AgendaForm>();
-            S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            var form = NewFromDayView();
             var start = DateTime.Today.AddDays(3).AddHours(15);
             Fill(form, "Ao contrário", "", start, start.AddHours(-1), tipo: 2);
             S.Tap("Salvar");

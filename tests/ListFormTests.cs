@@ -121,15 +121,21 @@ namespace IxlaVo.Tests
         {
             SignIn();
             var grid = OpenList<Clientes>("Clientes");
+            SelectAndDelete(grid, "Ana Souza", "Mercado Sol Nascente");
+            S.RunUntil(() => Shown(grid).SequenceEqual(new[] { "Loja Primavera" }));
+            Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM conta WHERE cont_id IN (4, 5) AND excluido=1"));
+        }
+
+        /// "Selecionar Clientes" from Mais Ações, the rows ticked, Excluir and its confirmation.
+        void SelectAndDelete(Clientes grid, params string[] names)
+        {
             S.Tap("Mais Ações");
             S.AnswerActionSheet("Selecionar Clientes");
             S.RunUntil(() => grid.selecting);
-            Select(grid, "Ana Souza", "Mercado Sol Nascente");
+            Select(grid, names);
             S.Tap("btnExcluir");
             S.RunUntil(() => S.OpenAlert != null);
             S.AnswerAlert(true);
-            S.RunUntil(() => Shown(grid).SequenceEqual(new[] { "Loja Primavera" }));
-            Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM conta WHERE cont_id IN (4, 5) AND excluido=1"));
         }
 
         [Fact]
@@ -139,13 +145,7 @@ namespace IxlaVo.Tests
             Server.Tenant().Execute("UPDATE conta SET ys_cola_id=9 WHERE cont_id=4");
             SignIn();
             var grid = OpenList<Clientes>("Clientes");
-            S.Tap("Mais Ações");
-            S.AnswerActionSheet("Selecionar Clientes");
-            S.RunUntil(() => grid.selecting);
-            Select(grid, "Ana Souza", "Mercado Sol Nascente");
-            S.Tap("btnExcluir");
-            S.RunUntil(() => S.OpenAlert != null);
-            S.AnswerAlert(true);
+            SelectAndDelete(grid, "Ana Souza", "Mercado Sol Nascente");
             S.RunUntil(() => (S.OpenAlert?.Title + S.OpenAlert?.Message).Contains("falta de permissão"));
             S.AnswerAlert(true);
             S.RunUntil(() => Shown(grid).SequenceEqual(new[] { "Loja Primavera", "Mercado Sol Nascente" }));
