@@ -70,7 +70,7 @@ namespace IxlaVo.Tests
             var tomorrow = DateTime.Today.AddDays(1);
             Show(schedule, tomorrow, "Visitar Loja P");
             var nextMonth = new DateTime(tomorrow.Year, tomorrow.Month, 1).AddMonths(2);
-            S.RunUntil(() => { schedule.SelectedDate = nextMonth; return !Shown(schedule).Any(t => t.Contains("Visitar Loja P")); });
+            S.RunUntil(() => { S.Platform.Run(() => schedule.SelectedDate = nextMonth); return !Shown(schedule).Any(t => t.Contains("Visitar Loja P")); });
             Show(schedule, tomorrow, "Visitar Loja P");
         }
 
@@ -83,7 +83,7 @@ namespace IxlaVo.Tests
             S.Tap("h11-toggle");
             var schedule = S.RunUntilPage<Agenda>().FindByName<SfSchedule>("schedule");
             var day = DateTime.Today.AddDays(5);
-            S.RunUntil(() => { schedule.SelectedDate = day; return DayLabel(schedule, day) != null; });
+            S.RunUntil(() => { S.Platform.Run(() => schedule.SelectedDate = day); return DayLabel(schedule, day) != null; });
             S.Tap(DayLabel(schedule, day));
             var form = S.RunUntilPage<AgendaForm>();
             S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
@@ -221,7 +221,7 @@ namespace IxlaVo.Tests
         // ---- a user's steps on the agenda pages ----
         void Show(SfSchedule schedule, DateTime date, string text)
         {
-            S.RunUntil(() => { schedule.SelectedDate = date; return Shown(schedule).Any(t => t.Contains(text)); });
+            S.RunUntil(() => { S.Platform.Run(() => schedule.SelectedDate = date); return Shown(schedule).Any(t => t.Contains(text)); });
         }
 
         /// The text of a date's cell as the schedule shows it.
@@ -238,9 +238,12 @@ namespace IxlaVo.Tests
         {
             S.Type("TÍTULO*", titulo);
             S.Type("DESCRIÇÃO", texto);
-            form.CampoDataNormalInicio.Valor = inicio;
-            form.CampoDataNormalTermino.Valor = termino;
-            form.CampoTipoCompromisso.Valor = tipo;
+            S.Platform.Run(() =>
+            {
+                form.CampoDataNormalInicio.Valor = inicio;
+                form.CampoDataNormalTermino.Valor = termino;
+                form.CampoTipoCompromisso.Valor = tipo;
+            });
         }
 
         /// Opens the day view from the home Dashboard on a date showing an appointment.
@@ -277,9 +280,13 @@ namespace IxlaVo.Tests
             S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
             var start = DateTime.Today.AddDays(3).AddHours(9);
             Fill(form, titulo, titulo + ": conferir as grades", start, start.AddHours(1), tipo: 2);
-            form.CampoRepete.Valor = repete;
-            if (vezes > 0)
-                form.CampoQtdeRepete.Valor = vezes.ToString();
+            // on the phone's UI thread, as a pick is: the field's async handlers then run on its main loop
+            S.Platform.Run(() =>
+            {
+                form.CampoRepete.Valor = repete;
+                if (vezes > 0)
+                    form.CampoQtdeRepete.Valor = vezes.ToString();
+            });
             S.Tap("Salvar");
             S.RunUntilPage<CompromissosDia>();
             S.RunUntil(() => Convert.ToInt64(Value("SELECT COUNT(*) FROM agenda WHERE agen_titulo=@t", ("@t", titulo))) == Math.Max(vezes, 1));

@@ -185,9 +185,12 @@ namespace IxlaVo.Tests
             Assert.True(Reg.UsarAutenticacaoLocal);
             var app = (App)S.App;
 
-            app.SendSleep();
-            app.sleepTime = app.sleepTime.AddSeconds(-121);     // the phone slept for two minutes
-            app.SendResume();
+            S.Platform.Run(() =>
+            {
+                app.SendSleep();
+                app.sleepTime = app.sleepTime.AddSeconds(-121);     // the phone slept for two minutes
+                app.SendResume();
+            });
             var popup = S.RunUntilPage<AutenticacaoPopup>();
             S.Type("txtSenha", "errada");
             S.Tap("Validar");

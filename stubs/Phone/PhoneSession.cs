@@ -38,7 +38,9 @@ namespace Phone
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             var platform = HeadlessForms.Init(options);
             platform.PropertyStore.FilePath = System.IO.Path.Combine(dataDir, "PropertyStore.forms");
-            var s = new PhoneSession(platform, PhoneDevice.Start(platform, dataDir, filesDir));
+            PhoneDevice device = null;
+            platform.Run(() => device = PhoneDevice.Start(platform, dataDir, filesDir));   // the popups it closes run their handlers on the UI thread
+            var s = new PhoneSession(platform, device);
             PopupNavigation.Instance.Pushed += s.OnPopup;
             PopupNavigation.Instance.Popped += s.OnPopup;
             s.Guard(() => HeadlessApp.Start(platform, create, app =>
