@@ -171,6 +171,21 @@ namespace IxlaVo.Tests
                 && list.FlowItemsSource?.Cast<object>().Any() == true);
             Assert.Equal("Cliente pediu a tabela nova", Value("SELECT agfo_texto FROM agenda_followup WHERE agfo_agen_id=1"));
             S.RunUntil(() => Convert.ToInt64(Value("SELECT COUNT(*) FROM timeline WHERE time_agen_id=1 AND time_clie_id=3 AND time_mensagem='Cliente pediu a tabela nova'")) == 1);
+
+            // Concluded in the detail, the appointment is then edited and saved again.
+            var status = page.FindByName<DraroVio.UI.SyncFusion.YsSFAutoComplete>("combobox");
+            S.Platform.Run(() => status.SelectedItem = status.DataSource.Cast<DraroVio.UI.Form.CampoComboBoxItem>().First(i => i.Descricao == "Concluído"));
+            S.Back();
+            S.RunUntil(() => "Concluído".Equals(Value("SELECT agen_status FROM agenda WHERE agen_id=1")));
+            TapAppointment(schedule, "Visitar Loja Primavera");
+            S.AnswerActionSheet("Editar Compromisso");
+            S.RunUntilPage<AgendaForm>();
+            S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            S.Type("DESCRIÇÃO", "Tabela entregue");
+            S.Tap("Salvar");
+            S.RunUntilPage<CompromissosDia>();
+            Assert.Equal("Tabela entregue", Value("SELECT agen_texto FROM agenda WHERE agen_id=1"));
+            Assert.Equal("Concluído", Value("SELECT agen_status FROM agenda WHERE agen_id=1"));
         }
 
         [Fact]

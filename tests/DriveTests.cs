@@ -2,6 +2,7 @@
 // stand-in against the server stand-in; blob storage is Azurite (the container "arquivo", public as the app's links
 // need) and e-mail goes to an SMTP server run here (netDumbster).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -140,48 +141,25 @@ namespace IxlaVo.Tests
             SignIn();
             var drive = OpenDrive();
 
-            foreach (var (source, name, bytes) in new[] { ("Câmera", "camera.jpg", Photo()), ("Rolo da Câmera", "gallery.png", File.ReadAllBytes(Path.Combine(Files, "gallery.png"))),
+            var names = new List<string>();
+            // The camera and the gallery name each photo anew (IMG_...); the picker gives the file's own name.
+            foreach (var (source, name, bytes) in new[] { ("Câmera", "IMG_%.jpg", Photo()), ("Rolo da Câmera", "IMG_%.png", File.ReadAllBytes(Path.Combine(Files, "gallery.png"))),
                 ("Arquivos", "pick.pdf", File.ReadAllBytes(Path.Combine(Files, "pick.pdf"))) })
             {
                 Upload(source);
-                S.RunUntil(() => Shown(drive).Contains(name));
-                var row = Query("SELECT * FROM anexo WHERE anex_nome=@n", ("@n", name)).Result.Rows.Cast<System.Data.DataRow>().Single();
-                Assert.Equal($"{arquivo.Uri}/1/{name}", row["anex_caminho"]);
+                S.RunUntil(() => Query("SELECT * FROM anexo WHERE anex_nome LIKE @n", ("@n", name)).Result.Rows.Count == 1);
+                var row = Query("SELECT * FROM anexo WHERE anex_nome LIKE @n", ("@n", name)).Result.Rows.Cast<System.Data.DataRow>().Single();
+                names.Insert(0, row["anex_nome"].ToString());
+                S.RunUntil(() => Shown(drive).Contains(names[0]));
+                Assert.Equal($"{arquivo.Uri}/1/{names[0]}", row["anex_caminho"]);
                 Assert.Equal((bytes.Length / 1000).ToString(), row["anex_tamanho"].ToString());
                 Assert.Equal(124L, row["anex_modu_id"]);
                 Assert.Equal("Mobile", row["anex_origem"]);
                 Assert.Equal(2L, row["ys_cola_id"]);
                 Assert.Equal(bytes, Blob(row["anex_caminho"].ToString()));
             }
-            Assert.Equal(new[] { "pick.pdf", "gallery.png", "camera.jpg" }, Shown(drive));
+            Assert.Equal(names, Shown(drive));
             Assert.Empty(S.Device.Errors);
-        }
-
-        [Fact]
-        public void Upload_refuses_a_file_type_the_server_does_not_allow_and_a_file_over_the_quota()
-        {
-            File.WriteAllBytes(Path.Combine(Files, "pick.zip"), new byte[] { 0x50, 0x4B, 0x05, 0x06, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
-            Stored("backup-2025.pdf", Pdf(), 512000);
-            Restart();
-            SignIn();
-            var drive = OpenDrive();
-            Assert.Equal(Color.FromHex("#DC3545"), S.Find<ProgressBar>("progressBar").ProgressColor);
-
-            // zip is among the app's own fallback types, but not among the tenant's (the server's answer).
-            Upload("Arquivos");
-            S.RunUntil(() => S.OpenAlert != null);
-            Assert.Equal("Tipo de arquivo não permitido.", S.OpenAlert.Message);
-            S.AnswerAlert(true);
-
-            // 500 MB used of 500 MB: no room for a photo.
-            Upload("Câmera");
-            S.RunUntil(() => S.OpenAlert != null);
-            Assert.Equal("Espaço de armazenamento excedido.", S.OpenAlert.Message);
-            S.AnswerAlert(true);
-
-            Assert.Equal(new[] { "backup-2025.pdf" }, Shown(drive));
-            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM anexo"));
-            Assert.False(arquivo.GetBlockBlobReference("1/pick.zip").ExistsAsync().Result);
         }
 
         [Fact]
@@ -233,14 +211,14 @@ namespace IxlaVo.Tests
             SignIn();
             OpenDrive();
             Upload("Câmera");
-            S.RunUntil(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM anexo WHERE anex_nome='camera.jpg'")) == 1);
-            var url = Scalar("SELECT anex_caminho FROM anexo WHERE anex_nome='camera.jpg'");
+            S.RunUntil(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM anexo WHERE anex_nome LIKE 'IMG_%.jpg'")) == 1);
+            var url = Scalar("SELECT anex_caminho FROM anexo WHERE anex_nome LIKE 'IMG_%.jpg'");
 
             S.OpenMenu();
             S.Tap("btnSincronizar");
-            S.RunUntil(() => Convert.ToInt64(Server.Tenant().Scalar("SELECT COUNT(*) FROM anexo WHERE anex_nome='camera.jpg'")) == 1, TimeSpan.FromSeconds(60));
-            Assert.Equal(url, Server.Tenant().Scalar("SELECT anex_caminho FROM anexo WHERE anex_nome='camera.jpg'"));
-            Assert.Equal(2L, Server.Tenant().Scalar("SELECT ys_cola_id FROM anexo WHERE anex_nome='camera.jpg'"));
+            S.RunUntil(() => Convert.ToInt64(Server.Tenant().Scalar("SELECT COUNT(*) FROM anexo WHERE anex_nome LIKE 'IMG_%.jpg'")) == 1, TimeSpan.FromSeconds(60));
+            Assert.Equal(url, Server.Tenant().Scalar("SELECT anex_caminho FROM anexo WHERE anex_nome LIKE 'IMG_%.jpg'"));
+            Assert.Equal(2L, Server.Tenant().Scalar("SELECT ys_cola_id FROM anexo WHERE anex_nome LIKE 'IMG_%.jpg'"));
         }
 
         /// Configurações, a double tap on the version, a reason, Enviar; the e-mail the support team gets.

@@ -289,7 +289,7 @@ namespace IxlaVo.Tests
             S.Tap("Circulo");
             S.RunUntilPage<FiltroMapaPopUp>();
             S.Type("Data Inicio", DateTime.Today.AddDays(-15).ToString("dd/MM/yyyy"));
-            S.Type("Data Fim", DateTime.Today.AddDays(1).ToString("dd/MM/yyyy"));
+            S.Type("Data Fim", DateTime.Today.ToString("dd/MM/yyyy"));     // the end day counts whole: today's visit is on the map
             S.Tap("Buscar");
             S.RunUntilPage<VisitaVendedorMapa>();
             Assert.Equal(new[] { "Mercado Sol Nascente", "Loja Primavera" }, map.Pins.Select(p => p.Label));

@@ -74,10 +74,14 @@ namespace IxlaVo.Tests
             Assert.Equal(row["prod_codigo"].ToString(), form.BuscaCampo("prod_codigo").Valor.ToString());
             S.Type("Descrição*", "Camiseta básica off-white");
             S.Type("Cores", "Branca, Cru;Gelo");
+            S.Type("Peso bruto (kg)", "0,35");
             S.Tap("Salvar");
             S.RunUntilPage<Produtos>();
             S.RunUntil(() => Shown(grid).Contains("Camiseta básica off-white"));
             Assert.Equal("Branca\nCru\nGelo", Scalar("SELECT prod_cor FROM produto WHERE prod_id=@id", ("@id", row["prod_id"])));
+            // A weight typed with the pt-BR comma is saved, and synced by the form, as that number.
+            S.RunUntil(() => Convert.ToString(Server.Tenant().Scalar("SELECT prod_peso FROM produto WHERE prod_descricao='Camiseta básica off-white'"),
+                System.Globalization.CultureInfo.InvariantCulture) == "0.35", TimeSpan.FromSeconds(30));
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM conta WHERE cont_nome_fantasia='Indústria Padrão (Vitrine)'"));
             Assert.Empty(S.Device.Errors);
         }
@@ -144,13 +148,16 @@ namespace IxlaVo.Tests
             S.RunUntil(() => !OblaTra.Client.Mobile.Sync.IsSyncing, TimeSpan.FromSeconds(30));   // the form's own sync
 
             var photos = Query("SELECT prfo_id, prfo_url, prfo_nome, prfo_ordem FROM produto_foto WHERE prfo_prod_id=3 AND excluido=0 ORDER BY prfo_ordem").Result.Rows.Cast<DataRow>().ToList();
-            Assert.Equal(new[] { "gallery.jpg", "camera.jpg" }, photos.Select(p => p["prfo_nome"].ToString()));
+            // The gallery and the camera give each photo a name of its own.
+            var names = photos.Select(p => p["prfo_nome"].ToString()).ToArray();
+            Assert.All(names, n => Assert.Matches(@"^IMG_\w+\.jpg$", n));
+            Assert.NotEqual(names[0], names[1]);
             Assert.Equal(new[] { 1L, 2L }, photos.Select(p => Convert.ToInt64(p["prfo_ordem"])));
             using (var http = new HttpClient())
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Files, "gallery.jpg")), http.GetByteArrayAsync(photos[0]["prfo_url"].ToString()).Result);
-            Assert.True(Container().GetBlockBlobReference("1/camera.jpg").ExistsAsync().Result);
+            Assert.True(Container().GetBlockBlobReference("1/" + names[1]).ExistsAsync().Result);
             Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM anexo WHERE anex_prfo_id IN (@a, @b) AND excluido=0 AND anex_modu_id=54", ("@a", photos[0]["prfo_id"]), ("@b", photos[1]["prfo_id"])));
-            S.RunUntil(() => Row(grid, "Sapatênis couro marrom")["prfo_url"].ToString().Contains("gallery.jpg"));
+            S.RunUntil(() => Row(grid, "Sapatênis couro marrom")["prfo_url"].ToString().Contains(names[0]));
             // The sync also fills the phone's image cache, from which the form shows the photos.
             S.RunUntil(() => photos.All(p => File.Exists(Path.Combine(DraroVio.Reg.DiretorioCacheImagens,
                 OblaTra.Client.Mobile.Utilities.ToSHA512Hash(p["prfo_url"].ToString()) + ".jpg"))), TimeSpan.FromSeconds(30));

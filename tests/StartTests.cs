@@ -204,6 +204,21 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public void Reopen_with_the_password_asked_and_a_refused_fingerprint_ends_at_Acesso_logged_out()
+        {
+            SignIn();
+            RenameUser("Vera Demo", askPassword: true);
+            Start();
+            Plugin.Fingerprint.CrossFingerprint.Available = true;
+            Plugin.Fingerprint.CrossFingerprint.Accepts = false;
+            S.RunUntilPage<Acesso>();
+            S.RunFor(TimeSpan.FromSeconds(2));
+            Assert.IsType<Acesso>(S.CurrentPage);
+            Assert.False(Reg.Logado);
+            Assert.Null(Reg.AuthInfo);
+        }
+
+        [Fact]
         public void Push_registration_starts_the_service_and_keeps_the_devices_id()
         {
             Reg.NotificationId = null;

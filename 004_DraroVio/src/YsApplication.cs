@@ -32,6 +32,11 @@ namespace DraroVio
                     AllowAlternativeAuthentication = true
                 });
             prosseguir = resultado.Authenticated;
+
+            // A failed or cancelled check lets no one in: the user is logged out, as the password popup's Cancelar
+            // does, and the start goes on to the sign-in page.
+            if (!prosseguir)
+                AccessControl.User.Logout(false);
         }
     }
 }

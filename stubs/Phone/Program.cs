@@ -1,6 +1,6 @@
 // Part of stubs/Phone, the phone stand-in: the program that starts the app on it (the README's start command).
 //   dotnet run --project stubs/Phone -- [--server URL] [--data DIR] [--files DIR] [--until-idle [SECONDS]] [--max SECONDS]
-//                                       [--answer accept|cancel] [--speed N]
+//                                       [--answer accept|cancel] [--speed N] [--fingerprint accept|refuse]
 // It prints each page that comes to the front, each alert, toast, loading dialog and address opened. While it runs,
 // lines on standard input act as the user: tap TEXT|NAME, type NAME|PLACEHOLDER TEXT, enter NAME|PLACEHOLDER TEXT,
 // yes, no, pick BUTTON, back, menu, page, quit.
@@ -39,6 +39,12 @@ namespace Phone
             s.Device.Echo = true;
             if (o.TryGetValue("speed", out var speed)) s.TimeScale = double.Parse(speed);
             if (o.TryGetValue("answer", out var answer)) s.Platform.Dialogs.AlertResponder = _ => answer == "accept";
+            // a fingerprint sensor that accepts or refuses the user's finger (by default the phone has none)
+            if (o.TryGetValue("fingerprint", out var finger))
+            {
+                Plugin.Fingerprint.CrossFingerprint.Available = true;
+                Plugin.Fingerprint.CrossFingerprint.Accepts = finger == "accept";
+            }
             foreach (var line in s.Device.Log) Console.WriteLine(line);   // what came before Echo
 
             using var stop = new CancellationTokenSource();

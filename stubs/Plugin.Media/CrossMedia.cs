@@ -1,6 +1,6 @@
 // Stand-in for Plugin.Media.CrossMedia: no camera or gallery off a phone; a photo "taken" or "picked" is a copy
-// of the file the phone stand-in set (CameraPhoto, GalleryPhoto; null = the user cancels), under its own name
-// in a new temporary folder, as a phone hands the app a fresh file.
+// of the file the phone stand-in set (CameraPhoto, GalleryPhoto; null = the user cancels) in a new temporary
+// folder, under a new name with the same extension, as a phone hands the app a fresh file for each photo.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -23,9 +23,10 @@ namespace Plugin.Media
         private static MediaFile Copy(string source)
         {
             if (source == null) return null;
-            var folder = Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid().ToString("N"));
+            var name = Guid.NewGuid().ToString("N");
+            var folder = Path.Combine(Path.GetTempPath(), "media-" + name);
             Directory.CreateDirectory(folder);
-            var path = Path.Combine(folder, Path.GetFileName(source));
+            var path = Path.Combine(folder, "IMG_" + name.Substring(0, 12) + Path.GetExtension(source));
             File.Copy(source, path);
             return new MediaFile(path);
         }

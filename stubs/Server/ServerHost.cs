@@ -269,7 +269,7 @@ namespace IxlaVo.Server
 
             // The stock API (IxlaVo.Modulo.EstoquePopup.UrlApi): a product's stock, and a purchase entry that adds to it.
             app.MapGet("/api/Estoque/{id:int}", ctx => Signed(ctx, account =>
-                Json(ctx, new { estoque = Tenant(account["schema"].ToString()).Scalar("SELECT prod_estoque FROM produto WHERE prod_id=@id",
+                Json(ctx, new { estoque = Tenant(account["schema"].ToString()).Scalar("SELECT IFNULL(prod_estoque, 0) FROM produto WHERE prod_id=@id",
                     ("@id", ctx.Request.RouteValues["id"].ToString())) })));
             app.MapPut("/api/estoque", ctx => Signed(ctx, async account =>
             {

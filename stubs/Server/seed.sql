@@ -300,7 +300,7 @@ INSERT INTO mobile__form_campo (foca_id, foca_form_id, foca_fogr_id, foca_rotulo
  (70033, 14, 141, 'Cliente', 'CampoEscolha', 'agen_cont_id', 0, 5, 1, NULL, NULL, '{"campoValor":"cont_id","campoDisplay":"cont_nome_mostrar","gridId":31}'),
  (70034, 14, 141, 'Contato', 'CampoEscolha', 'agen_cola_id', 0, 6, 1, NULL, NULL, '{"campoValor":"cola_id","campoDisplay":"cola_nome","gridId":84}'),
  (70032, 14, 141, 'Descrição', 'CampoTextoMultilinha', 'agen_texto', 0, 7, 1, NULL, NULL, NULL),
- (70041, 14, 141, 'Situação', 'CampoComboBox', 'agen_status', 1, 8, 0, NULL, NULL, 'Em aberto|Emaberto;Concluído|Concluido;Cancelado|Cancelado'),
+ (70041, 14, 141, 'Situação', 'CampoComboBox', 'agen_status', 1, 8, 0, NULL, NULL, 'Em aberto|Emaberto;Concluído|Concluído;Cancelado|Cancelado;Pendente|Pendente;Atrasado|Atrasado'),
  (70040, 14, 142, 'Repetir', 'CampoComboBox', 'agen_repete', 1, 1, 0, NULL, NULL,
   'Nunca|Nunca;Diariamente|Diariamente;Semanalmente|Semanalmente;A cada 2 semanas|Bisemanalmente;A cada 3 semanas|Trisemanalmente;A cada 4 semanas|Quadrasemanalmente;Quinzenalmente|Quinzenalmente;Mensalmente|Mensalmente;Anualmente|Anualmente'),
  (70037, 14, 142, 'Quantidade de vezes', 'CampoNumero', 'agen_repete_qtde', 0, 2, 0, NULL, NULL, NULL),

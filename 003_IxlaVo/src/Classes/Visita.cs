@@ -66,7 +66,7 @@ namespace IxlaVo.Classes
                         Latitude = l["vich_latitude"] is DBNull ? 0 : Convert.ToDouble(l["vich_latitude"]),
                         Longitude = l["vich_longitude"] is DBNull ? 0 : Convert.ToDouble(l["vich_longitude"])
                     })
-                    .Where(v => v.DataVisita >= inicio && v.DataVisita <= fim)
+                    .Where(v => v.DataVisita >= inicio && v.DataVisita < fim.Date.AddDays(1))   // the end day counts whole
                     .OrderBy(v => v.DataVisita)
                     .ToList();
             }

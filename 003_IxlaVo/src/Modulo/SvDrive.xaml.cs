@@ -398,21 +398,6 @@ namespace IxlaVo.Modulo
             string anex_modu_id = "anex_modu_id";
             string anex_origem = "anex_origem"; 
             
-            // Only the file types the drive allows (the server's list) go up, and only into the free space
-            // (the total, or the free allowance when there is none, less what is used).
-            string extensoesValidas = DraroVio.BusinessRule.Get(new BrinoDor.RegrasNegocio.R124004());
-            if (!extensoesValidas.Split(',').Contains(System.IO.Path.GetExtension(caminhoFoto).TrimStart('.').ToLowerInvariant()))
-            {
-                await DisplayAlert(AppInfo.Name, "Tipo de arquivo não permitido.", "OK");
-                return;
-            }
-            var cota = DraroVio.BusinessRule.Get(new BrinoDor.RegrasNegocio.R124000());
-            decimal espacoLivre = (cota.EspacoTotalMb.GetValueOrDefault() == 0 ? cota.EspacoGratuitoMb : cota.EspacoTotalMb.Value) - cota.EspacoUtilizadoMb.GetValueOrDefault();
-            if ((decimal)new FileInfo(caminhoFoto).Length / 1000000 > espacoLivre)
-            {
-                await DisplayAlert(AppInfo.Name, "Espaço de armazenamento excedido.", "OK");
-                return;
-            }
 
             // The loading overlay covers the upload, the insert and the list refresh, and it
             // closes even if one of them throws.

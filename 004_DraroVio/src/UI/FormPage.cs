@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using DraroVio.AccessControl;
@@ -236,9 +237,21 @@ namespace DraroVio.UI
             return Campos.Where(c => !string.IsNullOrEmpty(c.CampoDB) && c.CampoDB != ChavePrimaria && !TiposSemColuna.Contains(c.Tipo));
         }
 
-        static object ValorParametro(FormCampo campo)
+        /// <summary>A number typed into a numeric column of Tabela (with the pt-BR comma or a point) is bound as that number.</summary>
+        static object ValorParametro(FormCampo campo, Dictionary<string, string> tipos)
         {
+            if (campo.Valor is string texto && tipos.TryGetValue(campo.CampoDB, out var tipo)
+                && new[] { "NUM", "DEC", "REAL", "DOUB", "FLOA", "INT" }.Any(tipo.Contains)
+                && decimal.TryParse(texto.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var numero))
+                return numero;
             return campo.Valor ?? DBNull.Value;
+        }
+
+        /// <summary>The declared type of each column of Tabela.</summary>
+        async Task<Dictionary<string, string>> TiposColunas(Data dados)
+        {
+            dados.Sql = $"PRAGMA table_info({Tabela})";
+            return (await dados.GetDataTable()).Rows.Cast<DataRow>().ToDictionary(r => r["name"].ToString(), r => r["type"].ToString().ToUpperInvariant());
         }
 
         #endregion
@@ -343,10 +356,11 @@ namespace DraroVio.UI
             return await Gravar(async dados =>
             {
                 var campos = CamposGravaveis().ToList();
+                var tipos = await TiposColunas(dados);
                 var colunas = campos.Select(c => c.CampoDB).Concat(new[] { "ys_cola_id" });
                 dados.Sql = $"INSERT INTO {Tabela}({string.Join(",", colunas)}) VALUES({string.Join(",", colunas.Select(c => "@" + c))})";
                 foreach (var campo in campos)
-                    dados.AddParameter("@" + campo.CampoDB, ValorParametro(campo));
+                    dados.AddParameter("@" + campo.CampoDB, ValorParametro(campo, tipos));
                 dados.AddParameter("@ys_cola_id", UserSession.UserID);
 
                 await ManipularSqlSalvar(dados);
@@ -371,12 +385,13 @@ namespace DraroVio.UI
             return await Gravar(async dados =>
             {
                 var campos = CamposGravaveis().ToList();
+                var tipos = await TiposColunas(dados);
                 var atribuicoes = campos.Count > 0
                     ? string.Join(",", campos.Select(c => c.CampoDB + "=@" + c.CampoDB))
                     : $"{ChavePrimaria}={ChavePrimaria}";
                 dados.Sql = $"UPDATE {Tabela} SET {atribuicoes} WHERE {ChavePrimaria}=@{ChavePrimaria}";
                 foreach (var campo in campos)
-                    dados.AddParameter("@" + campo.CampoDB, ValorParametro(campo));
+                    dados.AddParameter("@" + campo.CampoDB, ValorParametro(campo, tipos));
                 dados.AddParameter("@" + ChavePrimaria, RegistroId);
 
                 await ManipularSqlAtualizar(dados);

@@ -111,7 +111,7 @@ namespace DraroVio.UI
             get => modoExibicao;
             set
             {
-                modoExibicao = (GridPageModoExibicao)((int)value % 3);
+                modoExibicao = value;
                 configurarListView(true);
             }
         }

@@ -8,10 +8,10 @@ namespace DraroVio.UI
         ColunaSimples,
         ColunaFoto,
         ColunaLadoALado,
-        // Other names the callers use; the ModoExibicao setter of GridPage maps them to the three above.
-        Grid = 3,
-        Galeria = 4,
-        CardFlow = 5
+        // Other names the callers use for the three above.
+        Grid = ColunaSimples,
+        Galeria = ColunaFoto,
+        CardFlow = ColunaLadoALado
     }
 
     /// <summary>

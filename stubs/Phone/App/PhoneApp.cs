@@ -6,6 +6,8 @@ using System.IO;
 using System.Threading.Tasks;
 using DraroVio.Relatorio;
 using IxlaVo.Classes;
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Blob;
 using SkiaSharp;
 using Xamarin.Forms;
 
@@ -29,6 +31,10 @@ namespace Phone
             OblaTra.Client.Mobile.Sync.IsSyncing = false;
             // Blob storage: the storage emulator (Azurite) at its standard address; e-mail: an SMTP server on this machine.
             IxlaVo.Classes.StorageConfig.ConnectionString = "UseDevelopmentStorage=true";
+            // The company's storage account has the container "arquivo", its blobs publicly readable; a new emulator
+            // gets it here (in the background: the tests point the storage elsewhere and make it themselves).
+            CloudStorageAccount.Parse(IxlaVo.Classes.StorageConfig.ConnectionString).CreateCloudBlobClient().GetContainerReference("arquivo")
+                .CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null).ContinueWith(t => t.Exception);
             IxlaVo.Classes.SmtpConfig.Host = "127.0.0.1";
             IxlaVo.Classes.SmtpConfig.Porta = 25;
             IxlaVo.Classes.SmtpConfig.Ssl = false;
