@@ -305,7 +305,9 @@ namespace Phone
         static IEnumerable<Page> Pages(Page page) { for (Element e = page; e is Page p; e = e.Parent) yield return p; }
 
         /// Texts as the user reads them: a button may show its text in capitals.
-        static bool Same(string shown, string text) => string.Equals(shown?.Trim(), text, StringComparison.OrdinalIgnoreCase);
+        /// A text as shown, its lines read as one (a line of input has no line breaks).
+        static bool Same(string shown, string text) =>
+            string.Equals(shown == null ? null : System.Text.RegularExpressions.Regex.Replace(shown, @"\s+", " ").Trim(), text, StringComparison.OrdinalIgnoreCase);
 
         static string Text(Element e) => e switch { Button b => b.Text, Label l => l.Text, _ => null };
 
@@ -331,6 +333,17 @@ namespace Phone
                 target.Text = text;
                 if (done && target is Entry e) e.SendCompleted();
             });
+            Check();
+        }
+
+        /// Picks the item showing the text in a list that drops down (a picker, or a combo box's list).
+        public void Choose(string text)
+        {
+            int Index(Picker p) => p.Items.ToList().FindIndex(i => Same(i, text));
+            var picker = Elements().OfType<Picker>().FirstOrDefault(p => p.IsEnabled && Index(p) >= 0)
+                ?? throw new InvalidOperationException($"phone: no list offering '{text}' on {Describe(CurrentPage)}");
+            Device.Record("choose: " + text);
+            Guard(() => picker.SelectedIndex = Index(picker));
             Check();
         }
 

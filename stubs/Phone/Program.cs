@@ -3,7 +3,7 @@
 //                                       [--answer accept|cancel] [--speed N] [--fingerprint accept|refuse]
 // It prints each page that comes to the front, each alert, toast, loading dialog and address opened. While it runs,
 // lines on standard input act as the user: tap TEXT|NAME, type NAME|PLACEHOLDER TEXT, enter NAME|PLACEHOLDER TEXT,
-// yes, no, pick BUTTON, back, menu, page, quit.
+// yes, no, pick BUTTON, choose ITEM (of a drop-down list), back, menu, page, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -93,12 +93,13 @@ namespace Phone
                         case "yes": s.AnswerAlert(true); break;
                         case "no": s.AnswerAlert(false); break;
                         case "pick": s.AnswerActionSheet(rest); break;
+                        case "choose": s.Choose(rest); break;
                         case "back": s.Back(); break;
                         case "menu": s.OpenMenu(); break;
                         case "page": Dump(s); break;
                         case "quit": stop.Cancel(); break;
                         case "": break;
-                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | yes | no | pick BUTTON | back | menu | page | quit"); break;
+                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | yes | no | pick BUTTON | choose ITEM | back | menu | page | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("phone: " + e.Message); }
@@ -118,6 +119,7 @@ namespace Phone
                         Console.WriteLine($"  entry {named?.StyleId} [{(i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder}] = '{i.Text}'");
                         break;
                     case Button b: Console.WriteLine($"  button {e.StyleId} '{b.Text}'"); break;
+                    case Xamarin.Forms.Maps.Map m: foreach (var pin in m.Pins) Console.WriteLine($"  pin '{pin.Label}'"); break;
                     case Label l when !string.IsNullOrWhiteSpace(l.Text): Console.WriteLine($"  label {e.StyleId} '{l.Text}'"); break;
                 }
         }
