@@ -65,6 +65,21 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public async Task A_failing_statement_inside_a_transaction_surfaces_its_own_error()
+        {
+            var e = await Assert.ThrowsAsync<Mono.Data.Sqlite.SqliteException>(async () =>
+            {
+                using (var data = new Data())
+                {
+                    await data.BeginTransaction();
+                    data.Sql = "INSERT INTO tabela_que_falta VALUES (1)";
+                    await data.ExecuteQuery();
+                }
+            });
+            Assert.Contains("tabela_que_falta", e.Message);
+        }
+
+        [Fact]
         public async Task Rule_R35001_through_Data_is_true_for_a_matching_row_and_throws_its_code_for_none()
         {
             await Run("CREATE TABLE public__cliente (clie_id INTEGER PRIMARY KEY, clie_bloquear_ao_sincronizar BOOLEAN)");

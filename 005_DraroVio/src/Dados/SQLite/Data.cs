@@ -302,7 +302,7 @@ namespace DraroVio.Dados.SQLite
                 // A transaction left open is rolled back before disposal, so work that was never
                 // committed is discarded.
                 if (StartedTransaction)
-                    RollbackTransaction();
+                    Transaction.Rollback();
 
                 Transaction.Dispose();
                 Transaction = null;
