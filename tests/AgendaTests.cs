@@ -197,6 +197,23 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public void The_start_dates_wheel_sets_a_December_date()
+        {
+            var form = NewFromDayView();
+            form.CampoDataNormalInicio.txt.AutomationId = "h11-inicio";
+            S.Tap("h11-inicio");        // the first tap shows the wheel
+            var wheel = form.CampoDataNormalInicio.Descendants().OfType<Picker>().ToList();
+            var year = (DateTime.Today.Year + 1).ToString();
+            foreach (var (column, value) in new[] { (0, year), (1, "dez"), (2, "18") })
+            {
+                S.Platform.Run(() => wheel[column].SelectedItem = value);
+                S.RunUntilIdle(TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(5));
+            }
+            S.Tap("OK");
+            Assert.StartsWith("18/12/" + year, form.CampoDataNormalInicio.txt.Text);
+        }
+
+        [Fact]
         public void An_end_before_the_start_is_refused()
         {
             var form = NewFromDayView();

@@ -203,9 +203,9 @@ namespace DraroVio.UI.SyncFusion
                 // A selection with fewer than three values leaves Data unchanged.
                 if(list.Count > 2)
                 {
-                    // Builds "year/month-abbreviation/day", e.g. "2024/mar/05", and parses it with
-                    // the current culture.
-                    String data = list[0]?.ToString() + "/" + list[1]?.ToString() + "/" + list[2]?.ToString();
+                    // Builds "year/month-name/day", e.g. "2024/março/05" (the full name through
+                    // Months), and parses it with the current culture.
+                    String data = list[0]?.ToString() + "/" + Months[list[1]?.ToString()] + "/" + list[2]?.ToString();
 
                     try
                     {

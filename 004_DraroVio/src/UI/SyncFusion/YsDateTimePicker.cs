@@ -250,9 +250,10 @@ namespace DraroVio.UI.SyncFusion
                 var SelecionadoCompleto = (e.NewValue as IList);
                 if (SelecionadoCompleto.Count > 4)
                 {
-                    // This builds text such as "2024/mar/05 14:30". Convert.ToDateTime parses it
-                    // with the current culture, which the constructor set to pt-BR.
-                    var concatenado = SelecionadoCompleto[0] + "/" + SelecionadoCompleto[1] + "/" + SelecionadoCompleto[2] + " " + SelecionadoCompleto[3] + ":" + SelecionadoCompleto[4];
+                    // This builds text such as "2024/março/05 14:30", the month's full name through
+                    // Months. Convert.ToDateTime parses it with the current culture, which the
+                    // constructor set to pt-BR.
+                    var concatenado = SelecionadoCompleto[0] + "/" + Months[SelecionadoCompleto[1].ToString()] + "/" + SelecionadoCompleto[2] + " " + SelecionadoCompleto[3] + ":" + SelecionadoCompleto[4];
                     try
                     {
                         Data = Convert.ToDateTime(concatenado);
