@@ -112,6 +112,7 @@ namespace IxlaVo.Tests
             Assert.Equal("Levar amostras", Value("SELECT agen_texto FROM agenda WHERE agen_id=1"));
             Assert.Contains(S.Device.Notifications, n => n.Id == 1 && n.Body.StartsWith("Levar amostras"));
             Assert.StartsWith("Titulo: Visitar Loja Primavera com a coleção - Descrição: Levar amostras", (string)Value("SELECT time_mensagem FROM timeline WHERE time_agen_id=1"));
+            Assert.Equal("Visita", Value("SELECT time_assunto FROM timeline WHERE time_agen_id=1"));
             Show(schedule, DateTime.Today.AddDays(1), "Visitar Loja Primavera com a coleção");
         }
 

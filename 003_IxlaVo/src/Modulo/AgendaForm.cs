@@ -637,7 +637,7 @@ namespace IxlaVo.Modulo
 				Classes.CRM crm = new Classes.CRM();
 				crm.time_agen_id = RegistroId;
 				crm.cli_id = Convert.ToInt32(CampoCliente.Valor);
-				crm.time_assunto = CampoTipoCompromisso.Valor.ToString();
+				crm.time_assunto = ((DraroVio.UI.Form.CampoComboBoxItem)CampoTipoCompromisso.cmb.SelectedItem).Descricao;
 				crm.cola_id = Convert.ToInt32(DraroVio.AccessControl.UserSession.UserID);
 				crm.time_mensagem = "Titulo: " + CampoTitulo.Valor?.ToString() + " - Descrição: " + CampoDescricao.Valor?.ToString() + " - Agendado para " + Convert.ToDateTime(CampoDataNormalInicio.Valor).ToString("dddd, dd MMMM yyyy HH:mm") + " por " + DraroVio.AccessControl.UserSession.UserName;
 
