@@ -72,6 +72,13 @@ namespace IxlaVo.Tests
             var nextMonth = new DateTime(tomorrow.Year, tomorrow.Month, 1).AddMonths(2);
             S.RunUntil(() => { S.Platform.Run(() => schedule.SelectedDate = nextMonth); return !Shown(schedule).Any(t => t.Contains("Visitar Loja P")); });
             Show(schedule, tomorrow, "Visitar Loja P");
+
+            // the view toggle (an icon) shows the other tab
+            S.CurrentPage.ToolbarItems[0].AutomationId = "h11-toggle";
+            S.Tap("h11-toggle");
+            S.RunUntilPage<CompromissosDia>().ToolbarItems[0].AutomationId = "h11-toggle";
+            S.Tap("h11-toggle");
+            S.RunUntilPage<Agenda>();
         }
 
         [Fact]

@@ -91,9 +91,12 @@ namespace IxlaVo.Modulo
         }
         async void MudaVisualizacao()
         {
-            // Delegates the view switch to the owning Dashboard, so Parent must be set before the
-            // toolbar item is used.
-            await Parent.AbrirCompromisso();
+            // Inside TabbedAgenda the view switch shows the other tab; otherwise it is delegated
+            // to the owning Dashboard.
+            if (base.Parent.Parent is TabbedAgenda tabs)
+                tabs.CurrentPage = tabs.Children[0];
+            else
+                await Parent.AbrirCompromisso();
         }
 
         private void Schedule_VisibleDatesChangedEvent(object sender, VisibleDatesChangedEventArgs e)

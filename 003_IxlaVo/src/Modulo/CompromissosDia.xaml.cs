@@ -20,8 +20,8 @@ namespace IxlaVo.Modulo
     public partial class CompromissosDia : ContentPage
     {
         /// <summary>
-        /// Set by the caller before navigation; MudaVisualizacao dereferences it, so the
-        /// view-toggle button needs it assigned.
+        /// Set by the Dashboard before navigation. Inside TabbedAgenda it stays null and
+        /// MudaVisualizacao shows the other tab.
         /// </summary>
         public Dashboard Parent;
         public ICommand ScheduleCellTapped { get; set; }
@@ -90,7 +90,10 @@ namespace IxlaVo.Modulo
 
         private async void MudaVisualizacao()
         {
-            await Parent.AbrirAgenda();
+            if (base.Parent.Parent is TabbedAgenda tabs)
+                tabs.CurrentPage = tabs.Children[1];
+            else
+                await Parent.AbrirAgenda();
         }
 
         /// <summary>
