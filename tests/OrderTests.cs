@@ -260,6 +260,7 @@ namespace IxlaVo.Tests
         [Fact]
         public void A_showcase_order_is_shared_as_text()
         {
+            Server.Tenant().Execute("INSERT INTO pedido_item_x_grade (pixg_peit_id, pixg_valor, pixg_qtde) VALUES (10001, 36, 1), (10001, 38, 1)");
             OpenOrders();
             Choose(10001, "Visualizar");
             var view = S.RunUntilPage<VisualizacaoSimplificada>();
@@ -269,6 +270,7 @@ namespace IxlaVo.Tests
             var text = ((Xamarin.Essentials.ShareTextRequest)S.Device.ShareRequests.Last()).Text;
             Assert.Contains("PEDIDO N. 10001 - Entregar", text);
             Assert.Contains("SAPATÊNIS COURO MARROM", text);
+            Assert.Equal(2, text.Split("(1 x R$ 129,90) = R$ 129,90").Length - 1);     // a line per size: 36 and 38
             Assert.Contains("TOTAL: R$ 264,80 - PAGAMENTO: PIX", text);
             Assert.Contains("CLIENTE: ANA SOUZA", text);
         }

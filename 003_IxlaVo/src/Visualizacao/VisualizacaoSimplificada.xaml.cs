@@ -171,7 +171,7 @@ namespace IxlaVo.Visualizacao
                         Descricao = l["prod_descricao"],
                         ValorUnitario = l["peit_preco"],
                         Quantidade = l["qtde"],
-                        ValorTotal = (Convert.ToDecimal(l["peit_preco"]) * Convert.ToDecimal(l["peit_qtde"])),
+                        ValorTotal = (Convert.ToDecimal(l["peit_preco"]) * Convert.ToDecimal(l["qtde"])),
                         Unidade = l["prod_unidade"],
                         Cor = l["peit_cor"],
                         Grade = l["pixg_valor"],
