@@ -190,6 +190,17 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public void An_order_without_a_buyer_saves_the_buyer_its_form_shows()
+        {
+            Server.Tenant().Execute("UPDATE pedido SET pedi_cola_id=NULL WHERE pedi_id=1");
+            OpenOrders();
+            var shown = Edit(1).CampoContato.txt.Text;
+            S.Tap("Salvar");
+            S.RunUntilPage<Pedidos>();
+            Assert.Equal(shown, Scalar("SELECT cola_nome FROM pedido LEFT JOIN colaborador ON cola_id=pedi_cola_id WHERE pedi_id=1") as string ?? "");
+        }
+
+        [Fact]
         public void A_showcase_order_offers_its_delivery_and_payment_and_without_the_status_permission_keeps_its_status()
         {
             Server.Tenant().Execute("UPDATE permissao SET perm_permissao=0 WHERE perm_modu_id=35 AND perm_acao_id=19");

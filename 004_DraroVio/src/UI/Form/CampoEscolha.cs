@@ -295,6 +295,7 @@ namespace DraroVio.UI.Form
                 if (this.valor == DBNull.Value || this.valor == null)
                 {
                     btn.ImageSource = FontAwesome.Get("\uF002", CorIcone, 18.0);
+                    txt.Text = "";
                 }
             }
         }
