@@ -58,7 +58,7 @@ namespace IxlaVo.Modulo
                 ClienteForm form = new ClienteForm
                 {
                     Operacao = FormOperacao.Inserir,
-                    Title = "Novo Produto",
+                    Title = "Novo Cliente",
                     GridPage = this,
                 };
 
