@@ -72,6 +72,13 @@ namespace IxlaVo.Tests
             var nextMonth = new DateTime(tomorrow.Year, tomorrow.Month, 1).AddMonths(2);
             S.RunUntil(() => { S.Platform.Run(() => schedule.SelectedDate = nextMonth); return !Shown(schedule).Any(t => t.Contains("Visitar Loja P")); });
             Show(schedule, tomorrow, "Visitar Loja P");
+
+            // the view toggle (an icon) shows the other tab
+            S.CurrentPage.ToolbarItems[0].AutomationId = "h11-toggle";
+            S.Tap("h11-toggle");
+            S.RunUntilPage<CompromissosDia>().ToolbarItems[0].AutomationId = "h11-toggle";
+            S.Tap("h11-toggle");
+            S.RunUntilPage<Agenda>();
         }
 
         [Fact]
@@ -112,6 +119,7 @@ namespace IxlaVo.Tests
             Assert.Equal("Levar amostras", Value("SELECT agen_texto FROM agenda WHERE agen_id=1"));
             Assert.Contains(S.Device.Notifications, n => n.Id == 1 && n.Body.StartsWith("Levar amostras"));
             Assert.StartsWith("Titulo: Visitar Loja Primavera com a coleção - Descrição: Levar amostras", (string)Value("SELECT time_mensagem FROM timeline WHERE time_agen_id=1"));
+            Assert.Equal("Visita", Value("SELECT time_assunto FROM timeline WHERE time_agen_id=1"));
             Show(schedule, DateTime.Today.AddDays(1), "Visitar Loja Primavera com a coleção");
         }
 
@@ -209,6 +217,23 @@ namespace IxlaVo.Tests
             S.Tap("Sincronizar");
             S.RunUntil(() => Convert.ToInt64(Server.Tenant().Scalar("SELECT COUNT(*) FROM agenda_followup WHERE agfo_agen_id=1 AND agfo_texto='Pedido fechado na visita'")) == 1,
                 TimeSpan.FromSeconds(60));
+        }
+
+        [Fact]
+        public void The_start_dates_wheel_sets_a_December_date()
+        {
+            var form = NewFromDayView();
+            form.CampoDataNormalInicio.txt.AutomationId = "h11-inicio";
+            S.Tap("h11-inicio");        // the first tap shows the wheel
+            var wheel = form.CampoDataNormalInicio.Descendants().OfType<Picker>().ToList();
+            var year = (DateTime.Today.Year + 1).ToString();
+            foreach (var (column, value) in new[] { (0, year), (1, "dez"), (2, "18") })
+            {
+                S.Platform.Run(() => wheel[column].SelectedItem = value);
+                S.RunUntilIdle(TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(5));
+            }
+            S.Tap("OK");
+            Assert.StartsWith("18/12/" + year, form.CampoDataNormalInicio.txt.Text);
         }
 
         [Fact]

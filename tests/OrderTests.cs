@@ -190,6 +190,17 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public void An_order_without_a_buyer_saves_the_buyer_its_form_shows()
+        {
+            Server.Tenant().Execute("UPDATE pedido SET pedi_cola_id=NULL WHERE pedi_id=1");
+            OpenOrders();
+            var shown = Edit(1).CampoContato.txt.Text;
+            S.Tap("Salvar");
+            S.RunUntilPage<Pedidos>();
+            Assert.Equal(shown, Scalar("SELECT cola_nome FROM pedido LEFT JOIN colaborador ON cola_id=pedi_cola_id WHERE pedi_id=1") as string ?? "");
+        }
+
+        [Fact]
         public void A_showcase_order_offers_its_delivery_and_payment_and_without_the_status_permission_keeps_its_status()
         {
             Server.Tenant().Execute("UPDATE permissao SET perm_permissao=0 WHERE perm_modu_id=35 AND perm_acao_id=19");
@@ -260,6 +271,7 @@ namespace IxlaVo.Tests
         [Fact]
         public void A_showcase_order_is_shared_as_text()
         {
+            Server.Tenant().Execute("INSERT INTO pedido_item_x_grade (pixg_peit_id, pixg_valor, pixg_qtde) VALUES (10001, 36, 1), (10001, 38, 1)");
             OpenOrders();
             Choose(10001, "Visualizar");
             var view = S.RunUntilPage<VisualizacaoSimplificada>();
@@ -269,6 +281,7 @@ namespace IxlaVo.Tests
             var text = ((Xamarin.Essentials.ShareTextRequest)S.Device.ShareRequests.Last()).Text;
             Assert.Contains("PEDIDO N. 10001 - Entregar", text);
             Assert.Contains("SAPATÊNIS COURO MARROM", text);
+            Assert.Equal(2, text.Split("(1 x R$ 129,90) = R$ 129,90").Length - 1);     // a line per size: 36 and 38
             Assert.Contains("TOTAL: R$ 264,80 - PAGAMENTO: PIX", text);
             Assert.Contains("CLIENTE: ANA SOUZA", text);
         }
