@@ -1,7 +1,8 @@
 // Stand-in for the company server the app signs in to and syncs with (issue 3): ASP.NET Core on 127.0.0.1.
 // Sign-in (api/Auth) is a plain stand-in over its own accounts and tokens; the sync endpoints work on the
 // tenant's SQLite database (TenantDb); api/log appends to a file; api/cliente/status is the billing status,
-// which answers unpaid ("NP") unless a test sets BillingStatus; api/drive/* answer the tenant's drive settings.
+// which answers unpaid ("NP") unless a test sets BillingStatus; api/drive/* answer the tenant's drive settings;
+// cep/{digits}/json answers the postal addresses of its cep table.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -288,6 +289,16 @@ namespace IxlaVo.Server
                     ("@p", e.GetProperty("preco").GetDecimal()), ("@o", e.GetProperty("obs").GetString()), ("@c", account["cola_id"]));
                 await Json(ctx, new { });
             }));
+
+            // The CEP lookup DraroVio.Utilities.ConsultarCep asks (ViaCEP's shape), from server.sql's cep table.
+            app.MapGet("/cep/{cep}/json", ctx =>
+            {
+                var rows = Query("SELECT * FROM cep WHERE cep=@c", ("@c", ctx.Request.RouteValues["cep"].ToString()));
+                if (rows.Rows.Count == 0)
+                    return Json(ctx, new { erro = true });
+                var r = rows.Rows[0];
+                return Json(ctx, new { cep = r["cep"].ToString().Insert(5, "-"), logradouro = r["logradouro"], bairro = r["bairro"], localidade = r["localidade"], uf = r["uf"] });
+            });
 
             // The billing status DraroVio.Utilities.ConsultarStatusDoCliente asks: {"status":"NP"|"AT","proximoVencimento":...}.
             app.MapGet("/api/cliente/status", ctx =>

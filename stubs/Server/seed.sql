@@ -134,6 +134,11 @@ INSERT INTO mobile__grade (grad_id, grad_titulo, grad_sql_consulta, grad_tabela,
   LEFT JOIN nordelio.cep_estado ON (esta_id = cida_esta_id)
   WHERE cont_tipo=''CLIENTE'' AND conta.excluido=0 {0} ORDER BY cont_nome_mostrar',
   'conta', 'cont_id', 26, NULL, 'Masculino', 'Cliente', 'Clientes', 'UPDATE conta SET excluido=1 WHERE cont_id=@id', 'cont_nome_mostrar ASC'),
+ (32, 'Cidades', 'SELECT cida_id, cida_nome, esta_sigla FROM nordelio.cep_cidade
+  INNER JOIN nordelio.cep_estado ON (esta_id = cida_esta_id) ORDER BY cida_nome',
+  'nordelio.cep_cidade', 'cida_id', 26, NULL, 'Feminino', 'Cidade', 'Cidades', '', 'cida_nome ASC'),
+ (33, 'Regiões', 'SELECT zona_id, zona_nome FROM zona WHERE zona.excluido=0 {0} ORDER BY zona_nome',
+  'zona', 'zona_id', 26, NULL, 'Feminino', 'Região', 'Regiões', '', 'zona_nome ASC'),
  (77, 'Clientes', 'SELECT cont_id, cont_pessoa, cont_codigo, cont_nome_fantasia, cont_razao_social, cont_cnpj_cpf, cont_telefone,
     (CASE WHEN clie_ident_clie_nome = 0 THEN cont_nome_fantasia ELSE cont_razao_social END) AS cont_nome_mostrar,
     (IFNULL(cont_cidade, '''') || (CASE WHEN cont_uf IS NULL THEN '''' ELSE ''-'' || cont_uf END)) AS cont_cidade_uf
@@ -215,6 +220,9 @@ INSERT INTO mobile__grade_coluna (grco_id, grco_grad_id, grco_campo, grco_rotulo
  (3101, 31, 'cont_nome_mostrar', 'Cliente', 'ColunaSimples.Coluna1', 1, NULL, 0, 1, 1),
  (3102, 31, 'cont_cnpj_cpf', 'CNPJ/CPF', 'ColunaSimples.Coluna2', 2, NULL, 1, 1, 0),
  (3103, 31, 'cont_cidade', 'Cidade', 'ColunaSimples.Coluna3', 3, NULL, 1, 1, 0),
+ (3201, 32, 'cida_nome', 'Cidade', 'ColunaSimples.Coluna1', 1, NULL, 0, 1, 1),
+ (3202, 32, 'esta_sigla', 'UF', 'ColunaSimples.Coluna2', 2, NULL, 1, 1, 0),
+ (3301, 33, 'zona_nome', 'Região', 'ColunaSimples.Coluna1', 1, NULL, 0, 1, 1),
  (7701, 77, 'cont_nome_mostrar', 'Cliente', 'ColunaSimples.Coluna1', 1, NULL, 0, 1, 1),
  (7702, 77, 'cont_cnpj_cpf', 'CNPJ/CPF', 'ColunaSimples.Coluna2', 2, NULL, 1, 1, 0),
  (7703, 77, 'cont_cidade_uf', 'Cidade', 'ColunaSimples.Coluna3', 3, NULL, 1, 1, 1),
@@ -255,17 +263,22 @@ INSERT INTO mobile__grade_coluna (grco_id, grco_grad_id, grco_campo, grco_rotulo
  (9002, 90, 'vich_data', 'Data', 'ColunaSimples.Coluna2', 2, '{0:dd/MM/yyyy HH:mm}', 1, 0, 0),
  (9003, 90, 'visi_motivo_nao_venda', 'Motivo de não venda', 'ColunaSimples.Coluna3', 3, NULL, 1, 1, 0);
 
--- Forms (DraroVio.UI.FormPage): one row per form id the pages pass (12 ClienteForm, 13 ProdutoForm,
+-- Forms (DraroVio.UI.FormPage): one row per form id the pages pass (12 ClienteForm, 6 ClientePfForm and
+-- 5 ClientePjForm (the customer picker's Pessoa Física/Jurídica), 13 ProdutoForm,
 -- 14 AgendaForm, 15 ContatoForm, 16 CategoriasForm, 17 PedidoForm, 86 VitrineForm), their groups, and
 -- their fields; foca_tipo names the field class, foca_campo_db the column of form_tabela it edits
 -- (NULL for fields that hold none). Field ids the pages look up by id are kept (AgendaForm 700xx,
--- ProdutoForm 70019 and 70053). Pickers (CampoEscolha) name the grid they open.
+-- ProdutoForm 70019 and 70053, the region of ClientePfForm 119 and ClientePjForm 116). Pickers (CampoEscolha)
+-- name the grid they open (32 cities, 33 regions). Forms 6 and 5 hold no cont_pessoa, cont_cidade or cont_uf
+-- (their pages write those), and 6 no cont_razao_social (it copies the name).
 INSERT INTO mobile__form (form_id, form_titulo, form_tabela, form_chave_primaria, form_modu_id) VALUES
- (12, 'Cliente', 'conta', 'cont_id', 26), (13, 'Produto', 'produto', 'prod_id', 1009), (14, 'Compromisso', 'agenda', 'agen_id', 72),
+ (12, 'Cliente', 'conta', 'cont_id', 26), (6, 'Cliente Pessoa Física', 'conta', 'cont_id', 26),
+ (5, 'Cliente Pessoa Jurídica', 'conta', 'cont_id', 26), (13, 'Produto', 'produto', 'prod_id', 1009), (14, 'Compromisso', 'agenda', 'agen_id', 72),
  (15, 'Contato', 'colaborador', 'cola_id', 27), (16, 'Categoria', 'produto_categoria', 'prca_id', 1009),
  (17, 'Venda', 'pedido', 'pedi_id', 35), (86, 'Vitrine', 'vitrine', 'vitr_id', 20008);
 INSERT INTO mobile__form_grupo (fogr_id, fogr_form_id, fogr_nome, fogr_ordem) VALUES
  (121, 12, 'Dados do cliente', 1), (122, 12, 'Contato', 2),
+ (61, 6, 'Dados do cliente', 1), (62, 6, 'Endereço', 2), (51, 5, 'Dados da empresa', 1), (52, 5, 'Endereço', 2),
  (131, 13, 'Produto', 1), (132, 13, 'Fotos', 2), (133, 13, 'Vitrine', 3),
  (141, 14, 'Compromisso', 1), (142, 14, 'Repetição', 2),
  (151, 15, 'Contato', 1), (161, 16, 'Categoria', 1), (171, 17, 'Venda', 1),
@@ -281,6 +294,31 @@ INSERT INTO mobile__form_campo (foca_id, foca_form_id, foca_fogr_id, foca_rotulo
  (1207, 12, 122, 'Telefone', 'CampoTelefone', 'cont_telefone', 0, 2, 1, NULL, NULL, NULL),
  (1208, 12, 122, 'Cidade', 'CampoTextoSimples', 'cont_cidade', 0, 3, 1, NULL, NULL, NULL),
  (1209, 12, 122, 'UF', 'CampoTextoSimples', 'cont_uf', 0, 4, 1, 'Sigla do estado, ex.: PR', '^[A-Za-z]{2}$', NULL),
+ (601, 6, 61, 'Código', 'CampoTextoSimples', 'cont_codigo', 0, 1, 1, NULL, NULL, NULL),
+ (602, 6, 61, 'Nome', 'CampoTextoSimples', 'cont_nome_fantasia', 1, 2, 0, NULL, NULL, NULL),
+ (603, 6, 61, 'CPF', 'CampoCnpjCpf', 'cont_cnpj_cpf', 0, 3, 0, NULL, NULL, NULL),
+ (604, 6, 61, 'E-mail', 'CampoEmail', 'cont_email', 0, 4, 0, NULL, NULL, NULL),
+ (605, 6, 61, 'Telefone', 'CampoTelefone', 'cont_telefone', 0, 5, 0, NULL, NULL, NULL),
+ (606, 6, 61, 'Situação', 'CampoComboBox', 'cont_status', 1, 6, 0, NULL, NULL, 'Ativo|Ativo;Inativo|Inativo'),
+ (607, 6, 62, 'CEP', 'CampoCep', 'cont_cep', 0, 1, 1, NULL, NULL, NULL),
+ (608, 6, 62, 'Endereço', 'CampoTextoSimples', 'cont_endereco', 0, 2, 1, NULL, NULL, NULL),
+ (609, 6, 62, 'Número', 'CampoTextoSimples', 'cont_numero', 0, 3, 1, NULL, NULL, NULL),
+ (610, 6, 62, 'Bairro', 'CampoTextoSimples', 'cont_bairro', 0, 4, 1, NULL, NULL, NULL),
+ (611, 6, 62, 'Cidade', 'CampoEscolha', 'cont_cida_id', 0, 5, 0, NULL, NULL, '{"campoValor":"cida_id","campoDisplay":"cida_nome","gridId":32}'),
+ (119, 6, 62, 'Região', 'CampoEscolha', 'cont_zona_id', 0, 6, 1, NULL, NULL, '{"campoValor":"zona_id","campoDisplay":"zona_nome","gridId":33}'),
+ (501, 5, 51, 'Código', 'CampoTextoSimples', 'cont_codigo', 0, 1, 1, NULL, NULL, NULL),
+ (502, 5, 51, 'Nome Fantasia', 'CampoTextoSimples', 'cont_nome_fantasia', 1, 2, 0, NULL, NULL, NULL),
+ (503, 5, 51, 'Razão Social', 'CampoTextoSimples', 'cont_razao_social', 0, 3, 1, NULL, NULL, NULL),
+ (504, 5, 51, 'CNPJ', 'CampoCnpjCpf', 'cont_cnpj_cpf', 0, 4, 0, NULL, NULL, NULL),
+ (505, 5, 51, 'E-mail', 'CampoEmail', 'cont_email', 0, 5, 1, NULL, NULL, NULL),
+ (506, 5, 51, 'Telefone', 'CampoTelefone', 'cont_telefone', 0, 6, 1, NULL, NULL, NULL),
+ (507, 5, 51, 'Situação', 'CampoComboBox', 'cont_status', 1, 7, 0, NULL, NULL, 'Ativo|Ativo;Inativo|Inativo'),
+ (508, 5, 52, 'CEP', 'CampoCep', 'cont_cep', 0, 1, 1, NULL, NULL, NULL),
+ (509, 5, 52, 'Endereço', 'CampoTextoSimples', 'cont_endereco', 0, 2, 1, NULL, NULL, NULL),
+ (510, 5, 52, 'Número', 'CampoTextoSimples', 'cont_numero', 0, 3, 1, NULL, NULL, NULL),
+ (511, 5, 52, 'Bairro', 'CampoTextoSimples', 'cont_bairro', 0, 4, 1, NULL, NULL, NULL),
+ (512, 5, 52, 'Cidade', 'CampoEscolha', 'cont_cida_id', 0, 5, 0, NULL, NULL, '{"campoValor":"cida_id","campoDisplay":"cida_nome","gridId":32}'),
+ (116, 5, 52, 'Região', 'CampoEscolha', 'cont_zona_id', 0, 6, 1, NULL, NULL, '{"campoValor":"zona_id","campoDisplay":"zona_nome","gridId":33}'),
  (1301, 13, 131, 'Código', 'CampoTextoSimples', 'prod_codigo', 0, 1, 1, 'Em branco, o código é gerado ao salvar', NULL, NULL),
  (1302, 13, 131, 'Descrição', 'CampoTextoSimples', 'prod_descricao', 1, 2, 0, NULL, NULL, NULL),
  (1303, 13, 131, 'Preço', 'CampoMoeda', 'prod_preco', 1, 3, 0, NULL, NULL, NULL),

@@ -9,3 +9,8 @@ INSERT INTO conta_acesso (email, senha, schema, clie_id, cola_id) VALUES ('vera@
 -- the free allowance in MB and the file types an upload may have (the demo tenant takes no archives).
 CREATE TABLE drive (schema TEXT PRIMARY KEY, espaco_gratuito_mb INTEGER NOT NULL, extensoes_validas TEXT NOT NULL);
 INSERT INTO drive VALUES ('demo', 100, 'cdr,csv,doc,docx,emb,html,jpeg,jpg,gif,ods,ots,ott,pdf,png,ppt,pptx,rtf,txt,xls,xlsx,xml');
+-- issue 18: the postal addresses the CEP lookup answers (cep/{digits}/json, what DraroVio.Utilities.ConsultarCep asks):
+-- the CEP's eight digits, its street, district, city and state; a CEP not here is answered {"erro": true}.
+CREATE TABLE cep (cep TEXT PRIMARY KEY, logradouro TEXT NOT NULL, bairro TEXT NOT NULL, localidade TEXT NOT NULL, uf TEXT NOT NULL);
+INSERT INTO cep VALUES ('80010000', 'Praça Tiradentes', 'Centro', 'Curitiba', 'PR'), ('80420000', 'Rua Comendador Araújo', 'Batel', 'Curitiba', 'PR'),
+  ('86010000', 'Rua Sergipe', 'Centro', 'Londrina', 'PR'), ('01310100', 'Avenida Paulista', 'Bela Vista', 'São Paulo', 'SP');
