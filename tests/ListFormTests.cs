@@ -323,6 +323,78 @@ namespace IxlaVo.Tests
             Assert.Equal(1L, Scalar("SELECT excluido FROM colaborador WHERE cola_id=@id", ("@id", id)));
         }
 
+        // ---- issue 18: a new customer, Pessoa Física or Jurídica, from the customer picker, with the CEP lookup ----
+
+        [Fact]
+        public void A_person_customer_is_made_from_the_customer_picker_with_its_address_from_the_CEP_and_synced_with_its_contact()
+        {
+            SignIn();
+            var picker = OpenCustomerPicker();
+            S.Tap("Pessoa Física");
+            var form = S.RunUntilPage<ClientePfForm>();
+            S.Type("CEP", "99999999", leave: true);
+            S.RunUntil(() => S.Device.Toasts.Contains("Dados para o cep 99999-999 não encontrados."));
+            Assert.Equal(DBNull.Value, form.BuscaCampo("cont_endereco").Valor);
+            Assert.Equal(DBNull.Value, form.BuscaCampo("cont_cida_id").Valor);
+
+            S.Type("CEP", "80420000", leave: true);
+            S.RunUntil(() => ((CampoEscolha)form.BuscaCampo("cont_cida_id")).txt.Text == "Curitiba");
+            Assert.Equal("Rua Comendador Araújo", form.BuscaCampo("cont_endereco").Valor);
+            Assert.Equal("Batel", form.BuscaCampo("cont_bairro").Valor);
+            S.Type("Nome*", "Bruno Lima");
+            S.Type("CPF", "52998224725", leave: true);
+            S.Type("E-mail", "bruno@mail.example");
+            S.Type("Telefone", "(41) 99777-1234");
+            S.Type("Número", "310");
+            S.Tap("Salvar");
+            S.RunUntilPage<GridPage>();
+            S.RunUntil(() => Shown(picker).Contains("Bruno Lima"));
+            var id = Scalar("SELECT cont_id FROM conta WHERE cont_nome_fantasia='Bruno Lima' AND cont_razao_social='Bruno Lima' AND cont_tipo='CLIENTE'"
+                + " AND cont_pessoa='PF' AND cont_origem='APP' AND cont_status='Ativo' AND cont_cnpj_cpf='529.982.247-25' AND cont_cep='80420-000'"
+                + " AND cont_endereco='Rua Comendador Araújo' AND cont_numero='310' AND cont_bairro='Batel' AND cont_cida_id=1");
+            Assert.NotNull(id);
+            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM colaborador WHERE cola_cont_id=@id AND cola_nome='Bruno Lima' AND cola_tipo='CONTATO'"
+                + " AND cola_email2='bruno@mail.example' AND cola_telefone='(41) 99777-1234' AND cola_comprador=1", ("@id", id)));
+
+            S.OpenMenu();
+            S.Tap("btnSincronizar");
+            var db = Server.Tenant();
+            S.RunUntil(() => db.Scalar("SELECT cont_id FROM conta WHERE cont_cnpj_cpf='529.982.247-25' AND cont_pessoa='PF'") != null, TimeSpan.FromSeconds(60));
+            Assert.Equal("Bruno Lima", db.Scalar("SELECT cola_nome FROM colaborador JOIN conta ON (cont_id = cola_cont_id) WHERE cont_cnpj_cpf='529.982.247-25'"));
+        }
+
+        [Fact]
+        public void A_company_customer_is_made_from_the_customer_picker_with_its_address_from_the_CEP()
+        {
+            SignIn();
+            var picker = OpenCustomerPicker();
+            S.Tap("Pessoa Jurídica");
+            var form = S.RunUntilPage<ClientePjForm>();
+            S.Type("CEP", "01310100", leave: true);
+            S.RunUntil(() => ((CampoEscolha)form.BuscaCampo("cont_cida_id")).txt.Text == "São Paulo");
+            S.Type("Nome Fantasia*", "Papelaria Paulista");
+            S.Type("Razão Social", "Paulista Papéis Ltda");
+            S.Type("CNPJ", "11444777000161", leave: true);
+            S.Tap("Salvar");
+            S.RunUntilPage<GridPage>();
+            S.RunUntil(() => Shown(picker).Contains("Papelaria Paulista"));
+            Assert.NotNull(Scalar("SELECT cont_id FROM conta WHERE cont_nome_fantasia='Papelaria Paulista' AND cont_razao_social='Paulista Papéis Ltda'"
+                + " AND cont_tipo='CLIENTE' AND cont_pessoa='PJ' AND cont_origem='APP' AND cont_status='Ativo' AND cont_cnpj_cpf='11.444.777/0001-61'"
+                + " AND cont_cep='01310-100' AND cont_endereco='Avenida Paulista' AND cont_bairro='Bela Vista' AND cont_cida_id=3 AND ys_cola_id=2"));
+        }
+
+        /// Contatos, "+" and the new contact's Cliente field: the customer picker (grid 31).
+        GridPage OpenCustomerPicker()
+        {
+            OpenList<Contato>("Contatos");
+            S.Tap("btnNovo");
+            S.RunUntilPage<ContatoForm>();
+            S.Tap("Cliente");
+            var picker = S.RunUntilPage<GridPage>();
+            S.RunUntil(() => Shown(picker).Length == 3);
+            return picker;
+        }
+
         // ---- E7: categories; then a sync carries the new and changed records to the server ----
 
         [Fact]

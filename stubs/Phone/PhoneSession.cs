@@ -316,8 +316,9 @@ namespace Phone
         }
 
         /// Types into an Entry, Editor or SearchBar found by x:Name (its own or a wrapping view's), placeholder or
-        /// the label beside it; done: then the keyboard's return key (an Entry's Completed and ReturnCommand).
-        public void Type(string nameOrLabel, string text, bool done = false)
+        /// the label beside it; done: then the keyboard's return key (an Entry's Completed and ReturnCommand); leave: the
+        /// field is focused as it is typed into and left after (its Focused, then Unfocused).
+        public void Type(string nameOrLabel, string text, bool done = false, bool leave = false)
         {
             InputView Inside(Element e) => e as InputView ?? e?.Descendants().OfType<InputView>().FirstOrDefault();
             InputView Beside(Label l) { for (Element e = l?.Parent; e != null && !(e is Page); e = e.Parent) if (Inside(e) is InputView i) return i; return null; }
@@ -328,8 +329,10 @@ namespace Phone
             Device.Record($"type: {nameOrLabel}");
             Guard(() =>
             {
+                if (leave) target.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
                 target.Text = text;
                 if (done && target is Entry e) e.SendCompleted();
+                if (leave) target.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             });
             Check();
         }

@@ -3,7 +3,7 @@
 //                                       [--answer accept|cancel] [--speed N]
 // It prints each page that comes to the front, each alert, toast, loading dialog and address opened. While it runs,
 // lines on standard input act as the user: tap TEXT|NAME, type NAME|PLACEHOLDER TEXT, enter NAME|PLACEHOLDER TEXT,
-// yes, no, pick BUTTON, back, menu, page, quit.
+// leave NAME|PLACEHOLDER TEXT (typed, then the field left), yes, no, pick BUTTON, back, menu, page, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -84,6 +84,7 @@ namespace Phone
                         case "tap": s.Tap(rest); break;
                         case "type": s.Type(First(out var t1), t1); break;
                         case "enter": s.Type(First(out var t2), t2, done: true); break;
+                        case "leave": s.Type(First(out var t3), t3, leave: true); break;
                         case "yes": s.AnswerAlert(true); break;
                         case "no": s.AnswerAlert(false); break;
                         case "pick": s.AnswerActionSheet(rest); break;
@@ -92,7 +93,7 @@ namespace Phone
                         case "page": Dump(s); break;
                         case "quit": stop.Cancel(); break;
                         case "": break;
-                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | yes | no | pick BUTTON | back | menu | page | quit"); break;
+                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | leave NAME TEXT | yes | no | pick BUTTON | back | menu | page | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("phone: " + e.Message); }
