@@ -65,6 +65,24 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public async Task A_write_waits_for_another_connections_transaction_instead_of_failing_as_locked()
+        {
+            await Run("CREATE TABLE produto (prod_id INTEGER PRIMARY KEY)");
+            using (var holder = new Data())
+            {
+                await holder.BeginTransaction();
+                holder.Sql = "INSERT INTO produto VALUES (1)";
+                await holder.ExecuteQuery();
+                var other = Task.Run(() => Run("INSERT INTO produto VALUES (2)"));
+                await Task.Delay(1500);
+                Assert.False(other.IsCompleted);
+                holder.CommitTransaction();
+                await other;
+            }
+            using (var data = new Data()) { data.Sql = "SELECT COUNT(*) FROM produto"; Assert.Equal("2", await data.GetString()); }
+        }
+
+        [Fact]
         public async Task A_failing_statement_inside_a_transaction_surfaces_its_own_error()
         {
             var e = await Assert.ThrowsAsync<Mono.Data.Sqlite.SqliteException>(async () =>

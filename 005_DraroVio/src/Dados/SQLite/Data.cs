@@ -56,15 +56,15 @@ namespace DraroVio.Dados.SQLite
             {
                 Connection = new Mono.Data.Sqlite.SqliteConnection(ConnectionString);
                 await Connection.OpenAsync();
-                // A timeout of 0 means commands wait with no time limit.
-                Connection.DefaultTimeout = 0;
+                // Commands wait for a locked database with no practical time limit (Mono.Data.Sqlite gives up at once at 0).
+                Connection.DefaultTimeout = int.MaxValue / 1000;
             }
             else
             {
                 if (Connection.State != ConnectionState.Open)
                 {
                     await Connection.OpenAsync();
-                    Connection.DefaultTimeout = 0;
+                    Connection.DefaultTimeout = int.MaxValue / 1000;
                 }
             }
         }
