@@ -244,7 +244,7 @@ namespace IxlaVo.Tests
             S.RunUntilPage<ProdutoForm>();
             S.RunUntil(() => "4006381333931".Equals(field.Valor));
             S.Type("Descrição*", "Caderno espiral");
-            Keys((CampoMoeda)form.BuscaCampo("prod_preco"), "1500");
+            S.Keys("Preço *", "1500");
             S.Tap("Salvar");
             S.RunUntilPage<Produtos>();
             S.RunUntil(() => "4006381333931".Equals(Scalar("SELECT prod_cod_barras FROM produto WHERE prod_descricao='Caderno espiral'")));
@@ -377,26 +377,11 @@ namespace IxlaVo.Tests
             S.Tap("btnNovo");
             S.RunUntilPage<ProdutoForm>();
             S.Type("Descrição*", descricao);
-            Keys((CampoMoeda)((ProdutoForm)S.CurrentPage).BuscaCampo("prod_preco"), preco);
+            S.Keys("Preço *", preco);
             S.Tap("Salvar");
             S.RunUntilPage<Produtos>();
             // The form sends the new product on its own when the phone is online (AutoSyncMode.Incremental).
             S.RunUntil(() => !OblaTra.Client.Mobile.Sync.IsSyncing, TimeSpan.FromSeconds(30));
-        }
-
-        /// Types digits one by one into a currency field, as the keyboard does while the field has the focus.
-        void Keys(CampoMoeda field, string digits)
-        {
-            var entry = field.txt.entry;
-            S.Device.Record("keys: " + digits);
-            S.Platform.Run(() =>
-            {
-                entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-                foreach (var digit in digits)
-                    entry.Text += digit;
-                entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
-            });
-            S.Step();
         }
 
         /// The menu's "Sincronizar", back on the home Dashboard when done.

@@ -322,12 +322,7 @@ namespace Phone
         /// field is focused as it is typed into and left after (its Focused, then Unfocused).
         public void Type(string nameOrLabel, string text, bool done = false, bool leave = false)
         {
-            InputView Inside(Element e) => e as InputView ?? e?.Descendants().OfType<InputView>().FirstOrDefault();
-            InputView Beside(Label l) { for (Element e = l?.Parent; e != null && !(e is Page); e = e.Parent) if (Inside(e) is InputView i) return i; return null; }
-            var target = Inside(Find<Element>(nameOrLabel))
-                ?? Elements().OfType<InputView>().FirstOrDefault(i => Same(i.Placeholder, nameOrLabel))
-                ?? Beside(Elements().OfType<Label>().FirstOrDefault(l => Same(l.Text, nameOrLabel)))
-                ?? throw new InvalidOperationException($"phone: no entry named or reading '{nameOrLabel}' on {Describe(CurrentPage)}");
+            var target = Field(nameOrLabel);
             Device.Record($"type: {nameOrLabel}");
             Guard(() =>
             {
@@ -337,6 +332,36 @@ namespace Phone
                 if (leave) target.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             });
             Check();
+        }
+
+        /// Types on the keyboard: the field is focused as a tap does, each key is added at the end of its text (its own
+        /// TextChanged; '<' is the delete key, which removes the last character), then the field is left.
+        public void Keys(string nameOrLabel, string keys)
+        {
+            var target = Field(nameOrLabel);
+            Device.Record($"keys: {nameOrLabel}");
+            Guard(() =>
+            {
+                target.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                foreach (var key in keys)
+                {
+                    var text = target.Text ?? "";
+                    target.Text = key != '<' ? text + key : text.Length > 0 ? text.Substring(0, text.Length - 1) : text;
+                }
+                target.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            });
+            Check();
+        }
+
+        /// An Entry, Editor or SearchBar found by x:Name (its own or a wrapping view's), placeholder or the label beside it.
+        InputView Field(string nameOrLabel)
+        {
+            InputView Inside(Element e) => e as InputView ?? e?.Descendants().OfType<InputView>().FirstOrDefault();
+            InputView Beside(Label l) { for (Element e = l?.Parent; e != null && !(e is Page); e = e.Parent) if (Inside(e) is InputView i) return i; return null; }
+            return Inside(Find<Element>(nameOrLabel))
+                ?? Elements().OfType<InputView>().FirstOrDefault(i => Same(i.Placeholder, nameOrLabel))
+                ?? Beside(Elements().OfType<Label>().FirstOrDefault(l => Same(l.Text, nameOrLabel)))
+                ?? throw new InvalidOperationException($"phone: no entry named or reading '{nameOrLabel}' on {Describe(CurrentPage)}");
         }
 
         /// Picks the item showing the text in a list that drops down (a picker, or a combo box's list).

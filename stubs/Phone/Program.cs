@@ -3,7 +3,8 @@
 //                                       [--answer accept|cancel] [--speed N] [--fingerprint accept|refuse]
 // It prints each page that comes to the front, each alert, toast, loading dialog and address opened. While it runs,
 // lines on standard input act as the user: tap TEXT|NAME, type NAME|PLACEHOLDER TEXT, enter NAME|PLACEHOLDER TEXT,
-// leave NAME|PLACEHOLDER TEXT (typed, then the field left), yes, no, pick BUTTON, choose ITEM (of a drop-down list),
+// leave NAME|PLACEHOLDER TEXT (typed, then the field left), keys NAME|LABEL KEYS (typed key by key after a tap, '<'
+// deleting, then the field left; keys "Preço *" 14990), yes, no, pick BUTTON, choose ITEM (of a drop-down list),
 // back, menu, page, quit.
 using System;
 using System.Collections.Concurrent;
@@ -92,6 +93,7 @@ namespace Phone
                         case "type": s.Type(First(out var t1), t1); break;
                         case "enter": s.Type(First(out var t2), t2, done: true); break;
                         case "leave": s.Type(First(out var t3), t3, leave: true); break;
+                        case "keys": s.Keys(First(out var t4), t4); break;
                         case "yes": s.AnswerAlert(true); break;
                         case "no": s.AnswerAlert(false); break;
                         case "pick": s.AnswerActionSheet(rest); break;
@@ -101,7 +103,7 @@ namespace Phone
                         case "page": Dump(s); break;
                         case "quit": stop.Cancel(); break;
                         case "": break;
-                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | leave NAME TEXT | yes | no | pick BUTTON | choose ITEM | back | menu | page | quit"); break;
+                        default: Console.WriteLine("commands: tap X | type NAME TEXT | enter NAME TEXT | leave NAME TEXT | keys NAME KEYS | yes | no | pick BUTTON | choose ITEM | back | menu | page | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("phone: " + e.Message); }
