@@ -470,10 +470,10 @@ namespace IxlaVo.Classes
                               LEFT JOIN agenda_tipo ON (agti_id=agen_agti_id)
                               WHERE agenda.excluido = 0 AND agen_inicio BETWEEN @agen_inicio AND @agen_fim" + wherePrincipal;
 
-                // Both bounds are truncated to midnight, so entries starting during the end day
-                // after 00:00 fall outside BETWEEN.
+                // The start bound is truncated to midnight, and the end bound covers the whole
+                // end day up to its last second.
                 dados.AddParameter("@agen_inicio", inicio.Date);
-                dados.AddParameter("@agen_fim", fim.Date);
+                dados.AddParameter("@agen_fim", fim.Date.AddDays(1).AddSeconds(-1));
 
                 var meetigns = await dados.GetDataTable();
                 CamposAgenda = meetigns.AsEnumerable().Select(l => new AgendaModel
@@ -502,11 +502,12 @@ namespace IxlaVo.Classes
                 foreach (var item in CamposAgenda)
                 {
                     var meeting = new AgendaModel();
-                    // The client line is added only when a client name exists. Without a client or
-                    // contact, the plain type/title/text form below is used.
+                    // The label always starts with type/title/text. The client line is added only
+                    // when a client name exists.
+                    meeting.EventName = item.Tipo + "\n" + item.EventName + "\n" + item.EventDesc;
                     if (!string.IsNullOrWhiteSpace(item.NomeCliente))
                     {
-                        meeting.EventName = item.Tipo + "\n" + item.EventName + "\n" + item.EventDesc + "\nCliente: " + item.NomeCliente;
+                        meeting.EventName = meeting.EventName + "\nCliente: " + item.NomeCliente;
                     }
 
                     if (!string.IsNullOrWhiteSpace(item.NomeContato))
