@@ -15,6 +15,7 @@ namespace IxlaVo.Classes
 
         public PdfViewerViewModel()
         {
+            SetFileStreamAsync();
         }
 
         // Initializing the file stream.
