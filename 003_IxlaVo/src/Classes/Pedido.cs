@@ -252,9 +252,8 @@ public class Pedido
                 // Qtd and CusMoed are built but never read after this point.
                 var Qtd = new MyLabel(false) { Valor = row["peit_qtde"].ToString() };
                 var CusMoed = new MyLabel(false);
-                // PrecoDolar is peit_preco_dolar multiplied by peit_preco again, not
-                // peit_preco_dolar alone. Example: preco 50 and rate 5 give 10 * 50 = 500,00.
-                PrecoDolar = (Convert.ToDecimal(row["peit_preco_dolar"]) * Convert.ToDecimal(row["peit_preco"])).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
+                // PrecoDolar is peit_preco_dolar alone. Example: preco 50 and rate 5 give 10,00.
+                PrecoDolar = Convert.ToDecimal(row["peit_preco_dolar"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
                 PrecoValor = Convert.ToDecimal(row["peit_preco"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
                 PrecoImposto = Convert.ToDecimal(row["peit_preco_bruto1"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
                 PrecoTabela = Convert.ToDecimal(row["peit_preco_real"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
