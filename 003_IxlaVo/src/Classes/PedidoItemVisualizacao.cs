@@ -123,15 +123,15 @@ namespace IxlaVo.Classes
             "( peit_preco + (peit_preco * (peit_st2/100.0)) ) AS peit_preco_bruto_sem_ipi," +
             "(( (CASE WHEN peit_ipi_pct IS NOT NULL THEN (peit_preco * peit_ipi_pct/100.0) ELSE 0 END) + peit_preco) + (( (CASE WHEN peit_ipi_pct IS NOT NULL THEN (peit_preco * peit_ipi_pct/100.0) ELSE 0 END) + peit_preco) * peit_st2/100.0) ) AS peit_preco_bruto1," +
             "((peit_preco /pedi_dolar) * peit_st2/100.0) AS peit_preco_st_dolar," +
-            "(((peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) * peit_st2/100.0) AS peit_preco_st1_dolar," +
-            "(((peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) + ((peit_preco /pedi_dolar) * peit_st2/100.0) ) AS peit_preco_bruto_dolar," +
-            "(((peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) + (((peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) * peit_st2/100.0) ) AS peit_preco_bruto1_dolar" +
+            "((((peit_preco /pedi_dolar) * peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) * peit_st2/100.0) AS peit_preco_st1_dolar," +
+            "((((peit_preco /pedi_dolar) * peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) + ((peit_preco /pedi_dolar) * peit_st2/100.0) ) AS peit_preco_bruto_dolar," +
+            "((((peit_preco /pedi_dolar) * peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) + ((((peit_preco /pedi_dolar) * peit_ipi_pct/100.0) + (peit_preco /pedi_dolar)) * peit_st2/100.0) ) AS peit_preco_bruto1_dolar" +
                     " FROM (" +
                         "SELECT" +
                             " prod_id, peit_localizacao_estoque as peit_loca_est, upper(peit_localizacao_estoque) as peit_localizacao_estoque, prod_localizacao_estoque, prca_nome as prod_categoria,prod_localizacao_estoque,prod_codigo,prod_embalagem, prod_preco, prod_descricao, prod_cod_barras, prod_marca, prod_codigo_original, peit_peso, peit_peso_liquido, prod_tapr_id, prod_ncm, prod_modelo," +
                             " peit_id, ROUND(peit_preco,5) AS peit_preco, peit_obs, peit_altura, peit_largura, peit_comprimento, peit_cor, peit_embalagem, prod_embalagem,prod_unidade, peit_qtde, peit_desconto," +
                             " tapr_nome, cont_id, cont_nome_fantasia, cont_inscricao_estadual, prfo_url," +
-                            " ROUND( (CASE WHEN peit_preco_real IS NULL THEN peit_preco ELSE peit_preco_real END)) AS peit_preco_real," +
+                            " ROUND( (CASE WHEN peit_preco_real IS NULL THEN peit_preco ELSE peit_preco_real END), 5) AS peit_preco_real," +
                             "(CASE WHEN peit_ipi IS NULL THEN (CASE WHEN peit_ipi_reais IS NULL THEN 0 ELSE peit_ipi_reais END) ELSE (peit_preco * peit_ipi/100) END) AS peit_ipi2," +
                             "(CASE WHEN peit_ipi IS NULL THEN 0 ELSE peit_ipi END) AS peit_ipi_pct," +
                             "(CASE WHEN peit_st IS NULL THEN '0' ELSE peit_st END) AS peit_st2," +
@@ -233,7 +233,7 @@ namespace IxlaVo.Classes
 
             // When there is no product value, TotalItemUSS is left unset instead of being shown as
             // zero.
-            if (TotalProduto != 0)
+            if (TotalProduto != 0 && _UsaDolarReal != 0)
             {
                 cliente.total.TotalItemUSS = (TotalProduto / _UsaDolarReal).ToString("N" + _CasasDecimais.ToString(), CultureInfo.CreateSpecificCulture("pt-BR"));
             }
@@ -344,9 +344,9 @@ namespace IxlaVo.Classes
                 if (prod["prod_embalagem"] is DBNull)
                     prod["prod_embalagem"] = 1;
 
-                // Only the first character is checked, so a packing value that starts with a digit
-                // passes through unchanged.
-                if (!VerificarNumero(prod["prod_embalagem"].ToString()))
+                // A packing value that does not start with a digit or does not parse as a number
+                // becomes 1.
+                if (!VerificarNumero(prod["prod_embalagem"].ToString()) || !decimal.TryParse(prod["prod_embalagem"].ToString(), out _))
                     prod["prod_embalagem"] = 1;
 
                 var precoTeste = prod["prod_embalagem"];
