@@ -346,9 +346,13 @@ namespace IxlaVo.Modulo
                                 // deleted row cancels its own.
                                 DraroVio.Notification.CancelNotification(appointment.ID);
 
-                                // Follow-ups are cleared only for rows whose agen_agen_id equals
-                                // the tapped ID and that are now marked as deleted.
-                                dados.Sql = "SELECT agen_id FROM agenda WHERE agen_agen_id=@agen_agen_id AND excluido=1";
+                                // Follow-ups are cleared for rows of the same series that are now
+                                // marked as deleted.
+                                dados.Sql = "SELECT agen_id FROM agenda WHERE excluido=1 AND\n" +
+                                                "                                 (agen_id=@agen_agen_id\n" +
+                                                "                                 OR agen_agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id)\n" +
+                                                "                                 OR agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id)\n" +
+                                                "                                 OR agen_agen_id=@agen_agen_id)";
                                 dados.AddParameter("@agen_agen_id", appointment.ID);
                                 var dt2 = await dados.GetDataTable();
 
@@ -385,7 +389,11 @@ namespace IxlaVo.Modulo
 
                                 DraroVio.Notification.CancelNotification(appointment.ID);
 
-                                dados.Sql = "SELECT agen_id FROM agenda WHERE agen_agen_id=@agen_agen_id AND excluido=1";
+                                dados.Sql = "SELECT agen_id FROM agenda WHERE excluido=1 AND\n" +
+                                                "                                 (agen_id=@agen_agen_id\n" +
+                                                "                                 OR agen_agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id)\n" +
+                                                "                                 OR agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id)\n" +
+                                                "                                 OR agen_agen_id=@agen_agen_id)";
                                 dados.AddParameter("@agen_agen_id", appointment.ID);
                                 var dt2 = await dados.GetDataTable();
 
