@@ -28,6 +28,8 @@ namespace IxlaVo.Modulo
         public DateTime DataAtual { get; set; }
         private CheckinViewModel checkViewModel { get; set; }
         public bool CheckinClicked { get; private set; }
+        private bool mapaSolicitado;
+        private bool agendaPendente;
         public ClienteCheck(int id)
         {
             // The view model shares the same User and Cliente instances, so values filled in later
@@ -45,6 +47,11 @@ namespace IxlaVo.Modulo
             // so the button label and the pin reflect the latest state.
             BindingContext = checkViewModel;
             CarregarDados();
+            if (agendaPendente)
+            {
+                agendaPendente = false;
+                UpdateAgenda();
+            }
         }
 
         public async void CarregarDados()
@@ -87,11 +94,15 @@ namespace IxlaVo.Modulo
 
 
 
-                // A customer without coordinates is sent to DefinirMapa to set them, and the map
+                // A customer without coordinates is sent to DefinirMapa once to set them, and the map
                 // is not loaded here.
                 if (string.IsNullOrEmpty(Latitude.ToString()) || string.IsNullOrEmpty(Longitude.ToString()))
                 {
-                    await Navigation.PushAsync(new DefinirMapa(Cliente, this));
+                    if (!mapaSolicitado)
+                    {
+                        mapaSolicitado = true;
+                        await Navigation.PushAsync(new DefinirMapa(Cliente, this));
+                    }
                     return;
                 }
                 else
@@ -204,8 +215,8 @@ namespace IxlaVo.Modulo
         {
             if (await DisplayAlert("Agendar a proxima visita", "Deseja agendar a proxima visita?", "Sim", "Não"))
             {
+                agendaPendente = true;
                 await Navigation.PushAsync(new AgendaForm(RegistroId));
-                UpdateAgenda();
             }
 
         }
