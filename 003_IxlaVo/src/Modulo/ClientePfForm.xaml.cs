@@ -74,7 +74,7 @@ namespace IxlaVo.Modulo
                     if (Operacao == FormOperacao.Alterar)
                     {
                         if(campoEscolhaStatus.Valor != null) 
-                            campoEscolhaStatus.cmb.IsEnabled = false;
+                            Device.BeginInvokeOnMainThread(() => campoEscolhaStatus.cmb.IsEnabled = false);
                     }
                 }
 
@@ -195,7 +195,10 @@ namespace IxlaVo.Modulo
                                 // the chosen city untouched.
                                 var cida_id = await connLocal.GetInteger();
                                 if (cida_id > 0 && CampoCidade != null)
+                                {
                                     CampoCidade.Valor = cida_id;
+                                    await BuscaNomeCidade(cida_id);
+                                }
 
                               
                                 return;
