@@ -71,13 +71,16 @@ namespace IxlaVo.Modulo
                 if  (await User.CheckPermission((int)ClienteVendasPermissionMenus.FormCliente,
                     (int)ClienteVendasPermissionInputs.AlterarStatusAoEditar)==false)
                 {
-                    if (Operacao == FormOperacao.Editar)
+                    Device.BeginInvokeOnMainThread(() =>
                     {
-                        if (campoEscolhaStatus.Valor != null)
+                        if (Operacao == FormOperacao.Editar)
                         {
-                            campoEscolhaStatus.cmb.IsEnabled = false;
+                            if (campoEscolhaStatus.Valor != null)
+                            {
+                                campoEscolhaStatus.cmb.IsEnabled = false;
+                            }
                         }
-                    }
+                    });
                 }
 
                 if (CampoRegiao != null)
@@ -266,8 +269,8 @@ namespace IxlaVo.Modulo
         {
             base.OnAppearing();
             await BuscaNomeCidade();
-            // The city cache is refreshed every time the page appears, so save and update use the
-            // city stored on the record.
+            // The city cache is refreshed every time the page appears, and again before save and
+            // update so they use the city currently chosen.
             await CampoCnpj.txt.ajustarCampo(CampoCnpj.txt);
         }
 
@@ -277,6 +280,7 @@ namespace IxlaVo.Modulo
         /// </summary>
         protected override async Task ManipularSqlSalvar(Data dados)
         {
+            await BuscaNomeCidade();
             // City and state are only added when both are known; otherwise those columns are left
             // out of the insert.
             if (!string.IsNullOrEmpty(Cidade) && !string.IsNullOrEmpty(Estado))
@@ -297,6 +301,7 @@ namespace IxlaVo.Modulo
         }
         protected override async Task ManipularSqlAtualizar(Data dados)
         {
+            await BuscaNomeCidade();
             // Always writes city and state, even when empty. The trailing comma needs at least one
             // assignment after SET in the generated statement.
             dados.Sql = dados.Sql.Replace(" SET", " SET cont_cidade=@cont_cidade, cont_uf=@cont_uf,");
