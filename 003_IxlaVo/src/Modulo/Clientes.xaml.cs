@@ -165,19 +165,19 @@ namespace IxlaVo.Modulo
         /// placeholder. "{0}" is put back after the added condition so later formatting can still
         /// fill it.
         /// </summary>
-        public async override void ManipularConsulta(Data dados)
+        public override void ManipularConsulta(Data dados)
         {
-            if (await Classes.Vendedor.SouVendedor())
+            if (Task.Run(() => Classes.Vendedor.SouVendedor()).GetAwaiter().GetResult())
             {
                 // The assigned-customer filter takes precedence, so the region filter applies only
                 // when it is off.
-                if (await Classes.Vendedor.VejoApenasClientesAtribuidos())
+                if (Task.Run(() => Classes.Vendedor.VejoApenasClientesAtribuidos()).GetAwaiter().GetResult())
                 {
                     dados.Sql = dados.Sql.Replace("LEFT JOIN public.cliente ON (clie_id = @clie_id)", "LEFT JOIN public.cliente ON (clie_id = @clie_id) LEFT JOIN cliente_x_preposto ON (cxpr_cont_id=conta.cont_id)")
                         .Replace("{0}", "AND cliente_x_preposto.cxpr_cola_id=@cola_id {0}");
 
                     dados.AddParameter("@cola_id", DraroVio.AccessControl.UserSession.UserID);
-                } else if (await Classes.Vendedor.VejoApenasClientesDaRegiao())
+                } else if (Task.Run(() => Classes.Vendedor.VejoApenasClientesDaRegiao()).GetAwaiter().GetResult())
                 {
                     dados.Sql = dados.Sql.Replace("LEFT JOIN public.cliente ON (clie_id = @clie_id)", "LEFT JOIN public.cliente ON (clie_id = @clie_id) LEFT JOIN preposto_x_zona ON(pxzo_zona_id = zona_id)")
                         .Replace("{0}", "AND preposto_x_zona.pxzo_cola_id = @cola_id {0}");
