@@ -288,10 +288,13 @@ namespace IxlaVo.Modulo
                                 Notification.CancelNotification(appointment.ID);
 
 
-                                // This looks only at children whose agen_agen_id is this record.
-                                // Siblings reached through a shared parent have no follow-ups
-                                // marked and no reminders cancelled here.
-                                dados.Sql = "SELECT agen_id FROM agenda WHERE agen_agen_id=@agen_agen_id AND excluido=1";
+                                // This looks at the same series as the update above: this record,
+                                // its children, the parent and siblings reached through a shared parent.
+                                dados.Sql = @"SELECT agen_id FROM agenda WHERE excluido=1 AND
+                                 (agen_id=@agen_agen_id
+                                 OR agen_agen_id=@agen_agen_id
+                                 OR agen_agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id)
+                                 OR agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id))";
                                 dados.AddParameter("@agen_agen_id", appointment.ID);
                                 DataTable dt2 = await dados.GetDataTable();
                                 foreach (DataRow dr in dt2.AsEnumerable())
@@ -330,7 +333,11 @@ namespace IxlaVo.Modulo
                                 Notification.CancelNotification(appointment.ID);
 
 
-                                dados.Sql = "SELECT agen_id FROM agenda WHERE agen_agen_id=@agen_agen_id AND excluido=1";
+                                dados.Sql = @"SELECT agen_id FROM agenda WHERE excluido=1 AND
+                                 (agen_id=@agen_agen_id
+                                 OR agen_agen_id=@agen_agen_id
+                                 OR agen_agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id)
+                                 OR agen_id=(SELECT agen_agen_id FROM agenda WHERE agen_id=@agen_agen_id))";
                                 dados.AddParameter("@agen_agen_id", appointment.ID);
                                 DataTable dt2 = await dados.GetDataTable();
                                 foreach (DataRow dr in dt2.AsEnumerable())
