@@ -24,6 +24,8 @@ namespace IxlaVo.Modulo
 
         YsSFRadioButton radio = new YsSFRadioButton(null);
 
+        bool configCarregada;
+
         public Configuracao()
         {
             InitializeComponent();
@@ -72,7 +74,7 @@ namespace IxlaVo.Modulo
                     // Entries are separated by ';' and each is "id|text". The id part is what
                     // BtnSalvar_Clicked compares against "Nome Fantasia".
                     radio.DataSource = "Razão Social|Razão Social;Nome Fantasia|Nome Fantasia";
-                    layNomeTipo.Children.Add(radio);
+                    Device.BeginInvokeOnMainThread(() => layNomeTipo.Children.Add(radio));
                 }
                 #endregion
                 return;
@@ -128,6 +130,7 @@ namespace IxlaVo.Modulo
 
         async Task popular()
         {
+            configCarregada = false;
             try
             {
                 #region obtem config de biometria
@@ -174,7 +177,7 @@ namespace IxlaVo.Modulo
                     // Mirrors the stored flag into MovelReg on load, before any save.
                     Classes.MovelReg.mostrarProdutoInativo = swProdInativo.Selecionado == true;
                 }
-
+                configCarregada = true;
             }
             catch(Exception ex)
             {
@@ -245,6 +248,12 @@ namespace IxlaVo.Modulo
             // Nothing is written unless both the name and the phone pass validation.
             if (!await validar())
                 return;
+
+            if (!configCarregada)
+            {
+                await DisplayAlert("Houve um erro ao carregar os dados.", "OK");
+                return;
+            }
 
             try
             {
