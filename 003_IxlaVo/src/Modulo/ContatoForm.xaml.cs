@@ -1,6 +1,8 @@
 using IxlaVo.Classes;
 using IxlaVo.YSPages;
+using System;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
@@ -92,7 +94,12 @@ namespace IxlaVo.Modulo
                         .Replace("@ys_cola_id", "@cola_senha,@ys_cola_id");
 
             // The parameter is added even when neither replacement matched the SQL.
-            dados.AddParameter("@cola_senha", "sv123");
+            var senhaBytes = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(senhaBytes);
+            }
+            dados.AddParameter("@cola_senha", Convert.ToBase64String(senhaBytes));
         }
 
     }
