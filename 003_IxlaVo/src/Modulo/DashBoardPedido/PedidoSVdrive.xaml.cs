@@ -334,10 +334,9 @@ namespace IxlaVo.Modulo.DashBoardPedido
                                             .CreateCloudBlobClient().GetContainerReference("arquivo");
                 var fileName = System.IO.Path.GetFileName(caminhoFoto);
 
-                // The blob name is CustomerID + "/" + file name, so one customer's files with the
-                // same name share a blob. A second upload replaces its content, and every anexo
-                // row with that URL then shows the new file.
-                var arquivoAzure = container.GetBlockBlobReference(UserSession.CustomerID.ToString() + "/" + fileName);
+                // The blob name is CustomerID + "/" + a unique folder + "/" + file name, so every
+                // upload gets its own blob even when file names repeat, and the extension stays last.
+                var arquivoAzure = container.GetBlockBlobReference(UserSession.CustomerID.ToString() + "/" + Guid.NewGuid().ToString("N") + "/" + fileName);
                 // The upload comes before the insert, so if the upload throws, no anexo row is
                 // written.
                 await arquivoAzure.UploadFromFileAsync(caminhoFoto);
