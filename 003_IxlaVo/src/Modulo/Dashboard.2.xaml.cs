@@ -510,8 +510,8 @@ namespace IxlaVo.Modulo
                     // becomes "12345678". A phone "(11) 9999-0000" becomes "11 99990000": the
                     // space is kept.
                     clienteJuridica.BuscaCampo("cont_cnpj_cpf").Valor = consultaCnpj.cnpj != null ? consultaCnpj.cnpj.Replace(".", "").Replace("-", "").Replace("/", "") : "";
-                    clienteJuridica.BuscaCampo("cont_nome_fantasia").Valor = consultaCnpj.nome ?? "";
-                    clienteJuridica.BuscaCampo("cont_razao_social").Valor = consultaCnpj.fantasia ?? "";
+                    clienteJuridica.BuscaCampo("cont_nome_fantasia").Valor = consultaCnpj.fantasia ?? "";
+                    clienteJuridica.BuscaCampo("cont_razao_social").Valor = consultaCnpj.nome ?? "";
                     clienteJuridica.BuscaCampo("cont_endereco").Valor = consultaCnpj.logradouro ?? "";
                     clienteJuridica.BuscaCampo("cont_numero").Valor = consultaCnpj.numero ?? "";
                     clienteJuridica.BuscaCampo("cont_bairro").Valor = consultaCnpj.bairro ?? "";
