@@ -79,9 +79,8 @@ namespace IxlaVo.Modulo
             {
                 SystemLog.Write(ex);
                 quantidadeAtual.Text = "";
-                // Thrown from an async void override, so this surfaces as an unhandled exception
-                // rather than reaching any caller.
-                throw new Exception("Ocorreu um erro ao buscar o estoque atual.", ex);
+                // Reported to the user here, since an async void override has no caller to catch it.
+                YsToast.Toast("Ocorreu um erro ao buscar o estoque atual.", 5, ToastPosition.Top);
             }
 
             base.OnAppearing();
@@ -104,14 +103,23 @@ namespace IxlaVo.Modulo
 
             // Convert.ToDecimal uses the device culture, so "1,5" and "1.5" parse differently
             // depending on locale.
-            var dadosEnvio = new
+            object dadosEnvio;
+            try
             {
-                prod_id = ProdId,
-                quantidade = Convert.ToDecimal(quantidade.Text), 
-                data_compra = Convert.ToDateTime(campoData.Valor),
-                preco = Convert.ToDecimal(Preco.Text),
-                obs = obs.Text ?? ""
-            };
+                dadosEnvio = new
+                {
+                    prod_id = ProdId,
+                    quantidade = Convert.ToDecimal(quantidade.Text), 
+                    data_compra = Convert.ToDateTime(campoData.Valor),
+                    preco = Convert.ToDecimal(Preco.Text),
+                    obs = obs.Text ?? ""
+                };
+            }
+            catch (FormatException)
+            {
+                UserDialogs.Instance.Toast("Digite uma quantidade válida.", TimeSpan.FromSeconds(8));
+                return;
+            }
 
             try
             {
@@ -136,7 +144,7 @@ namespace IxlaVo.Modulo
             catch (WebException ex)
             {
                 SystemLog.Write(ex);
-                throw new Exception("Ocorreu um erro ao enviar o novo estoque.", ex);
+                YsToast.Toast("Ocorreu um erro ao enviar o novo estoque.", 5, ToastPosition.Top);
             }
 
             // The one-second pause keeps the result toast visible before the popup closes, and the
