@@ -70,13 +70,13 @@ namespace IxlaVo.Modulo
             var cbItens2 = (List<CampoComboBoxItem>)cbb2.DataSource;
             // The match is on the Id text, so Ano must look like "2019" and Mes must be two digits
             // like "03". A value of "3" matches no month and leaves that combo unselected.
-            var cbItemSelecionado = cbItens.Where(x => x.Id.ToString() == Ano1).FirstOrDefault();
+            var cbItemSelecionado = cbItens?.Where(x => x.Id.ToString() == Ano1).FirstOrDefault();
             if (cbItemSelecionado != null)
             {
                 cbb.SelectedItem = cbItemSelecionado;
             }
 
-            var cbItemSelecionado2 = cbItens2.Where(x => x.Id.ToString() == Mes1).FirstOrDefault();
+            var cbItemSelecionado2 = cbItens2?.Where(x => x.Id.ToString() == Mes1).FirstOrDefault();
             if (cbItemSelecionado2 != null)
             {
                 cbb2.SelectedItem = cbItemSelecionado2;
@@ -88,8 +88,8 @@ namespace IxlaVo.Modulo
         {
             // Year and month go back as their Id text, for example "2020" and "07", not as the
             // shown labels.
-            Ano1 = ((CampoComboBoxItem)cbb.SelectedItem).Id.ToString();
-            Mes1 = ((CampoComboBoxItem)cbb2.SelectedItem).Id.ToString();
+            Ano1 = (cbb.SelectedItem as CampoComboBoxItem)?.Id.ToString();
+            Mes1 = (cbb2.SelectedItem as CampoComboBoxItem)?.Id.ToString();
             // The caller gets a new VendedorDetalhe holding the ID and the chosen year and month.
             // This page never changes an existing instance.
             VendedorDetalhe vendedor = new VendedorDetalhe(ID1);
