@@ -33,7 +33,7 @@ namespace IxlaVo.Modulo
             InitializeComponent();
             cbb = new YsSFAutoComplete(YsSFAutoComplete.Tipo.Auto);
             cbb.Rotulo = "Filtros";
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 // Each entry's Id equals its label text, so the filter value passed around is the
                 // readable name itself, such as "Últimos 30 dias".
