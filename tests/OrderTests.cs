@@ -150,6 +150,18 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public void Detalhar_opens_the_orders_dashboard_with_its_tabs()
+        {
+            OpenOrders();
+            Choose(1, "Detalhar");
+            S.RunUntilPage<IxlaVo.Modulo.DashBoardPedido.DashboradPedido>();
+            S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            var dash = (DashBoard)S.App.MainPage.Navigation.ModalStack.Last();
+            Assert.Equal(new[] { "Pedido", "Informações", "Produtos", "Parcelas" }, dash.Children.Take(4).Select(p => p.Title).ToArray());
+            Assert.Empty(S.Device.Errors);
+        }
+
+        [Fact]
         public void A_restricted_user_may_edit_only_his_own_orders()
         {
             Server.Tenant().Execute("UPDATE permissao SET perm_restrito=1 WHERE perm_modu_id=35 AND perm_acao_id=4");
@@ -160,7 +172,7 @@ namespace IxlaVo.Tests
 
             TapRow(2);
             S.RunUntil(() => S.OpenActionSheet != null);
-            Assert.Equal(new[] { "Visualizar" }, S.OpenActionSheet.Buttons.Where(b => b != null).ToArray());
+            Assert.Equal(new[] { "Detalhar", "Visualizar" }, S.OpenActionSheet.Buttons.Where(b => b != null).ToArray());
             S.AnswerActionSheet("Cancelar");
 
             Edit(1);

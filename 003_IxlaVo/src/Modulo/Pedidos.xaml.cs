@@ -181,6 +181,8 @@ namespace IxlaVo.Modulo
 
 				string[] buttons = new string[7];
 
+				buttons[0] = "Detalhar";
+
 				//Adiciona a opção de editar apenas se tiver permissão
 				int count = 1;
 
