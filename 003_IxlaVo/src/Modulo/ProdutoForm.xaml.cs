@@ -105,7 +105,7 @@ namespace IxlaVo.Modulo
                     (int)FormPermissionEnum.PedidoCadastroAlterarStatus
                 ) == false && this.Operacao == FormOperacao.AlterarRegistro && campoEscolhaStatus.Valor != null)
                 {
-                    campoEscolhaStatus.cmb.IsEnabled = false;
+                    Device.BeginInvokeOnMainThread(() => campoEscolhaStatus.cmb.IsEnabled = false);
                 }
             });
         }
