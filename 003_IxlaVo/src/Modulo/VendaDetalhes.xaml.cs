@@ -46,6 +46,8 @@ namespace IxlaVo.Modulo
         protected override void OnDisappearing ()
         {
             base.OnDisappearing();
+
+            Resumo.QuantidadeMudou -= Resumo_QuantidadeMudou;
         }
 
         private async void Resumo_QuantidadeMudou ( object sender, EventArgs e )
