@@ -254,7 +254,7 @@ namespace IxlaVo.Modulo.Visualizacoes {
             Logo = await CheckShow(2);
             RazaoSocial = await CheckShow(5);
             Telefone = await CheckShow(73);
-            Telefone = await CheckShow(29);
+            TelefoneCliente = await CheckShow(29);
             Suframa = await CheckShow(69);
             CodInd = await CheckShow(24);
             Razao = await CheckShow(6);
@@ -295,8 +295,8 @@ namespace IxlaVo.Modulo.Visualizacoes {
             Nome = await CheckShow(13);
             CnpjTranporte = await CheckShow(43);
             TeleTrans = await CheckShow(41);
-            Fax = await CheckShow(41);
-            Email = await CheckShow(14);
+            FaxTranporte = await CheckShow(41);
+            EmailTranporte = await CheckShow(14);
             InEsTrans = await CheckShow(44);
             EndTrans = await CheckShow(45);
             DATotal = await CheckShow(87);
@@ -349,8 +349,8 @@ namespace IxlaVo.Modulo.Visualizacoes {
             total = await CheckShow(51);
             totalImposto = await CheckShow(49);
 
-            // The carrier flags are set from the same option ids used above for Nome, Fax and
-            // Email.
+            // The carrier flags are set from the same option ids used above for Nome and the
+            // carrier fields.
             NomeTranporte = await CheckShow(13);
             CnpjTranporte = await CheckShow(43);
             TeleTrans = await CheckShow(41);
