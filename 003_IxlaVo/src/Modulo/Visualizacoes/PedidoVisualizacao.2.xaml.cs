@@ -206,6 +206,8 @@ namespace IxlaVo.Modulo.Visualizacoes
             using (dialogItem = UserDialogs.Instance.Progress($"Carregando {cliente.PedidoItem.Count} itens", null, null, true))
             {
                 await Task.Delay(500);
+                foreach (var celula in GridItems.Children.Where(c => Grid.GetRow(c) > 0).ToList())
+                    GridItems.Children.Remove(celula);
                 await ObtemLinhaItem(cliente.PedidoItem);
             }
 
