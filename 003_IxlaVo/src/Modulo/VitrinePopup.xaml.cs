@@ -199,7 +199,7 @@ namespace IxlaVo.Modulo
                                     // insertions end up first. The comma rule depends on vis: an
                                     // assignment gets a trailing comma only when one was already
                                     // inserted.
-                                    dados.Sql = String.Format("UPDATE vitrine_produto SET WHERE vipr_prod_id={0}", item["prod_id"]);
+                                    dados.Sql = String.Format("UPDATE vitrine_produto SET WHERE vipr_prod_id={0} AND vipr_vitr_id={1}", item["prod_id"], selecionado.Id);
 
                                     // vis counts how many fields are being synced. While it is 0,
                                     // no UPDATE is ever executed.
@@ -336,7 +336,7 @@ namespace IxlaVo.Modulo
                                 dados.Sql = String.Format("SELECT prod_preco,prod_promocao,prod_descricao,prod_detalhes FROM produto WHERE prod_id={0}", ProdId);
                                 var prod = await dados.GetFirstRow();
 
-                                dados.Sql = String.Format("UPDATE vitrine_produto SET WHERE vipr_prod_id={0}", ProdId);
+                                dados.Sql = String.Format("UPDATE vitrine_produto SET WHERE vipr_prod_id={0} AND vipr_vitr_id={1}", ProdId, selecionado.Id);
 
                                 var vis = 0;
 
