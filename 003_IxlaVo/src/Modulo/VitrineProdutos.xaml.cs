@@ -143,7 +143,7 @@ namespace IxlaVo.Modulo
             // Rows are grouped by prod_id so each product yields one card, with GROUP_CONCAT
             // joining all its photo URLs into one comma-separated prfo_url. The {{0}} escapes to a
             // literal {0} slot left in the SQL for the base page to fill.
-            dados.Sql = $@"SELECT vipr_preco,prfo_url,vipr_id,vipr_prod_id,vipr_vitr_id,GROUP_CONCAT(prfo_url,',') as prfo_url, prod_descricao, IFNULL(vipr_descricao,'') as prod_detalhes1
+            dados.Sql = $@"SELECT vipr_preco,vipr_id,vipr_prod_id,vipr_vitr_id,GROUP_CONCAT(prfo_url,',') as prfo_url, prod_descricao, IFNULL(vipr_descricao,'') as prod_detalhes1
                         FROM vitrine_produto
                         LEFT JOIN produto ON (prod_id=vipr_prod_id)
                         LEFT JOIN produto_foto ON (prfo_prod_id=prod_id)
