@@ -113,14 +113,14 @@ namespace IxlaVo.Util
                         if (ValorItens < TotalDosValoresAjustados)
                         {
                             decimal Dif = TotalDosValoresAjustados - ValorItens;
-                            decimal Aux = Convert.ToDecimal(Parcelas.AsEnumerable().Select(l => l).Last()["pefa_valor"]) - Dif;
+                            decimal Aux = Convert.ToDecimal(Parcelas.AsEnumerable().OrderBy(l => Convert.ToDateTime(l["pefa_data"])).Last()["pefa_valor"]) - Dif;
 
                             Parcelas.AsEnumerable().OrderBy(l => Convert.ToDateTime(l["pefa_data"])).Last()["pefa_valor"] = Aux;
                         }
                         else if (ValorItens > TotalDosValoresAjustados)
                         {
                             decimal Dif = ValorItens - TotalDosValoresAjustados;
-                            decimal Aux = Convert.ToDecimal(Parcelas.AsEnumerable().Select(l => l).Last()["pefa_valor"]) + Dif;
+                            decimal Aux = Convert.ToDecimal(Parcelas.AsEnumerable().OrderBy(l => Convert.ToDateTime(l["pefa_data"])).Last()["pefa_valor"]) + Dif;
 
                             Parcelas.AsEnumerable().OrderBy(l => Convert.ToDateTime(l["pefa_data"])).Last()["pefa_valor"] = Aux;
                         }
@@ -484,7 +484,7 @@ namespace IxlaVo.Util
                     // The new order's single installment is worth price times remaining quantity,
                     // summed over items with a remainder.
                     Dados.Sql = @"SELECT SUM(peit_preco * (peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END))) as total FROM pedido_item WHERE
-                        peit_pedi_id IN (@peit_pedi_id) AND (peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) > 0";
+                        peit_pedi_id IN (@peit_pedi_id) AND pedido_item.excluido=0 AND (peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) > 0";
                     Dados.AddParameter("@peit_pedi_id", IdPedidoOrigem);
                     TotalParcela = await Dados.GetDecimal();
 
@@ -500,7 +500,7 @@ namespace IxlaVo.Util
                     // transaction.
                     await LancamentoUtil.GerarLancamentoPedido(IdNovoPedido, Dados);
 
-                    Dados.Sql = @"SELECT peit_id, peit_qtde, (peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) as saldo FROM pedido_item WHERE peit_pedi_id IN (@peit_pedi_id) AND (peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) > 0";
+                    Dados.Sql = @"SELECT peit_id, peit_qtde, (peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) as saldo FROM pedido_item WHERE peit_pedi_id IN (@peit_pedi_id) AND pedido_item.excluido=0 AND (peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) > 0";
                     Dados.AddParameter("@peit_pedi_id", IdPedidoOrigem);
                     var ItensSaldo = await Dados.GetDataTable();
                     if (ItensSaldo.Rows.Count > 0)
@@ -509,11 +509,16 @@ namespace IxlaVo.Util
                         {
                             // Quantities are compared as text. An item with nothing billed has
                             // remainder equal to quantity, so it is deleted from the source. That
-                            // delete runs through ExcluirItemPedidoAsync on its own Data instance.
+                            // delete runs on this same Data instance and transaction.
                             if (Item["peit_qtde"].ToString() == Item["saldo"].ToString())
                             {
                                 // nesse caso o script vai apagar o item inteiro do pedido original
-                                await ExcluirItemPedidoAsync(Convert.ToInt32(Item["peit_id"]));
+                                Dados.Sql = "DELETE FROM pedido_item WHERE peit_id=@peit_id";
+                                Dados.AddParameter("@peit_id", Convert.ToInt32(Item["peit_id"]));
+                                await Dados.ExecuteQuery();
+                                Dados.Sql = "UPDATE pedido SET pedi_forn_id=NULL WHERE pedi_id=@pedi_id AND NOT EXISTS (SELECT 1 FROM pedido_item WHERE peit_pedi_id=@pedi_id)";
+                                Dados.AddParameter("@pedi_id", IdPedidoOrigem);
+                                await Dados.ExecuteQuery();
                             }
                             else
                             {
@@ -553,7 +558,7 @@ namespace IxlaVo.Util
                             await Dados.ExecuteQuery();
                         }
                     }
-                    else
+                    else if (ParcelasFaturamento.Rows.Count == 1)
                     {
                         // With one installment, the whole moved total comes off it. If that
                         // installment was fully received, its received amount drops by the same
