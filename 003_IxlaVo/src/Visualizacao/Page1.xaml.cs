@@ -482,7 +482,7 @@ namespace IxlaVo.Visualizacao
                     cache = string.Format("{0}/logo_{1}.jpg", Reg.DiretorioCacheImagens, UserSession.CustomerID);
                 }
                 else
-                    cache = clie_logo_relatorio.ToString();
+                    cache = clie_logo_relatorio?.ToString() ?? "";
 
                 if (Device.RuntimePlatform == Device.iOS)
                 {
