@@ -94,9 +94,8 @@ namespace DraroVio.Relatorio.GridViewColumns.Componentes
         }
         private static void PalavraMudou(BindableObject bindable, object oldvalue, object newvalue)
         {
-            // Null and "" are ignored. Other values must keep at least one character after spaces
-            // are removed, or Substring throws.
-            if (newvalue != oldvalue && Convert.ToString(newvalue) != "")
+            // Null, "" and values made only of spaces are ignored.
+            if (newvalue != oldvalue && Convert.ToString(newvalue).Replace(" ", string.Empty) != "")
             {
                 ((ColunaSimplesSelecao)bindable).btnSel.Text = Utilities.RemoveDiacritics(newvalue.ToString().Replace(" ", string.Empty).Substring(0, 1).ToUpper());
 
