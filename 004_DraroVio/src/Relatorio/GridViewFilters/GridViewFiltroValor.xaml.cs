@@ -60,14 +60,14 @@ namespace DraroVio.Relatorio.GridViewFilters
 
 		protected override void OnAppearing()
 		{
-			// Null cells are skipped, but Min and Max throw if every row is DBNull or the source
-			// is empty.
+			// Null cells are skipped, and Min and Max fall back to zero if every row is DBNull or
+			// the source is empty.
 			decimal d = (from x in PaginaGrid.DataSource
 						 where x[Campo] != DBNull.Value
-						 select Convert.ToDecimal(x[Campo])).Min();
+						 select Convert.ToDecimal(x[Campo])).DefaultIfEmpty().Min();
 			decimal d2 = (from x in PaginaGrid.DataSource
 						  where x[Campo] != DBNull.Value
-						  select Convert.ToDecimal(x[Campo])).Max();
+						  select Convert.ToDecimal(x[Campo])).DefaultIfEmpty().Max();
 			RangeSlider.TextFormat = Formato;
 			// Rounding outward keeps fractional extremes inside the slider, so 12.4 to 98.1
 			// becomes 12 to 99.
@@ -105,10 +105,12 @@ namespace DraroVio.Relatorio.GridViewFilters
 			// appears.
 			ultimoValorMinimo = (int)Valores[0];
 			ultimoValorMaximo = (int)Valores[1];
+			decimal valorMinimo = Convert.ToDecimal(ultimoValorMinimo);
+			decimal valorMaximo = Convert.ToDecimal(ultimoValorMaximo);
 			// This narrows the already filtered rows, so filters applied in sequence combine as an
 			// AND.
 			PaginaGrid.DataSourceFiltrado = (from l in PaginaGrid.DataSourceFiltrado
-												where l[Campo] != DBNull.Value && Convert.ToDecimal(l[Campo]) >= Convert.ToDecimal(Valores[0]) && Convert.ToDecimal(l[Campo]) <= Convert.ToDecimal(Valores[1])
+												where l[Campo] != DBNull.Value && Convert.ToDecimal(l[Campo]) >= valorMinimo && Convert.ToDecimal(l[Campo]) <= valorMaximo
 												select l);
 		}
 
