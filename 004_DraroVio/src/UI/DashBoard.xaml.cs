@@ -94,7 +94,7 @@ namespace DraroVio.UI
 				DataTable query = await dados.GetDataTable();
 
 				// The join returns one row per resumo, so panels repeat. Grouping by dapa_id
-				// leaves one entry per panel, and tabs follow dapa_id order. All rows of a panel
+				// leaves one entry per panel, and tabs keep the query's panel order. All rows of a panel
 				// share its dapa_ columns, so Max just picks that shared value.
 				foreach (var l in query.AsEnumerable().Select(x => new
 				{
@@ -108,7 +108,7 @@ namespace DraroVio.UI
 					dapa_campo_titulo = x["dapa_campo_titulo"].ToString(),
 					dapa_campo_subtitulo = x["dapa_campo_subtitulo"].ToString(),
 					dapa_principal = Convert.ToBoolean(x["dapa_principal"]),
-				}).ToArray().GroupBy(x => x.dapa_id).OrderBy(g => g.Max(x => Convert.ToInt32(x.dapa_id))).Select(g => new
+				}).ToArray().GroupBy(x => x.dapa_id).Select(g => new
 				{
 					dapa_id = g.Max(x => Convert.ToInt32(x.dapa_id)),
 					dapa_titulo = g.Max(x => x.dapa_titulo.ToString()),
