@@ -55,10 +55,10 @@ namespace DraroVio.UI
             var dashboardMenu = new DashboardMenuItem(pagina.Titulo, pagina.Icone, pagina.Pagina);
             dashboardMenu.botao1.Clicked += async (sender, args) =>
             {
-                var p = pagina.Pagina.ToString().Replace("{", "").Replace("{", "");
-                if (!string.IsNullOrEmpty(registroId.ToString()))
+                var p = pagina.Pagina?.ToString().Replace("{", "").Replace("}", "");
+                if (!string.IsNullOrEmpty(pagina.RegistroId.ToString()))
                 {
-                    p = p + "(" + registroId.ToString() + ")";
+                    p = p + "(" + pagina.RegistroId.ToString() + ")";
                 }
 
                 ContentPage CurrentPage = null;
@@ -124,10 +124,10 @@ if (type == null) { type = typeof(Menu).Assembly.GetType(classe); }
 
             dashboardMenu.botao2.Clicked += async (sender, args) =>
             {
-                var p = pagina.Pagina.ToString().Replace("{", "").Replace("{", "");
-                if (!string.IsNullOrEmpty(registroId.ToString()))
+                var p = pagina.Pagina?.ToString().Replace("{", "").Replace("}", "");
+                if (!string.IsNullOrEmpty(pagina.RegistroId.ToString()))
                 {
-                    p = p + "(" + registroId.ToString() + ")";
+                    p = p + "(" + pagina.RegistroId.ToString() + ")";
                 }
 
                 ContentPage CurrentPage = null;
