@@ -15,6 +15,8 @@ namespace DraroVio.UI.Form
     {
         public YsSFAutoComplete cmb;
 
+        private object valorPendente;
+
         public event EventHandler<string> OnComboChanged;
 
         public string DataSource { get; set; }
@@ -54,6 +56,9 @@ namespace DraroVio.UI.Form
                 cmb.DataSource = await DataSourceUtil.ObterDataSource(DataSource, false, "[NENHUM]");
 
                 cmb.ItemDisplayBinding = "Descricao";
+
+                if (valorPendente != null)
+                    Valor = valorPendente;
             }
         }
 
@@ -81,6 +86,8 @@ namespace DraroVio.UI.Form
 
             set
             {
+                valorPendente = cmb.DataSource == null ? value : null;
+
                 if (cmb.DataSource != null && value != null)
                 {
                     // Ids are compared as strings, so 5 and "5" match the same item. A value with
