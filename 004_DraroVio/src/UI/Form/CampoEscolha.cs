@@ -138,6 +138,7 @@ namespace DraroVio.UI.Form
                 sb.Append($") WHERE {campoValor}=@{campoValor}");
                 sqlConsulta = sb.ToString().Replace("excluido=0", "excluido IN (0,1)");
             }
+            popular();
         }
 
         public Color CorIcone
@@ -271,7 +272,7 @@ namespace DraroVio.UI.Form
         object valor;
         private async void popular()
         {
-            if (this.valor != DBNull.Value & this.valor != null)
+            if (this.valor != DBNull.Value & this.valor != null & sqlConsulta != null)
             {
                 using (Data dados = new Data())
                 {
