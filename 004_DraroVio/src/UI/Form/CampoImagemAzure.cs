@@ -861,9 +861,9 @@ namespace DraroVio.UI.Form
                         if (anexar)
                         {
                             // Here the statement before this is an UPDATE, not an INSERT, so the
-                            // id read is whatever row was inserted last on this connection, not
-                            // the updated row.
-                            dados.Sql = "SELECT last_insert_rowid()";
+                            // id of the updated row is read back from the record itself.
+                            dados.Sql = "SELECT " + campoId + " FROM " + tabelaReferenciada + " WHERE " + campoReferenciado + "=@" + campoReferenciado;
+                            dados.AddParameter("@" + campoReferenciado, idRegistro);
                             int idUltimoRegistro = await dados.GetInteger();
 
                             dados.Sql = @"INSERT INTO anexo (anex_nome, anex_modu_id, anex_caminho, anex_tamanho, anex_origem, " + campoAnexo + @", ys_cola_id)
