@@ -32,7 +32,7 @@ namespace DraroVio.UI.Form
 
             txt.Keyboard = Keyboard.Numeric;
 
-            // With zero or negative places the property keeps its default of zero, giving "N0"
+            // With zero or negative places the property keeps its default of zero, giving "F0"
             // formatting.
             if (casasDecimais > 0)
                 this.CasasDecimais = casasDecimais;
@@ -64,11 +64,11 @@ namespace DraroVio.UI.Form
 
         private string parseNumero(object valor)
         {
-            // Only DBNull is handled before ToString; a null value reaches valor.ToString().
-            if (valor is DBNull)
+            // DBNull and null both clear the field before ToString is reached.
+            if (valor is DBNull || valor == null)
                 return "";
             if (decimal.TryParse(valor.ToString(), out decimal numero))
-                return numero.ToString(string.Format("N{0}", CasasDecimais));
+                return numero.ToString(string.Format("F{0}", CasasDecimais));
             else
                 return "";
         }
