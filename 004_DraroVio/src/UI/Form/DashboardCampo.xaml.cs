@@ -101,7 +101,7 @@ namespace DraroVio.UI.Form
                 // The check is skipped unless both the module and the action ids are positive.
                 if (IdModulo > 0 && IdAcao > 0 && !await DraroVio.AccessControl.User.CheckPermission(IdModulo, IdAcao))
                 {
-                    IsVisible = false;
+                    Device.BeginInvokeOnMainThread(() => IsVisible = false);
                 }
             });
         }
