@@ -53,11 +53,11 @@ namespace DraroVio.UI.Form
                     lstRetorno.Add(new CampoComboBoxItem { Id = "[NENHUM]", Descricao = "[NENHUM]", Default = true });
 
                 foreach (CampoComboBoxItem linha in dataSource
-                    .Split(';').Select(x =>
+                    .Split(';').Where(x => x.Contains("|")).Select(x =>
                     {
                         var r = new CampoComboBoxItem();
-                        // Each item is "description|id"; an item without '|' makes index 1 throw,
-                        // and an empty list string fails the same way.
+                        // Each item is "description|id"; items without '|', including empty ones,
+                        // are skipped.
                         r.Id = x.Split('|')[1];
                         r.Descricao = x.Split('|')[0];
                         r.Default = false;
