@@ -72,7 +72,7 @@ namespace DraroVio.UI.Form
                 if (this.IdModulo > 0 && this.IdAcao > 0)
                 {
                     if (!await User.CheckPermission(this.IdModulo, this.IdAcao))
-                        this.IsVisible = false;
+                        Device.BeginInvokeOnMainThread(() => this.IsVisible = false);
                 }
             });
 
