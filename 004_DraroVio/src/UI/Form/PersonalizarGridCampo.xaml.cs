@@ -52,7 +52,7 @@ namespace DraroVio.UI.Form
                 {
                     if (!await User.CheckPermission(IdModulo, IdAcao))
                     {
-                        IsVisible = false;
+                        Device.BeginInvokeOnMainThread(() => IsVisible = false);
                     }
                 }
 
