@@ -1698,7 +1698,7 @@ namespace DraroVio.UI
             if (await DisplayAlert(AppInfo.Name, msgConfirmaExclusao, "Sim", "Não"))
             {
                 // Only the rows that passed the check are deleted. They share one transaction, so
-                // any failure rolls back every delete and rethrows.
+                // any failure rolls back every delete and is logged.
                 var PodeExcluir = await VerificaPermissaoExcluir(linhasSelecionadas);
 
                 using (Data dados = new Data())
@@ -1715,10 +1715,11 @@ namespace DraroVio.UI
                         dados.CommitTransaction();
                         await Popular(true);
                     }
-                    catch
+                    catch (Exception err)
                     {
                         dados.RollbackTransaction();
-                        throw;
+                        SystemLog.Write(err);
+                        await DisplayAlert("Houve um erro ao excluir os registros.", "OK");
                     }
                 }
             }
