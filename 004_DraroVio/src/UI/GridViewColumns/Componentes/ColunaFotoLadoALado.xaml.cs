@@ -48,7 +48,10 @@ namespace DraroVio.UI.GridViewColumns.Componentes
                         // Only the first comma-separated entry is shown, e.g. "a.jpg,b.jpg" loads
                         // "a.jpg".
                         var novoValor = newvalue.ToString().Split(',')[0];
-                        MeuControl.imgMain.Source = await ImageCache.GetCachedImagePath(novoValor, Reg.DiretorioCacheImagens);
+                        var caminho = await ImageCache.GetCachedImagePath(novoValor, Reg.DiretorioCacheImagens);
+                        if (MeuControl.Imagens != newvalue.ToString())
+                            return;
+                        MeuControl.imgMain.Source = caminho;
                         // Restores the full height, since an earlier empty value may have shrunk
                         // this control to 50.
                         MeuControl.imgMain.HeightRequest = 150;
