@@ -32,7 +32,10 @@ namespace DraroVio.UI.GridViewColumns.Componentes
 					var atributos = newvalue.ToString().Split(',');
 
 					// Only the first entry is shown: "a.jpg,b.jpg" displays a.jpg.
-					esta.imgMain.Source = await ImageCache.GetCachedImagePath(atributos[0], Reg.DiretorioCacheImagens);
+					var origem = await ImageCache.GetCachedImagePath(atributos[0], Reg.DiretorioCacheImagens);
+					if (!Equals(esta.Imagens, newvalue))
+						return;
+					esta.imgMain.Source = origem;
 					esta.imgMain.HeightRequest = 150;
 				}
 				else
