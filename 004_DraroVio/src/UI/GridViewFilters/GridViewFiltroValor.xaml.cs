@@ -125,7 +125,9 @@ namespace DraroVio.UI.GridViewFilters
         public void LimparFiltro()
         {
             // Moving both thumbs to the ends makes Valores empty, so the next apply adds no
-            // condition; the remembered last values are left as they are.
+            // condition; the remembered last values are reset as well.
+            ultimoValorMinimo = 0;
+            ultimoValorMaximo = 0;
             RangeSlider.LowerValue = RangeSlider.MinimumValue;
             RangeSlider.UpperValue = RangeSlider.MaximumValue;
         }
