@@ -59,6 +59,8 @@ namespace DraroVio.UI
         public async Task Popular(string sql, string txtBusca, GridFilterPage filtros, Data dados = null)
         {
             SqlConsulta = sql;
+            Parametros.Clear();
+            Skip = 0;
             // Parameters of a supplied Data are kept so each later batch query, run on a new Data,
             // can bind them again.
             if (dados != null)
@@ -104,6 +106,7 @@ namespace DraroVio.UI
                 dados.Parameters.Add(item);
             }
             Colecao = await dados.GetObservableCollection();
+            Skip = Take;
         }
 
         public async Task LoadMore()
