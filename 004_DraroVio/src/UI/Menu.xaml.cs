@@ -190,9 +190,9 @@ namespace DraroVio.UI
 
                     // Only the root page of the Detail navigation stack is compared, by its type
                     // name from ToString. A page already pushed on top of the root does not stop a
-                    // second push of the same type, and a PopUp entry never sets Pagina, so it
-                    // never gets past this check and is not shown.
-                    if (menuItem.Pagina != null && (Reg.MasterPage.Detail).Navigation.NavigationStack[0].ToString() != menuItem.Pagina.ToString())
+                    // second push of the same type. A PopUp entry sets PopUp instead of Pagina and
+                    // is shown whenever its page was created.
+                    if (menuItem.PopUp != null || (menuItem.Pagina != null && (Reg.MasterPage.Detail).Navigation.NavigationStack[0].ToString() != menuItem.Pagina.ToString()))
                     {
                         // The short delay gives the master panel time to close before the new page
                         // is pushed.
