@@ -65,8 +65,13 @@ namespace DraroVio.UI
                     await Task.Delay(90);
                     // The IN list is built from Ids, which montarForm fills only after its awaited
                     // queries finish; if the button is pressed before that, Ids is null and
-                    // string.Join throws. It covers every field of the form, not just the
+                    // nothing is restored. It covers every field of the form, not just the
                     // removable ones shown here.
+                    if (Ids == null)
+                    {
+                        YsToast.Toast("Não foi possível restaurar o padrão.", 5, ToastPosition.Bottom);
+                        return;
+                    }
                     using (var dados = new Data { Sql = "DELETE FROM form_layout_mobile WHERE flmo_cola_id=@flmo_cola_id AND flmo_foca_id IN (" + string.Join(",", Ids) + ")" })
                     {
                         dados.AddParameter("@flmo_cola_id", AccessControl.UserSession.UserID);
