@@ -73,10 +73,9 @@ namespace DraroVio.UI
                 ((FormCampo)item).Valor = string.Empty;
             }
 
-            // Componente is optional in the constructor, but this line and Popular dereference it
-            // unconditionally, so a popup built without it throws when it closes or when it fills
-            // an existing row.
-            Componente.Populado = false;
+            // Componente is optional in the constructor, so it is only updated when present.
+            if (Componente != null)
+                Componente.Populado = false;
         }
 
         private void MontaCampos(List<FormCampo> SourceModal)
@@ -112,7 +111,8 @@ namespace DraroVio.UI
 
             // Set even when row is null, so the component is marked as filled whenever an
             // edit-mode popup appears.
-            Componente.Populado = true;
+            if (Componente != null)
+                Componente.Populado = true;
         }
 
         #region Eventos
