@@ -140,7 +140,7 @@ namespace DraroVio.UI.SyncFusion
             // not during it.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (Date.Count == 5)
+                if (Date.Count == 3)
                 {
                     bool flag = false;
                     // The day column is rebuilt only when the year or month changed; choosing
