@@ -946,10 +946,11 @@ namespace DraroVio.UI.SyncFusion
         /// </summary>
         private void preencherValor()
         {
-            ajustandoValor = true;
+            var novoTexto = valorAtual.ToString(string.Format("F{0}", this.CasasDecimais), ptBr);
+            ajustandoValor = Text != novoTexto;
 
             // With CasasDecimais = 2, the value 1234.5 is shown as "1234,50".
-            Text = valorAtual.ToString(string.Format("F{0}", this.CasasDecimais), ptBr);
+            Text = novoTexto;
         }
 
         /// <summary>
@@ -1058,10 +1059,10 @@ namespace DraroVio.UI.SyncFusion
                 string texto = Text;
 
                 // The text is accepted only as digits with at most one comma that is followed by
-                // at least one digit, such as "12,5". Convert.ToDecimal then uses the current
-                // culture, so under pt-BR "12,5" gives 12.5. Anything else gives null.
+                // at least one digit, such as "12,5". Convert.ToDecimal then reads it as pt-BR,
+                // so "12,5" gives 12.5. Anything else gives null.
                 if (!string.IsNullOrWhiteSpace(texto) && System.Text.RegularExpressions.Regex.IsMatch(texto, @"^\d*\,?\d+$"))
-                    return Convert.ToDecimal(Text);
+                    return Convert.ToDecimal(Text, new CultureInfo("pt-BR"));
                 return null;
             }
         }
