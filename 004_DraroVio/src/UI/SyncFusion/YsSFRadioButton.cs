@@ -21,9 +21,9 @@ namespace DraroVio.UI.SyncFusion
             {
                 datasurce = value;
 
-                // The reload runs on a worker thread and is not awaited, so options appear some
-                // time after the setter returns and children are added off the UI thread.
-                Task.Run(async () =>
+                // The reload runs on the UI thread and is not awaited, so options appear some
+                // time after the setter returns.
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await MontaRadios(IdSelecionado);
                 });
@@ -89,11 +89,11 @@ namespace DraroVio.UI.SyncFusion
             }
             if (selecionado != null)
             {
-                // The new group replaces Grupo but is never put into the layout, which keeps the
-                // group added in the constructor.
+                // The new group replaces Grupo in the layout.
                 var grupo1 = new SfRadioGroup();
+                sl.Children.Remove(Grupo);
                 Grupo = grupo1;
-                Grupo = new SfRadioGroup();
+                sl.Children.Add(Grupo);
                 await MontaRadios(id);
             }
         }
