@@ -204,9 +204,9 @@ namespace DraroVio.UI.SyncFusion
         private void Entry_TextChanged(object sender , TextChangedEventArgs e)
         {
             var Text = ((Entry)sender).Text;
-            // Text is null when the entry is cleared to null, which throws here; MaxLength below
+            // Text is null when the entry is cleared to null, so it is skipped; MaxLength below
             // zero makes Remove throw.
-            if (Text.Length > MaxLength)
+            if (Text != null && Text.Length > MaxLength)
             {
                 Text = Text.Remove(MaxLength);
             }
