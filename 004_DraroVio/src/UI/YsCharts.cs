@@ -78,8 +78,12 @@ namespace DraroVio.UI
             // after construction.
             Task.Run(async () =>
             {
-                cbb.DataSource = await DataSourceUtil.ObterDataSource(datasource, false, "[NENHUM]");
-                cbb.ItemDisplayBinding = "Descricao";
+                var fonte = await DataSourceUtil.ObterDataSource(datasource, false, "[NENHUM]");
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    cbb.DataSource = fonte;
+                    cbb.ItemDisplayBinding = "Descricao";
+                });
             });
 
             cbb.ComboSelectionChanged = ComboSelectionChanged;
