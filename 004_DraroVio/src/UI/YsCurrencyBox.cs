@@ -46,7 +46,7 @@ namespace DraroVio.UI
             // Typing a digit shifts the value left one place. Example: "1,23" plus "4" parses as
             // 1234 (the comma read as decimal), times 10 gives... the entry treats the new text as
             // the value scaled up; deleting divides by 10 instead.
-            if (e.NewTextValue.Length > e.OldTextValue.Length)
+            if (e.NewTextValue.Length > (e.OldTextValue ?? string.Empty).Length)
             {
                 decimal value;
 
@@ -58,7 +58,7 @@ namespace DraroVio.UI
                     preencherValor();
                 }
             }
-            else if (e.NewTextValue.Length < e.OldTextValue.Length)
+            else if (e.NewTextValue.Length < (e.OldTextValue ?? string.Empty).Length)
             {
                 decimal value;
 
@@ -78,8 +78,12 @@ namespace DraroVio.UI
         /// </summary>
         private void preencherValor()
         {
-            ajustandoValor = true;
-            Text = valorAtual.ToString("F" + CasasDecimais, ptBr);
+            string novoTexto = valorAtual.ToString("F" + CasasDecimais, ptBr);
+            if (Text != novoTexto)
+            {
+                ajustandoValor = true;
+                Text = novoTexto;
+            }
         }
 
         /// <summary>
