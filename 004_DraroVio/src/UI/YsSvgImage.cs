@@ -63,8 +63,8 @@ namespace DraroVio.UI
             {
                 return;
             }
-            // ResourceId takes precedence whenever it is non-null, even if FileName is also set.
-            if (ResourceId != null)
+            // ResourceId takes precedence whenever it is non-empty, even if FileName is also set.
+            if (!string.IsNullOrEmpty(ResourceId))
             {
                 // ResourceId must be the full manifest resource name inside Reg.AppAssembly.
                 using (var stream = Reg.AppAssembly.GetManifestResourceStream(ResourceId))
@@ -75,7 +75,7 @@ namespace DraroVio.UI
             else
             {
                 // FileName is a file-system path; FileMode.Open throws if the file does not exist.
-                using (var stream = new System.IO.FileStream(FileName, System.IO.FileMode.Open))
+                using (var stream = new System.IO.FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     LoadSvg(stream, args);
                 }
