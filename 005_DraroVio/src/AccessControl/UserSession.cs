@@ -19,11 +19,14 @@ namespace DraroVio.AccessControl
             get { return Reg.AuthInfo?.CustomerName; } 
             set
             {
-                // Changes only the AuthInfo object that was just parsed. Reg.AuthInfo builds a new
-                // object on each read and the setter is never called, so the new name is not
-                // stored.
-                if (Reg.AuthInfo != null)
-                    Reg.AuthInfo.CustomerName = value;
+                // Reg.AuthInfo builds a new object on each read, so the parsed copy is changed
+                // and then stored back through the setter.
+                var authInfo = Reg.AuthInfo;
+                if (authInfo != null)
+                {
+                    authInfo.CustomerName = value;
+                    Reg.AuthInfo = authInfo;
+                }
             }
         }
 
