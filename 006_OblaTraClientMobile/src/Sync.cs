@@ -211,6 +211,7 @@ namespace OblaTra.Client.Mobile
 				if (File.Exists(nomeArquivoXmlSincronia))
 				{
 					dadosSincronizacao.ReadXml(nomeArquivoXmlSincronia, XmlReadMode.ReadSchema);
+					dataHoraSincroniaParcial = File.GetLastWriteTime(nomeArquivoXmlSincronia);
 				}
 				else
 				{
@@ -218,7 +219,10 @@ namespace OblaTra.Client.Mobile
 				}
 
 				if (dadosSincronizacao != null && !File.Exists(nomeArquivoXmlSincronia))
+				{
 					dadosSincronizacao.WriteXml(nomeArquivoXmlSincronia, XmlWriteMode.WriteSchema);
+					File.SetLastWriteTime(nomeArquivoXmlSincronia, dataHoraSincroniaParcial);
+				}
 
 				if (label != null)
 				{
@@ -512,10 +516,14 @@ namespace OblaTra.Client.Mobile
 		{
 			string url = $"api/sync/{syncId}/finish";
 
-			using (var client = new YsHttpClient(Config.UrlBaseApi, token))
+			try
 			{
-				await client.GetAsync(url);
+				using (var client = new YsHttpClient(Config.UrlBaseApi, token))
+				{
+					await client.GetAsync(url);
+				}
 			}
+			catch { }
 		}
 
 		private static async Task<DateTime> getServerDateTime(string token)
