@@ -99,11 +99,11 @@ namespace BrinoDor.RegrasNegocio
                     // MB. Null when no quota row exists.
                     int? clienteCotaQtde = QtdeServicoClienteUsuario * QtdeCota;
                     // The larger of the plan quota and the drive quota wins; a null drive quota
-                    // makes this false, so the else branch yields null.
+                    // makes this false, so the else branch falls back to the plan quota.
                     if (servicoCotaQtde > clienteCotaQtde)
                         objetoRetorno.EspacoTotalMb = Convert.ToDecimal(servicoCotaQtde);
                     else
-                        objetoRetorno.EspacoTotalMb = clienteCotaQtde == null ? (decimal?)null : Convert.ToDecimal(clienteCotaQtde);
+                        objetoRetorno.EspacoTotalMb = clienteCotaQtde == null ? Convert.ToDecimal(servicoCotaQtde) : Convert.ToDecimal(clienteCotaQtde);
                 }
                 else
                 {
