@@ -13,7 +13,7 @@ namespace BrinoDor.RegrasNegocio
         public int Get(BusinessRuleUserSession userSession, IData data)
         {
             int[] serv_ids = new int[] { 108, 109, 110 };
-            // UNION drops duplicate rows, so two equal quota values are summed only once.
+            // UNION ALL keeps duplicate rows, so equal quota values are each summed.
             data.Sql = @"SELECT SUM(qtde)
                         FROM (
                             SELECT sxco_qtde_max * cxse_qtde AS qtde
@@ -21,7 +21,7 @@ namespace BrinoDor.RegrasNegocio
                             LEFT JOIN (SELECT cxse_serv_id, cxse_qtde, cxse_clie_id FROM public.cliente_x_servico WHERE cxse_serv_id IN (108, 109, 110) AND cxse_clie_id = @clie_id)
                                 AS select1 ON (cxse_serv_id = sxco_serv_id)
                             WHERE select1.cxse_clie_id = @clie_id
-                            UNION
+                            UNION ALL
                             SELECT cxco_qtde AS qtde
                             FROM public.cliente_x_cota
                             WHERE cxco_modu_id = 124 AND cxco_clie_id = @clie_id
