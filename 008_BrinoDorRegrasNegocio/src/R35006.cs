@@ -32,10 +32,10 @@ namespace BrinoDor.RegrasNegocio
                   var Linha = await data.GetDataRowAsync();
                   if (Linha != null)
                   {
-                      // Convert turns a DBNull column into 0 and false, so a stored null reads as
+                      // A DBNull column is read as 0 and false, so a stored null reads as
                       // no discount and no price change.
-                      retorno.LimiteDesconto = Convert.ToDecimal(Linha["pxfo_desconto"]);
-                      retorno.PodeAlterarPreco = Convert.ToBoolean(Linha["pxfo_alterar_preco"]);
+                      retorno.LimiteDesconto = Linha["pxfo_desconto"] is DBNull ? 0m : Convert.ToDecimal(Linha["pxfo_desconto"]);
+                      retorno.PodeAlterarPreco = Linha["pxfo_alterar_preco"] is DBNull ? false : Convert.ToBoolean(Linha["pxfo_alterar_preco"]);
                       return retorno;
                   }
                   else throw new BusinessRuleException() { Code = "R35006", UserMessage = "O colaborador não tem limite definido para indústria." };
