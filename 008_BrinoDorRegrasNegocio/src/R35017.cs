@@ -43,14 +43,14 @@ namespace BrinoDor.RegrasNegocio
             {
                 DataRow Dr = await data.GetDataRowAsync();
                 
-                if (Dr != null)
+                if (Dr != null && Dr["desconto"] != DBNull.Value)
                 {
                     int ClienteID = Convert.ToInt32((Dr["pedi_cont_id"] == DBNull.Value) ? 0 : Dr["pedi_cont_id"]);
-                    // A null discount (no matching items) makes this conversion throw.
+                    // A null discount (no matching items) is handled as not found above.
                     decimal DescontoAplicado = Convert.ToDecimal(Dr["desconto"]);
 
                     // Only a positive discount with a known account is checked; an order with no
-                    // items still returns true.
+                    // items is reported as not found.
                     if (DescontoAplicado > 0 && ClienteID > 0)
                     {
                         data.Sql = @"SELECT cxse_segm_id FROM conta_x_segmento WHERE cxse_cont_id=@cont_id LIMIT 1";
