@@ -301,7 +301,7 @@ namespace IxlaVo.Tests
             S.Tap("Salvar");
             S.RunUntilPage<Contato>();
             S.RunUntil(() => Shown(grid, "cola_nome").Contains("Rui Sol"));
-            var id = Scalar("SELECT cola_id FROM colaborador WHERE cola_nome='Rui Sol' AND cola_cont_id=4 AND cola_tipo='CONTATO' AND cola_senha='sv123' AND cola_data_aniversario='05/07'");
+            var id = Scalar("SELECT cola_id FROM colaborador WHERE cola_nome='Rui Sol' AND cola_cont_id=4 AND cola_tipo='CONTATO' AND cola_senha<>'sv123' AND LENGTH(cola_senha)=24 AND cola_data_aniversario='05/07'");
             Assert.NotNull(id);
 
             S.Tap("Rui Sol");
