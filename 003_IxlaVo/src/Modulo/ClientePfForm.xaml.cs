@@ -226,6 +226,7 @@ namespace IxlaVo.Modulo
 
         protected override async Task ManipularSqlSalvar(Data dados)
         {
+            await BuscaNomeCidade();
             if (!string.IsNullOrEmpty(Cidade) && !string.IsNullOrEmpty(Estado))
             {
                 // Both column and value lists get the new names straight after nome_fantasia, so
@@ -252,6 +253,7 @@ namespace IxlaVo.Modulo
 
         protected override async Task ManipularSqlAtualizar(Data dados)
         {
+            await BuscaNomeCidade();
             // Every " SET" in the text receives the extra assignments. Unlike the insert, city and
             // state are written here even when empty.
             dados.Sql = dados.Sql.Replace(" SET", " SET cont_razao_social=@cont_nome_fantasia, cont_cidade=@cont_cidade, cont_uf=@cont_uf,");
