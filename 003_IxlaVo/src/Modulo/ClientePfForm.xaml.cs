@@ -3,6 +3,7 @@ using IxlaVo.Classes;
 using System;
 using System.Data;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -344,7 +345,12 @@ namespace IxlaVo.Modulo
             dados.AddParameter("@cola_telefone", CampoTelefone.Valor);
             dados.AddParameter("@cola_tipo", "CONTATO");
             dados.AddParameter("@cola_cont_id", idRegistro);
-            dados.AddParameter("@cola_senha", "sv123");
+            var senhaBytes = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(senhaBytes);
+            }
+            dados.AddParameter("@cola_senha", Convert.ToBase64String(senhaBytes));
             dados.AddParameter("@ys_cola_id", UserSession.UserID);
 
             await dados.ExecuteQuery();
