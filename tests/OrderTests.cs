@@ -162,6 +162,19 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public void Detalhar_opens_the_quotes_dashboard()
+        {
+            SignIn();
+            var page = OpenMenu<Orcamentos>("Orçamentos");
+            S.RunUntil(() => page.Rodape != null);
+            Choose(3, "Detalhar");
+            S.RunUntilPage<IxlaVo.Modulo.DashBoardOrcamento.DashboardOrcamentos>();
+            S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            Assert.Equal("Orçamento", ((DashBoard)S.App.MainPage.Navigation.ModalStack.Last()).Children[0].Title);
+            Assert.Empty(S.Device.Errors);
+        }
+
+        [Fact]
         public void A_restricted_user_may_edit_only_his_own_orders()
         {
             Server.Tenant().Execute("UPDATE permissao SET perm_restrito=1 WHERE perm_modu_id=35 AND perm_acao_id=4");

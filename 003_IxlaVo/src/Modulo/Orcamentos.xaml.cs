@@ -181,6 +181,8 @@ namespace IxlaVo.Modulo
 
                 var lista = new List<string>();
 
+                lista.Add("Detalhar");
+
                 // A locked quote still gets the Editar option. It is refused with a toast when
                 // chosen, because isBloqueado is checked only there.
                 if(podeEditar == true)
