@@ -128,7 +128,7 @@ namespace DraroVio.Relatorio.GridViewColumns.Componentes
 
         private static void IconeMudou(BindableObject bindable, object oldvalue, object newvalue)
         {
-            if (newvalue != oldvalue && Convert.ToString(newvalue) != "")
+            if (newvalue != oldvalue && Convert.ToString(newvalue).Replace(" ", string.Empty) != "")
             {
                 ((ColunaSimplesSelecao)bindable).btnSel.Text = newvalue.ToString();
                 ((ColunaSimplesSelecao)bindable).btnSel.FontSize = 14;
