@@ -116,6 +116,8 @@ namespace DraroVio.Relatorio.GridViewFilters
 
 		public void LimparFiltro()
 		{
+			ultimoValorMinimo = 0;
+			ultimoValorMaximo = 0;
 			RangeSlider.LowerValue = RangeSlider.MinimumValue;
 			RangeSlider.UpperValue = RangeSlider.MaximumValue;
 		}
