@@ -111,14 +111,16 @@ namespace DraroVio.UI.GridViewFilters
             {
 				ultimoValorMinimo = Convert.ToInt64(Valores[0]);
 				ultimoValorMaximo = Convert.ToInt64(Valores[1]);
+				decimal valorMinimo = ultimoValorMinimo;
+				decimal valorMaximo = ultimoValorMaximo;
                                 // Narrows the already filtered rows, so this filter combines with
                                 // the others applied before it.
                                 PaginaGrid.DataSourceFiltrado =
                     PaginaGrid.DataSourceFiltrado.Where(
                         l => l[Campo] != DBNull.Value 
                              && l[Campo] != (object)string.Empty
-                        && Convert.ToDecimal(l[Campo]) >= Convert.ToDecimal(Valores[0])
-                        && Convert.ToDecimal(l[Campo]) <= Convert.ToDecimal(Valores[1]));
+                        && Convert.ToDecimal(l[Campo]) >= valorMinimo
+                        && Convert.ToDecimal(l[Campo]) <= valorMaximo);
             }
         }
 
