@@ -139,9 +139,9 @@ public class Pedido
                     ((peit_ipi2 + peit_preco) + (peit_preco * peit_st2/100) ) AS peit_preco_bruto,  
                     ((peit_ipi2 + peit_preco) + ((peit_ipi2 + peit_preco) * peit_st2/100) ) AS peit_preco_bruto1,
                     (peit_preco_dolar * peit_st2/100) AS peit_preco_st_dolar, 
-                    (((peit_ipi_pct/100) + peit_preco_dolar) * peit_st2/100) AS peit_preco_st1_dolar, 
-                    (((peit_ipi_pct/100) + peit_preco_dolar) + (peit_preco_dolar * peit_st2/100) ) AS peit_preco_bruto_dolar,  
-                    (((peit_ipi_pct/100) + peit_preco_dolar) + (((peit_ipi_pct/100) + peit_preco_dolar) * peit_st2/100) ) AS peit_preco_bruto1_dolar 
+                    (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) * peit_st2/100) AS peit_preco_st1_dolar, 
+                    (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) + (peit_preco_dolar * peit_st2/100) ) AS peit_preco_bruto_dolar,  
+                    (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) + (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) * peit_st2/100) ) AS peit_preco_bruto1_dolar 
                     FROM (
                         SELECT 
                             prod_codigo, prod_preco, prod_descricao, prod_cod_barras, prod_marca, prod_codigo_original, peit_peso, peit_peso_liquido, prod_tapr_id, prod_ncm, prod_modelo,
