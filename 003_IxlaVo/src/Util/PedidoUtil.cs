@@ -407,7 +407,7 @@ namespace IxlaVo.Util
 
                     // Remaining quantity is quantity minus billed quantity, with null billed
                     // counted as 0. It is summed over all items of the order.
-                    Dados.Sql = "SELECT SUM(peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) as saldo FROM pedido_item WHERE peit_pedi_id IN (@peit_pedi_id)";
+                    Dados.Sql = "SELECT SUM(peit_qtde - (CASE WHEN peit_qtde_faturada IS NULL THEN 0 ELSE peit_qtde_faturada END)) as saldo FROM pedido_item WHERE peit_pedi_id IN (@peit_pedi_id) AND pedido_item.excluido=0";
                     Dados.AddParameter("@peit_pedi_id", IdPedidoOrigem);
                     var resultado = await Dados.GetInteger();
                     if (resultado <= 0)
