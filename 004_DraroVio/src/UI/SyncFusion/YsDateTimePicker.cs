@@ -922,7 +922,7 @@ namespace DraroVio.UI.SyncFusion
             {
                 // If the handling above throws, such as on a null old text, the new text is parsed
                 // and used as it is, without shifting.
-                if (e.NewTextValue.Length > e.OldTextValue.Length && decimal.TryParse(e.NewTextValue, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, ptBr, out decimal novo))
+                if (e.NewTextValue.Length > (e.OldTextValue ?? string.Empty).Length && decimal.TryParse(e.NewTextValue, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, ptBr, out decimal novo))
                 {
                     valorAtual = novo;
                     preencherValor();
