@@ -63,7 +63,11 @@ namespace DraroVio.Relatorio.GridViewFilters
             // each pass narrows DataSourceFiltrado further, and rows with DBNull in Campo are
             // dropped.
             if (Valores != null && Valores.Length > 0)
-                PaginaGrid.DataSourceFiltrado = PaginaGrid.DataSourceFiltrado.Where(l => l[Campo] != DBNull.Value && (Convert.ToDateTime(l[Campo]).Date >= Convert.ToDateTime(Valores[0]).Date && Convert.ToDateTime(l[Campo]).Date <= Convert.ToDateTime(Valores[1]).Date));
+            {
+                var dataInicial = Convert.ToDateTime(Valores[0]).Date;
+                var dataFinal = Convert.ToDateTime(Valores[1]).Date;
+                PaginaGrid.DataSourceFiltrado = PaginaGrid.DataSourceFiltrado.Where(l => l[Campo] != DBNull.Value && (Convert.ToDateTime(l[Campo]).Date >= dataInicial && Convert.ToDateTime(l[Campo]).Date <= dataFinal));
+            }
         }
 
         public void LimparFiltro()

@@ -87,9 +87,10 @@ namespace DraroVio.Relatorio.GridViewFilters
         {
             if (Valores != null && Valores.Length > 0)
             {
-                // Valores is a property that rebuilds its array on each read, so this lambda
-                // reselects the picks for every row it tests.
-                PaginaGrid.DataSourceFiltrado = PaginaGrid.DataSourceFiltrado.Where(l => Valores.Contains(l[Campo].ToString()));
+                // Valores is a property that rebuilds its array on each read, so the picks are
+                // read once and the lambda keeps them.
+                var valores = Valores;
+                PaginaGrid.DataSourceFiltrado = PaginaGrid.DataSourceFiltrado.Where(l => valores.Contains(l[Campo].ToString()));
             }
         }
         public void LimparFiltro()

@@ -90,12 +90,14 @@ namespace DraroVio.UI.GridViewFilters
                 ultimaDataFinal = DateMax.Date;
                 if (Valores != null && Valores.Length > 0)
                 {
+                    var dataInicial = Convert.ToDateTime(Valores[0]).Date;
+                    var dataFinal = Convert.ToDateTime(Valores[1]).Date;
                     // Rows with null, DBNull or empty values are dropped; the rest are compared by
                     // date only, both bounds inclusive.
                     PaginaGrid.DataSourceFiltrado = PaginaGrid.DataSourceFiltrado.Where(l =>
                     l[Campo] != DBNull.Value && l[Campo] != null && l[Campo].ToString() != string.Empty
-                    && Convert.ToDateTime(l[Campo]).Date >= Convert.ToDateTime(Valores[0]).Date
-                    && Convert.ToDateTime(l[Campo]).Date <= Convert.ToDateTime(Valores[1]).Date);
+                    && Convert.ToDateTime(l[Campo]).Date >= dataInicial
+                    && Convert.ToDateTime(l[Campo]).Date <= dataFinal);
                 }
             }
         }

@@ -94,7 +94,8 @@ namespace DraroVio.UI.GridViewFilters
                 // Narrows the already filtered source, so each filter cell adds an AND condition
                 // to the ones applied before it. A row matches when its column text equals any
                 // selected value exactly.
-                this.PaginaGrid.DataSourceFiltrado = this.PaginaGrid.DataSourceFiltrado.Where(l => this.Valores.Contains(l[this.Campo].ToString()));
+                var valores = this.Valores;
+                this.PaginaGrid.DataSourceFiltrado = this.PaginaGrid.DataSourceFiltrado.Where(l => valores.Contains(l[this.Campo].ToString()));
             }
         }
 
