@@ -351,10 +351,10 @@ namespace IxlaVo.Tests
             S.RunUntil(() => Shown(picker).Contains("Bruno Lima"));
             var id = Scalar("SELECT cont_id FROM conta WHERE cont_nome_fantasia='Bruno Lima' AND cont_razao_social='Bruno Lima' AND cont_tipo='CLIENTE'"
                 + " AND cont_pessoa='PF' AND cont_origem='APP' AND cont_status='Ativo' AND cont_cnpj_cpf='529.982.247-25' AND cont_cep='80420-000'"
-                + " AND cont_endereco='Rua Comendador Araújo' AND cont_numero='310' AND cont_bairro='Batel' AND cont_cida_id=1");
+                + " AND cont_endereco='Rua Comendador Araújo' AND cont_numero='310' AND cont_bairro='Batel' AND cont_cida_id=1 AND cont_cidade='Curitiba' AND cont_uf='PR'");
             Assert.NotNull(id);
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM colaborador WHERE cola_cont_id=@id AND cola_nome='Bruno Lima' AND cola_tipo='CONTATO'"
-                + " AND cola_email2='bruno@mail.example' AND cola_telefone='(41) 99777-1234' AND cola_comprador=1", ("@id", id)));
+                + " AND cola_email2='bruno@mail.example' AND cola_telefone='(41) 99777-1234' AND cola_comprador=1 AND cola_senha<>'sv123'", ("@id", id)));
 
             S.OpenMenu();
             S.Tap("btnSincronizar");
@@ -380,7 +380,7 @@ namespace IxlaVo.Tests
             S.RunUntil(() => Shown(picker).Contains("Papelaria Paulista"));
             Assert.NotNull(Scalar("SELECT cont_id FROM conta WHERE cont_nome_fantasia='Papelaria Paulista' AND cont_razao_social='Paulista Papéis Ltda'"
                 + " AND cont_tipo='CLIENTE' AND cont_pessoa='PJ' AND cont_origem='APP' AND cont_status='Ativo' AND cont_cnpj_cpf='11.444.777/0001-61'"
-                + " AND cont_cep='01310-100' AND cont_endereco='Avenida Paulista' AND cont_bairro='Bela Vista' AND cont_cida_id=3 AND ys_cola_id=2"));
+                + " AND cont_cep='01310-100' AND cont_endereco='Avenida Paulista' AND cont_bairro='Bela Vista' AND cont_cida_id=3 AND cont_cidade='São Paulo' AND cont_uf='SP' AND ys_cola_id=2"));
         }
 
         /// Contatos, "+" and the new contact's Cliente field: the customer picker (grid 31).
