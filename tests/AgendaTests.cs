@@ -142,7 +142,7 @@ namespace IxlaVo.Tests
             SignIn();
             var start = NewSeries("Revisar estoque", "Semanalmente", 3);
             var ids = Rows("SELECT agen_id FROM agenda WHERE agen_titulo='Revisar estoque' ORDER BY agen_inicio").Select(r => Convert.ToInt32(r["agen_id"])).ToList();
-            Rows("INSERT INTO agenda_followup (agfo_agen_id, agfo_texto, agfo_datahora) VALUES (@a, 'feito', '2026-01-01'); SELECT 1", ("@a", ids[1]));
+            Rows("INSERT INTO agenda_followup (agfo_agen_id, agfo_texto, agfo_datahora) VALUES (@a, 'feito', '2026-01-01'); SELECT 1", ("@a", ids[0]));
 
             // the single appointment of the seed
             var schedule = FindByDay(DateTime.Today.AddDays(2), "Ligar para Sol Nascente");
@@ -151,14 +151,14 @@ namespace IxlaVo.Tests
             S.RunUntil(() => Convert.ToInt64(Value("SELECT excluido FROM agenda WHERE agen_id=2")) == 1);
             S.RunUntil(() => !Shown(schedule).Any(t => t.Contains("Ligar para Sol Nascente")));
 
-            // the whole series, from its first appointment
-            Show(schedule, start, "Revisar estoque");
+            // the whole series, from its second appointment: the first, its parent, goes too, with its follow-up
+            Show(schedule, start.AddDays(7), "Revisar estoque");
             TapAppointment(schedule, "Revisar estoque");
             S.AnswerActionSheet("Excluir Compromisso");
             S.RunUntil(() => S.OpenActionSheet != null);
             S.AnswerActionSheet("Todos os compromissos repetidos");
             S.RunUntil(() => Convert.ToInt64(Value("SELECT COUNT(*) FROM agenda WHERE agen_titulo='Revisar estoque' AND excluido=0")) == 0);
-            Assert.Equal(1L, Convert.ToInt64(Value("SELECT excluido FROM agenda_followup WHERE agfo_agen_id=@a", ("@a", ids[1]))));
+            Assert.Equal(1L, Convert.ToInt64(Value("SELECT excluido FROM agenda_followup WHERE agfo_agen_id=@a", ("@a", ids[0]))));
             Assert.DoesNotContain(S.Device.Notifications, n => ids.Contains(n.Id) || n.Id == 2);
             S.RunUntil(() => !Shown(schedule).Any(t => t.Contains("Revisar estoque")));
         }
