@@ -1,4 +1,4 @@
-// Issue 11: the agenda (jobs.md group H) on the phone stand-in against the server stand-in.
+// The agenda on the phone stand-in against the server stand-in.
 using System;
 using System.Linq;
 using IxlaVo.Modulo;
@@ -74,10 +74,10 @@ namespace IxlaVo.Tests
             Show(schedule, tomorrow, "Visitar Loja P");
 
             // the view toggle (an icon) shows the other tab
-            S.CurrentPage.ToolbarItems[0].AutomationId = "h11-toggle";
-            S.Tap("h11-toggle");
-            S.RunUntilPage<CompromissosDia>().ToolbarItems[0].AutomationId = "h11-toggle";
-            S.Tap("h11-toggle");
+            S.CurrentPage.ToolbarItems[0].AutomationId = "test-toggle";
+            S.Tap("test-toggle");
+            S.RunUntilPage<CompromissosDia>().ToolbarItems[0].AutomationId = "test-toggle";
+            S.Tap("test-toggle");
             S.RunUntilPage<Agenda>();
         }
 
@@ -86,8 +86,8 @@ namespace IxlaVo.Tests
         {
             SignIn();
             S.Tap("Agenda");
-            S.RunUntilPage<CompromissosDia>().ToolbarItems[0].AutomationId = "h11-toggle";   // the view toggle (an icon)
-            S.Tap("h11-toggle");
+            S.RunUntilPage<CompromissosDia>().ToolbarItems[0].AutomationId = "test-toggle";   // the view toggle (an icon)
+            S.Tap("test-toggle");
             var schedule = S.RunUntilPage<Agenda>().FindByName<SfSchedule>("schedule");
             var day = DateTime.Today.AddDays(5);
             S.RunUntil(() => { S.Platform.Run(() => schedule.SelectedDate = day); return DayLabel(schedule, day) != null; });
@@ -223,8 +223,8 @@ namespace IxlaVo.Tests
         public void The_start_dates_wheel_sets_a_December_date()
         {
             var form = NewFromDayView();
-            form.CampoDataNormalInicio.txt.AutomationId = "h11-inicio";
-            S.Tap("h11-inicio");        // the first tap shows the wheel
+            form.CampoDataNormalInicio.txt.AutomationId = "test-inicio";
+            S.Tap("test-inicio");        // the first tap shows the wheel
             var wheel = form.CampoDataNormalInicio.Descendants().OfType<Picker>().ToList();
             var year = (DateTime.Today.Year + 1).ToString();
             foreach (var (column, value) in new[] { (0, year), (1, "dez"), (2, "18") })
@@ -305,8 +305,8 @@ namespace IxlaVo.Tests
         void TapAppointment(SfSchedule schedule, string text)
         {
             var label = schedule.Descendants().OfType<Label>().First(l => l.Text?.Contains(text) == true);
-            label.AutomationId = "h11-appointment";
-            S.Tap("h11-appointment");
+            label.AutomationId = "test-appointment";
+            S.Tap("test-appointment");
             S.RunUntil(() => S.OpenActionSheet != null);
         }
 
@@ -335,8 +335,8 @@ namespace IxlaVo.Tests
 
         void PickCustomer(AgendaForm form, string name)
         {
-            form.CampoCliente.txt.AutomationId = "h11-cliente";
-            S.Tap("h11-cliente");
+            form.CampoCliente.txt.AutomationId = "test-cliente";
+            S.Tap("test-cliente");
             S.RunUntilPage<DraroVio.UI.GridPage>();
             S.RunUntil(() => { try { S.Tap(name); return true; } catch (InvalidOperationException) { return false; } });
             S.RunUntilPage<AgendaForm>();

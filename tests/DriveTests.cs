@@ -1,4 +1,4 @@
-// Issue 12: the file drive SV.Drive (jobs.md I1-I3) and sending the database to support (C2), on the phone
+// The file drive SV.Drive and sending the database to support, on the phone
 // stand-in against the server stand-in; blob storage is Azurite (the container "arquivo", public as the app's links
 // need) and e-mail goes to an SMTP server run here (netDumbster).
 using System;

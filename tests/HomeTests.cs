@@ -1,4 +1,4 @@
-// Issue 13: the home Dashboard, Configuracao, the web portals and the reports, on the phone stand-in against the
+// The home Dashboard, Configuracao, the web portals and the reports, on the phone stand-in against the
 // server stand-in.
 using System;
 using System.IO;
@@ -40,7 +40,7 @@ namespace IxlaVo.Tests
             while (!(S.CurrentPage is Dashboard)) { S.Back(); S.RunFor(TimeSpan.FromMilliseconds(100)); }
         }
 
-        // ---- B1: the account's rules ----
+        // ---- the account's rules ----
         [Fact]
         public void Dashboard_loads_the_account_rules_into_MovelReg()
         {
@@ -57,7 +57,7 @@ namespace IxlaVo.Tests
             Assert.Empty(S.Device.Errors);
         }
 
-        // ---- B2: last showcase sales ----
+        // ---- last showcase sales ----
         [Fact]
         public void Last_showcase_sales_open_a_draft_in_the_order_form_and_an_order_in_the_view()
         {
@@ -79,7 +79,7 @@ namespace IxlaVo.Tests
             Assert.Empty(S.Device.Errors);
         }
 
-        // ---- B3: tiles ----
+        // ---- tiles ----
         [Fact]
         public void Tiles_open_agenda_orders_showcases_and_a_new_product()
         {
@@ -113,7 +113,7 @@ namespace IxlaVo.Tests
             Assert.True(Tile("Vitrines").IsVisible);
         }
 
-        // ---- B4: "Nova Postagem" ----
+        // ---- "Nova Postagem" ----
         [Fact]
         public void Nova_Postagem_turns_a_photo_into_a_product_published_to_a_showcase_and_synced()
         {
@@ -172,7 +172,7 @@ namespace IxlaVo.Tests
             Assert.StartsWith("https://cobranca.example/EmitirCobranca.aspx?l=" + Convert.ToBase64String(Encoding.UTF8.GetBytes("13001")) + "&a=", address);
         }
 
-        // ---- C: settings ----
+        // ---- settings ----
         [Fact]
         public void Configuracao_saves_name_phone_and_password_at_open()
         {
@@ -205,7 +205,7 @@ namespace IxlaVo.Tests
             S.AnswerAlert(true);
         }
 
-        // ---- J1-J3: portals ----
+        // ---- portals ----
         [Theory]
         [InlineData("Financeiro", "https://app.vendor.example/Login.aspx?", "/Modulo/NordeLio/Financeiro/Default.aspx")]
         [InlineData("NF-e", "https://app.sales-portal.example/Login.aspx?", "/Modulo/YourSales/NFe.aspx")]
@@ -238,7 +238,7 @@ namespace IxlaVo.Tests
             }
         }
 
-        // ---- J5: reports ----
+        // ---- reports ----
         Label Footer(string name) => S.Find<Label>(name);
         System.Collections.Generic.List<DraroVio.Dados.YsDataRow> Rows() =>
             S.All<CollectionView>().Single(c => c.ItemsSource != null).ItemsSource.Cast<DraroVio.Dados.YsDataRow>().ToList();
@@ -274,7 +274,7 @@ namespace IxlaVo.Tests
             Assert.StartsWith("Pedidos: ", Footer("label2").Text);
         }
 
-        // ---- J6: visits map ----
+        // ---- visits map ----
         [Fact]
         public void Visits_map_shows_the_sellers_visits_for_the_period_chosen()
         {

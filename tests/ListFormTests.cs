@@ -1,4 +1,4 @@
-// Issue 8: the list and form framework (jobs.md K1-K9) on customers, contacts and categories (G1-G3, E7),
+// The list and form framework on customers, contacts and categories,
 // on the phone stand-in against the server stand-in. The grids and forms are the seed's rows in
 // mobile.grade/grade_coluna and mobile.form/form_grupo/form_campo.
 using System;
@@ -28,7 +28,7 @@ namespace IxlaVo.Tests
             DraroVio.AccessControl.User.ClearCache();
         }
 
-        // ---- K1, K2, K3, K4, K5, K7 on the customers' list ----
+        // ---- the list framework on the customers' list ----
 
         [Fact]
         public void Customers_list_loads_the_grid_rows_and_creates_the_users_layout_rows_on_first_open()
@@ -114,7 +114,7 @@ namespace IxlaVo.Tests
             S.RunUntil(() => Shown(grid).Contains("Bazar Estrela"));
         }
 
-        // ---- K6: select several and delete, with the restricted-permission check ----
+        // ---- select several and delete, with the restricted-permission check ----
 
         [Fact]
         public void Selected_customers_are_deleted()
@@ -153,7 +153,7 @@ namespace IxlaVo.Tests
             Assert.Equal(1L, Scalar("SELECT excluido FROM conta WHERE cont_id=5"));
         }
 
-        // ---- G1, G2: customers ----
+        // ---- customers ----
 
         [Fact]
         public void A_seller_sees_only_the_customers_assigned_to_him()
@@ -279,7 +279,7 @@ namespace IxlaVo.Tests
             S.RunUntil(() => !form.BuscaCampo("cont_telefone").IsVisible);
         }
 
-        // ---- G3: contacts, with K9 (a record picked in a CampoEscolha field) ----
+        // ---- contacts, with a record picked in a CampoEscolha field ----
 
         [Fact]
         public void Contacts_are_listed_added_with_a_picked_customer_edited_and_deleted()
@@ -323,7 +323,7 @@ namespace IxlaVo.Tests
             Assert.Equal(1L, Scalar("SELECT excluido FROM colaborador WHERE cola_id=@id", ("@id", id)));
         }
 
-        // ---- issue 18: a new customer, Pessoa Física or Jurídica, from the customer picker, with the CEP lookup ----
+        // ---- a new customer, Pessoa Física or Jurídica, from the customer picker, with the CEP lookup ----
 
         [Fact]
         public void A_person_customer_is_made_from_the_customer_picker_with_its_address_from_the_CEP_and_synced_with_its_contact()
@@ -395,7 +395,7 @@ namespace IxlaVo.Tests
             return picker;
         }
 
-        // ---- E7: categories; then a sync carries the new and changed records to the server ----
+        // ---- categories; then a sync carries the new and changed records to the server ----
 
         [Fact]
         public void Categories_are_added_and_edited_and_a_sync_carries_them_to_the_server_renumbered()

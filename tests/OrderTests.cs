@@ -1,4 +1,4 @@
-// Issue 10: orders and quotes (jobs.md group D) on the phone stand-in against the server stand-in.
+// Orders and quotes on the phone stand-in against the server stand-in.
 using System;
 using System.Linq;
 using DraroVio.Dados;

@@ -1,8 +1,8 @@
-// Issue 9: products and the showcase (jobs.md E1-E5, E8, K8's photo field, F1-F3, F5) on the phone stand-in
+// Products and the showcase on the phone stand-in
 // against the server stand-in: the product list (grid 78) with a seller's markup and the tenant's inactive flag,
 // new/edit/delete/duplicate in ProdutoForm (form 13), its photos uploaded to blob storage (Azurite) within the
 // tenant's quota (R124000), the stock popup against the server's stock API, the barcode scanner, the showcase
-// list (grid 86) with VitrineForm (form 86) and its products (VitrineProdutos, grid 87, F4's product link), and the sync.
+// list (grid 86) with VitrineForm (form 86) and its products (VitrineProdutos, grid 87, its product link), and the sync.
 using System;
 using System.Data;
 using System.IO;
@@ -22,7 +22,7 @@ namespace IxlaVo.Tests
 {
     public class ProductTests : AppTest
     {
-        // ---- E1: the list ----
+        // ---- the list ----
 
         [Fact]
         public void Products_list_shows_the_active_products_and_the_inactive_ones_once_the_tenant_says_so()
@@ -53,7 +53,7 @@ namespace IxlaVo.Tests
             Assert.Equal("R$ 46,75", Row(grid, "Tecido linho azul 1,40 m")["prod_preco2"]);
         }
 
-        // ---- E2: new and edit ----
+        // ---- new and edit ----
 
         [Fact]
         public void A_new_product_gets_a_code_and_the_default_supplier_and_is_then_edited()
@@ -86,7 +86,7 @@ namespace IxlaVo.Tests
             Assert.Empty(S.Device.Errors);
         }
 
-        // ---- E3: delete, which also takes the product out of the showcases ----
+        // ---- delete, which also takes the product out of the showcases ----
 
         [Fact]
         public void Deleting_a_product_also_unlinks_it_from_the_showcase()
@@ -101,7 +101,7 @@ namespace IxlaVo.Tests
             S.RunUntil(() => 1L.Equals(Scalar("SELECT excluido FROM vitrine_produto WHERE vipr_prod_id=3")));
         }
 
-        // ---- E4: duplicate with the photos ----
+        // ---- duplicate with the photos ----
 
         [Fact]
         public void Duplicating_a_product_copies_it_with_its_photos_and_opens_the_copy()
@@ -124,7 +124,7 @@ namespace IxlaVo.Tests
             Assert.Equal(2, form.CampoImagemAzure2.imagens.Count);
         }
 
-        // ---- K8 on products: photos from the gallery and the camera to blob storage, deleted and renumbered ----
+        // ---- products' photos from the gallery and the camera to blob storage, deleted and renumbered ----
 
         [Fact]
         public void Photos_from_gallery_and_camera_are_uploaded_saved_in_order_and_a_deleted_one_renumbers_the_rest()
@@ -192,7 +192,7 @@ namespace IxlaVo.Tests
             Assert.Empty(form.CampoImagemAzure2.imagens);
         }
 
-        // ---- E5: stock through the stock API ----
+        // ---- stock through the stock API ----
 
         [Fact]
         public void Stock_shows_the_servers_quantity_and_posts_a_purchase_entry()
@@ -227,7 +227,7 @@ namespace IxlaVo.Tests
             Assert.IsType<Produtos>(S.CurrentPage);
         }
 
-        // ---- E8: the barcode field's scanner ----
+        // ---- the barcode field's scanner ----
 
         [Fact]
         public void The_scanner_reads_a_barcode_into_the_products_field()
@@ -250,7 +250,7 @@ namespace IxlaVo.Tests
             S.RunUntil(() => "4006381333931".Equals(Scalar("SELECT prod_cod_barras FROM produto WHERE prod_descricao='Caderno espiral'")));
         }
 
-        // ---- F1, F2, F5: the showcases ----
+        // ---- the showcases ----
 
         [Fact]
         public void Showcases_are_listed_edited_and_the_site_opens_in_the_browser()
@@ -272,7 +272,7 @@ namespace IxlaVo.Tests
             Assert.Empty(S.Device.Errors);
         }
 
-        // ---- F3: the showcase's products: add (published to the showcase) and remove ----
+        // ---- the showcase's products: add (published to the showcase) and remove ----
 
         [Fact]
         public void A_product_is_added_to_the_showcase_and_another_removed()

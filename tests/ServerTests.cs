@@ -1,4 +1,4 @@
-// Issue 3: the app's own sign-in and sync code (OblaTra.Client.Auth, OblaTra.Client.Mobile.Sync, DraroVio's Data)
+// The app's own sign-in and sync code (OblaTra.Client.Auth, OblaTra.Client.Mobile.Sync, DraroVio's Data)
 // against stubs/Server run in-process on 127.0.0.1, with a temporary data folder and LocalApplicationData.
 using System;
 using System.Data;

@@ -1,4 +1,4 @@
-// Issue 7: the app's start on the phone stand-in against the server stand-in: first open and sign-in, the menu,
+// The app's start on the phone stand-in against the server stand-in: first open and sign-in, the menu,
 // sync now, reopen behind the trial and payment checks, log out, the password on resume and push registration.
 using System;
 using System.Collections;

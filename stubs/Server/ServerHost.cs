@@ -1,4 +1,4 @@
-// Stand-in for the company server the app signs in to and syncs with (issue 3): ASP.NET Core on 127.0.0.1.
+// Stand-in for the company server the app signs in to and syncs with: ASP.NET Core on 127.0.0.1.
 // Sign-in (api/Auth) is a plain stand-in over its own accounts and tokens; the sync endpoints work on the
 // tenant's SQLite database (TenantDb); api/log appends to a file; api/cliente/status is the billing status,
 // which answers unpaid ("NP") unless a test sets BillingStatus; api/drive/* answer the tenant's drive settings;

@@ -1,4 +1,4 @@
-// Part of the company server stand-in (issue 3): small helpers over the machine's SQLite (Mono.Data.Sqlite).
+// Part of the company server stand-in: small helpers over the machine's SQLite (Mono.Data.Sqlite).
 using System;
 using System.Data;
 using System.IO;

@@ -1,4 +1,4 @@
-// Part of the company server stand-in (issue 3): one tenant's SQLite database, built from schema.sql and
+// Part of the company server stand-in: one tenant's SQLite database, built from schema.sql and
 // seed.sql, with the ys_ bookkeeping columns, lixeira__ tables, triggers and XSD derived from the schema and
 // neo__sync_table; it packs the full sync and applies the incremental one.
 using System;

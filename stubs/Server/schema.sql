@@ -1,4 +1,4 @@
--- Stand-in for the company server's tenant database (issue 3): every table and column the app's SQL
+-- Stand-in for the company server's tenant database: every table and column the app's SQL
 -- uses, with the physical names the phone's Data rewrite gives (public__, mobile__, nordelio__, neo__;
 -- tenant tables bare). The server adds the ys_ bookkeeping columns, the lixeira__ tables, the triggers
 -- and the XSD from this file and neo__sync_table (TenantDb.cs).

@@ -1,4 +1,4 @@
--- Stand-in for the company server's tenant data (issue 3): one tenant on a trial, its user with an
+-- Stand-in for the company server's tenant data: one tenant on a trial, its user with an
 -- account and permissions, and a few customers, suppliers, products, orders, quotes, agenda
 -- entries and a showcase; then the configuration rows the pages read (menu, grids, forms, reports,
 -- dashboards).
@@ -431,12 +431,12 @@ INSERT INTO mobile__dashboard_resumo (dare_id, dare_dagr_id, dare_rotulo, dare_c
  (911, 91, 'Emissão', 'pedi_data_cadastro', 'CampoData', 1), (912, 91, 'Validade', 'pedi_validade', 'CampoData', 2),
  (913, 91, 'Situação', 'pest_nome', 'CampoTextoSimples', 3), (914, 91, 'Total', 'pedi_valor', 'CampoMoeda', 4);
 
--- issue 7: start and menu. A menu entry whose url names a page class with its int argument (a plain grid page).
+-- Start and menu. A menu entry whose url names a page class with its int argument (a plain grid page).
 INSERT INTO mobile__menu_item (menu_id, menu_megr_id, menu_nome, menu_icone, menu_url, menu_tipo_pagina, menu_modu_id, menu_acao_id,
   menu_status, menu_sistema, menu_ordem) VALUES
  (7001, 2, 'Equipe', 'UserTie', 'DraroVio.UI.GridPage(89)', 'Content Page', 29, 1, 'AT', 'IxlaVo', 6);
 
--- issue 13: home dashboard and reports. Two showcase sales for the Dashboard's "Últimas Vendas" (a draft and a
+-- Home dashboard and reports. Two showcase sales for the Dashboard's "Últimas Vendas" (a draft and a
 -- placed order), and the seller's visits for the visits map: one yesterday-to-now, one ten days ago, and one of
 -- another seller.
 INSERT INTO pedido (pedi_id, pedi_tipo, pedi_orcamento, pedi_rascunho, pedi_bloqueado, pedi_cancelado, pedi_status_envio, pedi_status,
@@ -454,7 +454,7 @@ INSERT INTO visita (visi_id, visi_cont_id, visi_vich_id_in, ys_cola_id) VALUES (
 -- IN list): the user's own
 UPDATE permissao SET perm_ids_colaboradores='2' WHERE perm_cola_id=2 AND perm_modu_id=35 AND perm_acao_id=2;
 
--- issue 10: orders and quotes. A showcase (Vitrine) sale: its basket with the buyer, delivery, payment, fee and
+-- Orders and quotes. A showcase (Vitrine) sale: its basket with the buyer, delivery, payment, fee and
 -- discount, its items and its payment; and the payment conditions a customer's new order defaults to (R35010).
 INSERT INTO vitrine_cesta (vice_id, vice_tipo_entrega, vice_nome, vice_cnpj_cpf, vice_whatsapp, vice_endereco, vice_endereco_numero,
   vice_endereco_complemento, vice_endereco_bairro, vice_endereco_cidade, vice_endereco_uf, vice_endereco_cep, vice_forma_pagamento,
@@ -472,7 +472,7 @@ INSERT INTO pedido_parcelas (pepa_id, pepa_pedi_id, pepa_data, pepa_valor, pepa_
 INSERT INTO condicao_pagamento (copa_id, copa_cont_id, copa_nome, copa_parcelas, copa_intervalo_dias, copa_desconto, copa_pedido_minimo,
   copa_parcela_minima, ys_cola_id) VALUES (10001, 3, '28/56', 2, 28, 0, 500, 250, 2), (10002, 5, 'À vista', 1, 0, 2, 0, 0, 2);
 
--- issue 8: lists and forms. Clientes (77) also in the photo and side-by-side modes, so "Tipo de Exibição"
+-- Lists and forms. Clientes (77) also in the photo and side-by-side modes, so "Tipo de Exibição"
 -- offers them and the user's saved mode applies (it does only when all three are configured); its city is a
 -- text filter.
 INSERT INTO mobile__grade_coluna (grco_id, grco_grad_id, grco_campo, grco_rotulo, grco_modo, grco_ordem, grco_formato, grco_removivel,
@@ -483,7 +483,7 @@ INSERT INTO mobile__grade_coluna (grco_id, grco_grad_id, grco_campo, grco_rotulo
  (8004, 77, 'cont_cidade_uf', 'Cidade', 'ColunaLadoALado.Coluna2', 8, NULL, 1, 1, 1);
 UPDATE mobile__grade_coluna SET grco_filtro = 'GridViewFiltroTexto' WHERE grco_id = 7703;
 
--- issue 11: agenda. The agenda lists the rows of the users named in the user's view permission (72/2) by
+-- Agenda. The agenda lists the rows of the users named in the user's view permission (72/2) by
 -- pasting perm_ids_colaboradores into an IN list, so that row names the user.
 UPDATE permissao SET perm_ids_colaboradores='2' WHERE perm_cola_id=2 AND perm_modu_id=72 AND perm_acao_id=2;
 -- AgendaForm reads the chosen type by its position in the type list (after "[NENHUM]"), so type ids run 1, 2, 3...
@@ -493,14 +493,14 @@ INSERT INTO timeline (time_id, time_agen_id, time_clie_id, time_assunto, time_or
  (11001, 1, 3, 'Visita', 'Agenda', 'Titulo: Visitar Loja Primavera - Descrição: Apresentar a coleção de verão', strftime('%Y-%m-%d 10:00:00', 'now', '+1 day'), 2),
  (11002, 2, 4, 'Ligação', 'Agenda', 'Titulo: Ligar para Sol Nascente - Descrição: Confirmar a entrega do pedido 2', strftime('%Y-%m-%d 14:00:00', 'now', '+2 day'), 2);
 
--- issue 12: drive. The tenant's SV.Drive service (108) with its 500 MB quota on the drive module (124), which
+-- Drive. The tenant's SV.Drive service (108) with its 500 MB quota on the drive module (124), which
 -- R124000 reads for the footer's total and the upload's free space.
 INSERT INTO public__servico (serv_id, serv_svd, serv_plano) VALUES (108, 1, 0);
 INSERT INTO public__servico_x_cota (sxco_id, sxco_serv_id, sxco_modu_id, sxco_qtde_max, sxco_qtde_sql, sxco_mensal) VALUES (12001, 108, 124, 500, NULL, 0);
 INSERT INTO public__cliente_x_servico (cxse_id, cxse_clie_id, cxse_serv_id, cxse_qtde) VALUES (12001, 1, 108, 1);
 INSERT INTO public__cliente_x_cota (cxco_id, cxco_clie_id, cxco_modu_id, cxco_qtde) VALUES (12001, 1, 124, 1);
 
--- issue 9: products and showcase. ProdutoForm's barcode field (CampoCodigoBarras: typed or scanned into prod_cod_barras).
+-- Products and showcase. ProdutoForm's barcode field (CampoCodigoBarras: typed or scanned into prod_cod_barras).
 INSERT INTO mobile__form_campo (foca_id, foca_form_id, foca_fogr_id, foca_rotulo, foca_tipo, foca_campo_db, foca_obrigatorio, foca_ordem,
   foca_removivel, foca_dica, foca_expressao_regular, foca_data_source) VALUES
  (9001, 13, 131, 'Código de barras', 'CampoCodigoBarras', 'prod_cod_barras', 0, 9, 1, NULL, NULL, NULL);
