@@ -1,4 +1,4 @@
-// Issue 10: orders and quotes (jobs.md group D) on the phone stand-in against the server stand-in.
+// Orders and quotes on the phone stand-in against the server stand-in.
 using System;
 using System.Linq;
 using DraroVio.Dados;
@@ -150,6 +150,31 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
+        public void Detalhar_opens_the_orders_dashboard_with_its_tabs()
+        {
+            OpenOrders();
+            Choose(1, "Detalhar");
+            S.RunUntilPage<IxlaVo.Modulo.DashBoardPedido.DashboradPedido>();
+            S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            var dash = (DashBoard)S.App.MainPage.Navigation.ModalStack.Last();
+            Assert.Equal(new[] { "Pedido", "Informações", "Produtos", "Parcelas" }, dash.Children.Take(4).Select(p => p.Title).ToArray());
+            Assert.Empty(S.Device.Errors);
+        }
+
+        [Fact]
+        public void Detalhar_opens_the_quotes_dashboard()
+        {
+            SignIn();
+            var page = OpenMenu<Orcamentos>("Orçamentos");
+            S.RunUntil(() => page.Rodape != null);
+            Choose(3, "Detalhar");
+            S.RunUntilPage<IxlaVo.Modulo.DashBoardOrcamento.DashboardOrcamentos>();
+            S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            Assert.Equal("Orçamento", ((DashBoard)S.App.MainPage.Navigation.ModalStack.Last()).Children[0].Title);
+            Assert.Empty(S.Device.Errors);
+        }
+
+        [Fact]
         public void A_restricted_user_may_edit_only_his_own_orders()
         {
             Server.Tenant().Execute("UPDATE permissao SET perm_restrito=1 WHERE perm_modu_id=35 AND perm_acao_id=4");
@@ -160,7 +185,7 @@ namespace IxlaVo.Tests
 
             TapRow(2);
             S.RunUntil(() => S.OpenActionSheet != null);
-            Assert.Equal(new[] { "Visualizar" }, S.OpenActionSheet.Buttons.Where(b => b != null).ToArray());
+            Assert.Equal(new[] { "Detalhar", "Visualizar" }, S.OpenActionSheet.Buttons.Where(b => b != null).ToArray());
             S.AnswerActionSheet("Cancelar");
 
             Edit(1);

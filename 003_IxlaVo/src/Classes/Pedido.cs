@@ -139,9 +139,9 @@ public class Pedido
                     ((peit_ipi2 + peit_preco) + (peit_preco * peit_st2/100) ) AS peit_preco_bruto,  
                     ((peit_ipi2 + peit_preco) + ((peit_ipi2 + peit_preco) * peit_st2/100) ) AS peit_preco_bruto1,
                     (peit_preco_dolar * peit_st2/100) AS peit_preco_st_dolar, 
-                    (((peit_ipi_pct/100) + peit_preco_dolar) * peit_st2/100) AS peit_preco_st1_dolar, 
-                    (((peit_ipi_pct/100) + peit_preco_dolar) + (peit_preco_dolar * peit_st2/100) ) AS peit_preco_bruto_dolar,  
-                    (((peit_ipi_pct/100) + peit_preco_dolar) + (((peit_ipi_pct/100) + peit_preco_dolar) * peit_st2/100) ) AS peit_preco_bruto1_dolar 
+                    (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) * peit_st2/100) AS peit_preco_st1_dolar, 
+                    (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) + (peit_preco_dolar * peit_st2/100) ) AS peit_preco_bruto_dolar,  
+                    (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) + (((peit_preco_dolar * peit_ipi_pct/100.0) + peit_preco_dolar) * peit_st2/100) ) AS peit_preco_bruto1_dolar 
                     FROM (
                         SELECT 
                             prod_codigo, prod_preco, prod_descricao, prod_cod_barras, prod_marca, prod_codigo_original, peit_peso, peit_peso_liquido, prod_tapr_id, prod_ncm, prod_modelo,
@@ -252,9 +252,8 @@ public class Pedido
                 // Qtd and CusMoed are built but never read after this point.
                 var Qtd = new MyLabel(false) { Valor = row["peit_qtde"].ToString() };
                 var CusMoed = new MyLabel(false);
-                // PrecoDolar is peit_preco_dolar multiplied by peit_preco again, not
-                // peit_preco_dolar alone. Example: preco 50 and rate 5 give 10 * 50 = 500,00.
-                PrecoDolar = (Convert.ToDecimal(row["peit_preco_dolar"]) * Convert.ToDecimal(row["peit_preco"])).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
+                // PrecoDolar is peit_preco_dolar alone. Example: preco 50 and rate 5 give 10,00.
+                PrecoDolar = Convert.ToDecimal(row["peit_preco_dolar"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
                 PrecoValor = Convert.ToDecimal(row["peit_preco"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
                 PrecoImposto = Convert.ToDecimal(row["peit_preco_bruto1"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));
                 PrecoTabela = Convert.ToDecimal(row["peit_preco_real"]).ToString("N2", CultureInfo.CreateSpecificCulture("pt-BR"));

@@ -3,6 +3,7 @@ using IxlaVo.Classes;
 using System;
 using System.Data;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -74,7 +75,7 @@ namespace IxlaVo.Modulo
                     if (Operacao == FormOperacao.Alterar)
                     {
                         if(campoEscolhaStatus.Valor != null) 
-                            campoEscolhaStatus.cmb.IsEnabled = false;
+                            Device.BeginInvokeOnMainThread(() => campoEscolhaStatus.cmb.IsEnabled = false);
                     }
                 }
 
@@ -195,7 +196,10 @@ namespace IxlaVo.Modulo
                                 // the chosen city untouched.
                                 var cida_id = await connLocal.GetInteger();
                                 if (cida_id > 0 && CampoCidade != null)
+                                {
                                     CampoCidade.Valor = cida_id;
+                                    await BuscaNomeCidade(cida_id);
+                                }
 
                               
                                 return;
@@ -223,6 +227,7 @@ namespace IxlaVo.Modulo
 
         protected override async Task ManipularSqlSalvar(Data dados)
         {
+            await BuscaNomeCidade();
             if (!string.IsNullOrEmpty(Cidade) && !string.IsNullOrEmpty(Estado))
             {
                 // Both column and value lists get the new names straight after nome_fantasia, so
@@ -249,6 +254,7 @@ namespace IxlaVo.Modulo
 
         protected override async Task ManipularSqlAtualizar(Data dados)
         {
+            await BuscaNomeCidade();
             // Every " SET" in the text receives the extra assignments. Unlike the insert, city and
             // state are written here even when empty.
             dados.Sql = dados.Sql.Replace(" SET", " SET cont_razao_social=@cont_nome_fantasia, cont_cidade=@cont_cidade, cont_uf=@cont_uf,");
@@ -339,7 +345,12 @@ namespace IxlaVo.Modulo
             dados.AddParameter("@cola_telefone", CampoTelefone.Valor);
             dados.AddParameter("@cola_tipo", "CONTATO");
             dados.AddParameter("@cola_cont_id", idRegistro);
-            dados.AddParameter("@cola_senha", "sv123");
+            var senhaBytes = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(senhaBytes);
+            }
+            dados.AddParameter("@cola_senha", Convert.ToBase64String(senhaBytes));
             dados.AddParameter("@ys_cola_id", UserSession.UserID);
 
             await dados.ExecuteQuery();

@@ -111,21 +111,25 @@ namespace DraroVio.UI.GridViewFilters
             {
 				ultimoValorMinimo = Convert.ToInt64(Valores[0]);
 				ultimoValorMaximo = Convert.ToInt64(Valores[1]);
+				decimal valorMinimo = ultimoValorMinimo;
+				decimal valorMaximo = ultimoValorMaximo;
                                 // Narrows the already filtered rows, so this filter combines with
                                 // the others applied before it.
                                 PaginaGrid.DataSourceFiltrado =
                     PaginaGrid.DataSourceFiltrado.Where(
                         l => l[Campo] != DBNull.Value 
                              && l[Campo] != (object)string.Empty
-                        && Convert.ToDecimal(l[Campo]) >= Convert.ToDecimal(Valores[0])
-                        && Convert.ToDecimal(l[Campo]) <= Convert.ToDecimal(Valores[1]));
+                        && Convert.ToDecimal(l[Campo]) >= valorMinimo
+                        && Convert.ToDecimal(l[Campo]) <= valorMaximo);
             }
         }
 
         public void LimparFiltro()
         {
             // Moving both thumbs to the ends makes Valores empty, so the next apply adds no
-            // condition; the remembered last values are left as they are.
+            // condition; the remembered last values are reset as well.
+            ultimoValorMinimo = 0;
+            ultimoValorMaximo = 0;
             RangeSlider.LowerValue = RangeSlider.MinimumValue;
             RangeSlider.UpperValue = RangeSlider.MaximumValue;
         }
