@@ -196,10 +196,7 @@ namespace IxlaVo.Modulo
                                 // the chosen city untouched.
                                 var cida_id = await connLocal.GetInteger();
                                 if (cida_id > 0 && CampoCidade != null)
-                                {
                                     CampoCidade.Valor = cida_id;
-                                    await BuscaNomeCidade(cida_id);
-                                }
 
                               
                                 return;
