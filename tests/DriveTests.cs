@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using DraroVio;
 using DraroVio.Dados.SQLite;
 using DraroVio.UI;
@@ -151,7 +152,7 @@ namespace IxlaVo.Tests
                 var row = Query("SELECT * FROM anexo WHERE anex_nome LIKE @n", ("@n", name)).Result.Rows.Cast<System.Data.DataRow>().Single();
                 names.Insert(0, row["anex_nome"].ToString());
                 S.RunUntil(() => Shown(drive).Contains(names[0]));
-                Assert.Equal($"{arquivo.Uri}/1/{names[0]}", row["anex_caminho"]);
+                Assert.Matches($"^{Regex.Escape(arquivo.Uri + "/1/")}[0-9a-f]{{32}}/{Regex.Escape(names[0])}$", row["anex_caminho"].ToString());
                 Assert.Equal((bytes.Length / 1000).ToString(), row["anex_tamanho"].ToString());
                 Assert.Equal(124L, row["anex_modu_id"]);
                 Assert.Equal("Mobile", row["anex_origem"]);
@@ -159,6 +160,15 @@ namespace IxlaVo.Tests
                 Assert.Equal(bytes, Blob(row["anex_caminho"].ToString()));
             }
             Assert.Equal(names, Shown(drive));
+
+            // Another file of the same name gets a blob of its own; the first keeps its content.
+            var first = File.ReadAllBytes(Path.Combine(Files, "pick.pdf"));
+            File.WriteAllBytes(Path.Combine(Files, "pick.pdf"), Photo());
+            Upload("Arquivos");
+            S.RunUntil(() => Shown(drive).Length == 4);
+            var paths = Query("SELECT anex_caminho FROM anexo WHERE anex_nome='pick.pdf' ORDER BY anex_id").Result.Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString()).ToArray();
+            Assert.Equal(first, Blob(paths[0]));
+            Assert.Equal(Photo(), Blob(paths[1]));
             Assert.Empty(S.Device.Errors);
         }
 

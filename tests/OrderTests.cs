@@ -7,6 +7,7 @@ using DraroVio.UI.GridViewColumns;
 using DLToolkit.Forms.Controls;
 using IxlaVo.Classes;
 using IxlaVo.Modulo;
+using IxlaVo.Modulo.Visualizacoes;
 using IxlaVo.Visualizacao;
 using Xamarin.Forms;
 using Xunit;
@@ -147,6 +148,16 @@ namespace IxlaVo.Tests
             var view = S.RunUntilPage<VisualizacaoSimplificada>();
             S.RunUntil(() => S.All<Label>().Any(l => l.Text?.StartsWith("USE O SV.VITRINE") == true));
             Assert.Equal(2 * 129.90m + 10 - 5, view.TotalCesta);
+
+            // A showcase order whose items are gone opens an empty view.
+            S.Back();
+            S.RunUntilPage<Pedidos>();
+            using (var data = new DraroVio.Dados.SQLite.Data { Sql = "DELETE FROM pedido_item WHERE peit_pedi_id=10001" })
+                data.ExecuteQuery().Wait();
+            Choose(10001, "Visualizar");
+            S.RunUntilPage<VisualizacaoSimplificada>();
+            S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
+            Assert.Empty(S.Device.Errors);
         }
 
         [Fact]
@@ -171,6 +182,24 @@ namespace IxlaVo.Tests
             S.RunUntilPage<IxlaVo.Modulo.DashBoardOrcamento.DashboardOrcamentos>();
             S.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(10));
             Assert.Equal("Orçamento", ((DashBoard)S.App.MainPage.Navigation.ModalStack.Last()).Children[0].Title);
+            Assert.Empty(S.Device.Errors);
+        }
+
+        [Fact]
+        public void Visualizar_in_a_customers_orders_shows_the_carriers_address_and_each_items_brand()
+        {
+            var server = Server.Tenant();
+            server.Execute("UPDATE pedido SET pedi_cont_id_transp=2 WHERE pedi_id=1");     // Calçados Boa Vista carries it
+            server.Execute("UPDATE conta SET cont_fax='(43) 3333-2001' WHERE cont_id=2");
+            server.Execute("UPDATE produto SET prod_marca='Aurora Premium' WHERE prod_id=1");
+            server.Execute("INSERT INTO public__pedido_opcoes (peop_id, peop_nome, peop_default) VALUES (99, 'Marca', 'checked')");
+            SignIn();
+            // What the customer's Pedidos tab opens for "Visualizar" (the seed has no grid for that tab).
+            S.Platform.Run(() => S.CurrentPage.Navigation.PushAsync(new PedidoVisualizacao("Pedido", 1, false)));
+            var view = S.RunUntilPage<PedidoVisualizacao>(TimeSpan.FromSeconds(30));
+            S.RunUntil(() => S.Device.Log.Contains("loading closed: Carregando 2 itens"), TimeSpan.FromSeconds(30));
+            Assert.Equal("Rua do Couro 12 Centro 86010-000 Londrina-PR", view.FindByName<Label>("TransEnd").Text.Trim());
+            Assert.Contains(S.All<Label>(), l => l.Text == "Aurora Premium");
             Assert.Empty(S.Device.Errors);
         }
 

@@ -44,6 +44,16 @@ namespace IxlaVo.Tests
             Assert.Equal(id, BusinessRule.Get(new R29001()));
         }
 
+        [Fact]
+        public async Task Commission_base_follows_the_orders_calculation_type_and_an_unknown_type_gives_none()
+        {
+            await SignInAndFullSync();
+            await PhoneExec("UPDATE pedido SET pedi_base_calculo_comissao='2' WHERE pedi_id=1");     // Bruto
+            Assert.Equal(100 * 18.90m + 40 * 42.50m, BusinessRule.Get(new R128002(), 1));
+            await PhoneExec("UPDATE pedido SET pedi_base_calculo_comissao='10' WHERE pedi_id=1");
+            Assert.Null(BusinessRule.Get(new R128002(), 1));
+        }
+
         static async Task<string[]> SellerCustomers()
         {
             var sql = await Vendedor.ObterSqlClientesDoVendedor("cont_nome_fantasia", "cont_nome_fantasia ASC");

@@ -178,25 +178,34 @@ namespace IxlaVo.Tests
         }
 
         [Fact]
-        public void Resume_after_two_minutes_asks_the_password_refuses_a_wrong_one_and_cancel_logs_out()
+        public void Resume_after_two_minutes_asks_the_password_refuses_a_wrong_one_takes_the_right_one_and_cancel_logs_out()
         {
             SignIn();
             RenameUser("Vera Demo", askPassword: true);
             Assert.True(Reg.UsarAutenticacaoLocal);
+            Assert.NotEqual("demo1234", IxlaVo.Classes.MovelReg.senhaUsuario);    // the phone keeps no plain password
             var app = (App)S.App;
 
-            S.Platform.Run(() =>
+            void SleepTwoMinutes() => S.Platform.Run(() =>
             {
                 app.SendSleep();
                 app.sleepTime = app.sleepTime.AddSeconds(-121);     // the phone slept for two minutes
                 app.SendResume();
             });
+            SleepTwoMinutes();
             var popup = S.RunUntilPage<AutenticacaoPopup>();
             S.Type("txtSenha", "errada");
             S.Tap("Validar");
             S.RunFor(TimeSpan.FromMilliseconds(300));
             Assert.Same(popup, S.CurrentPage);
             Assert.Equal(1, popup.FindByName<Label>("SubTitulo").Opacity);   // "Senha incorreta!"
+            S.RunUntil(() => popup.FindByName<Button>("btnSalvar").IsEnabled);     // the button waits a second between taps
+            S.Type("txtSenha", "demo1234");
+            S.Tap("Validar");
+            S.RunUntil(() => popup.Autenticado && S.CurrentPage != popup);
+
+            SleepTwoMinutes();
+            S.RunUntil(() => S.CurrentPage is AutenticacaoPopup p && p != popup);
 
             S.Tap("Cancelar");
             S.RunUntilPage<Acesso>();

@@ -194,7 +194,7 @@ namespace IxlaVo
 		private async Task<bool> primeiraSicronia()
 		{
 			Reg.Logado = false;
-			global::IxlaVo.Classes.MovelReg.senhaUsuario = this.Senha;
+			global::IxlaVo.Classes.MovelReg.senhaUsuario = global::OblaTra.Client.Mobile.Utilities.ToSHA512Hash(this.Senha);
 			this.lblStatusGrande.Text = "Preparando sua Conta";
 			this.lblStatus.Text = "Autenticando";
 			int attempts = 0;

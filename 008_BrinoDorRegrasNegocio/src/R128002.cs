@@ -16,8 +16,7 @@ namespace BrinoDor.RegrasNegocio
 
             decimal? retorno = Task.Run(async () =>
             {
-                // The stored type selects the formula; a null or unlisted value matches no case,
-                // and the type query is then re-run with the order id added.
+                // The stored type selects the formula; a null or unlisted value gives no base.
                 var tipoBC = await data.GetDecimalAsync();
                 switch (tipoBC)
                 {
@@ -133,9 +132,10 @@ namespace BrinoDor.RegrasNegocio
                                     LEFT JOIN pedido ON pedi_id = peit_pedi_id
                                     WHERE pedi_id=@pedi_id";
                         break;
+                    default:
+                        return null;
                 }
-                // Added after the switch so that every case, including the fallback, gets the
-                // order id.
+                // Added after the switch so that every case gets the order id.
                 data.AddParameter("@pedi_id", parameter);
                 decimal? valor = await data.GetDecimalAsync();
                 return valor;

@@ -21,7 +21,7 @@ namespace IxlaVo.Classes
 
                 SmtpClient smtpServer = new SmtpClient(SmtpConfig.Host, SmtpConfig.Porta);
 
-                smtpServer.Credentials = new NetworkCredential("mailer@mailer.example", "<SMTP_PASSWORD>");
+                smtpServer.Credentials = new NetworkCredential(SmtpConfig.Usuario, SmtpConfig.Senha);
                 // Port 587 is used with SSL enabled on the client.
                 smtpServer.EnableSsl = SmtpConfig.Ssl;
 

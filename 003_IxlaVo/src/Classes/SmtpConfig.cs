@@ -10,5 +10,10 @@ namespace IxlaVo.Classes
         public static int Porta { get; set; } = 587;
 
         public static bool Ssl { get; set; } = true;
+
+        /// <summary>The account the app signs in to the SMTP server with; set by the deployment, not held in the app.</summary>
+        public static string Usuario { get; set; }
+
+        public static string Senha { get; set; }
     }
 }

@@ -126,7 +126,7 @@ namespace IxlaVo.Modulo
 			};
 			
 			// Runs off the UI thread. A seller sees only their own customers; if no query is
-			// returned, the customer field becomes read-only.
+			// returned, the customer field becomes read-only on the UI thread.
 			Task.Run(async () =>
 			{
 				if (await Classes.Vendedor.SouVendedor())
@@ -144,7 +144,7 @@ namespace IxlaVo.Modulo
                                     ('Status: ' || cont_status)  as cont_status2, esta_sigla as esta_sigla1, cont_status as cont_status1, cont_status", "cont_nome_mostrar ASC");
 					if (string.IsNullOrEmpty(sql))
 					{
-						CampoCliente.IsReadOnly = true;
+						Device.BeginInvokeOnMainThread(() => CampoCliente.IsReadOnly = true);
 					}
 					else
 					{

@@ -316,10 +316,10 @@ namespace IxlaVo.Modulo
                 CloudBlobContainer cloudBlobContainer = cloudBlobClient.GetContainerReference("arquivo");
 
                 var nomgen = Path.GetFileName(caminhoFoto);
-                // The blob name is the session CustomerID, a slash, IdCliente, a slash, then the local
-                // file name (CustomerID 7, IdCliente 3 and "IMG_1.jpg" give "7/3/IMG_1.jpg"). A second
-                // file with the same name for the same client replaces the earlier blob.
-                CloudBlockBlob cloudBlockBlob = cloudBlobContainer.GetBlockBlobReference(UserSession.CustomerID.ToString() + "/" + IdCliente.ToString() + "/" + nomgen);
+                // The blob name is the session CustomerID, IdCliente, a unique folder, then the local
+                // file name (CustomerID 7, IdCliente 3 and "IMG_1.jpg" give "7/3/<folder>/IMG_1.jpg"), so
+                // a second file with the same name for the same client gets a blob of its own.
+                CloudBlockBlob cloudBlockBlob = cloudBlobContainer.GetBlockBlobReference(UserSession.CustomerID.ToString() + "/" + IdCliente.ToString() + "/" + Guid.NewGuid().ToString("N") + "/" + nomgen);
 
                 // The upload finishes before any row is written, so a failed upload leaves no row.
                 // A failure in the insert below leaves the blob in place.

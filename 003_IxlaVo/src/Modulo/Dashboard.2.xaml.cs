@@ -443,7 +443,7 @@ namespace IxlaVo.Modulo
         {
             System.Net.Mail.SmtpClient smtpClient = new System.Net.Mail.SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
 
-            smtpClient.Credentials = new System.Net.NetworkCredential("conta@empresa.example", "<SMTP_PASSWORD>");
+            smtpClient.Credentials = new System.Net.NetworkCredential(IxlaVo.Classes.SmtpConfig.Usuario, IxlaVo.Classes.SmtpConfig.Senha);
 
             smtpClient.EnableSsl = IxlaVo.Classes.SmtpConfig.Ssl;
 

@@ -64,7 +64,7 @@ namespace IxlaVo.Modulo
                         await Task.Delay(10);
 
                         SmtpClient mailClient = new SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
-                        mailClient.Credentials = new NetworkCredential("smtp-user@company.example", "<SMTP_PASSWORD>");
+                        mailClient.Credentials = new NetworkCredential(IxlaVo.Classes.SmtpConfig.Usuario, IxlaVo.Classes.SmtpConfig.Senha);
 
                         string String_MARCA_CELULAR = string.Format("{0} - {1} - {2}", DeviceInfo.Platform, DeviceInfo.Manufacturer.ToUpper(), DeviceInfo.Model);
 
@@ -128,7 +128,7 @@ namespace IxlaVo.Modulo
                             await Task.Delay(10);
 
                             SmtpClient mailClient = new SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
-                            mailClient.Credentials = new NetworkCredential("smtp-user@company.example", "<SMTP_PASSWORD>");
+                            mailClient.Credentials = new NetworkCredential(IxlaVo.Classes.SmtpConfig.Usuario, IxlaVo.Classes.SmtpConfig.Senha);
 
                             string String_MARCA_CELULAR = string.Format("{0} - {1} - {2}", DeviceInfo.Platform, DeviceInfo.Manufacturer.ToUpper(), DeviceInfo.Model);
 

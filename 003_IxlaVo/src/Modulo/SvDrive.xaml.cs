@@ -420,8 +420,9 @@ namespace IxlaVo.Modulo
                 // Extrai o nome e o caminho do arquivo.
                 string fileName = System.IO.Path.GetFileName(caminhoFoto);
 
-                // Recupera a referência do blob do arquivo no Azure
-                CloudBlockBlob blockBlob = container.GetBlockBlobReference(UserSession.CustomerID + @"/" + fileName);
+                // Recupera a referência do blob do arquivo no Azure; a unique folder per upload keeps
+                // an earlier file of the same name from being overwritten.
+                CloudBlockBlob blockBlob = container.GetBlockBlobReference(UserSession.CustomerID + @"/" + Guid.NewGuid().ToString("N") + "/" + fileName);
 
                 // Insere o blob dentro do contêiner.
                 await blockBlob.UploadFromFileAsync(caminhoFoto);

@@ -814,7 +814,7 @@ namespace IxlaVo.Visualizacao
 
                         var client = new System.Net.Mail.SmtpClient(IxlaVo.Classes.SmtpConfig.Host, IxlaVo.Classes.SmtpConfig.Porta);
 
-                        client.Credentials = new NetworkCredential("<SMTP_USERNAME>", "<SMTP_PASSWORD>");
+                        client.Credentials = new NetworkCredential(IxlaVo.Classes.SmtpConfig.Usuario, IxlaVo.Classes.SmtpConfig.Senha);
                         client.EnableSsl = IxlaVo.Classes.SmtpConfig.Ssl;
 
                         var msg = new System.Net.Mail.MailMessage();

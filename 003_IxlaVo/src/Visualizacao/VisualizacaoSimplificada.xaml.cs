@@ -139,6 +139,9 @@ namespace IxlaVo.Visualizacao
                       WHERE pedi_id=@pedi_id";
                     Dados.AddParameter("@pedi_id", IdPedido);
                     var dt = await Dados.GetDataTable();
+                    // An order with no item rows has nothing to show; the header below reads the first row.
+                    if (dt.Rows.Count == 0)
+                        return;
 
                     foreach (var dr in dt.AsEnumerable())
                     {

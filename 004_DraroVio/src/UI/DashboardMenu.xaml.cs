@@ -56,7 +56,7 @@ namespace DraroVio.UI
             dashboardMenu.botao1.Clicked += async (sender, args) =>
             {
                 var p = pagina.Pagina?.ToString().Replace("{", "").Replace("}", "");
-                if (!string.IsNullOrEmpty(pagina.RegistroId.ToString()))
+                if (pagina.RegistroId != 0)
                 {
                     p = p + "(" + pagina.RegistroId.ToString() + ")";
                 }
@@ -125,7 +125,7 @@ if (type == null) { type = typeof(Menu).Assembly.GetType(classe); }
             dashboardMenu.botao2.Clicked += async (sender, args) =>
             {
                 var p = pagina.Pagina?.ToString().Replace("{", "").Replace("}", "");
-                if (!string.IsNullOrEmpty(pagina.RegistroId.ToString()))
+                if (pagina.RegistroId != 0)
                 {
                     p = p + "(" + pagina.RegistroId.ToString() + ")";
                 }

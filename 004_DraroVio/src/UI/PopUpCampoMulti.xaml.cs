@@ -288,9 +288,7 @@ namespace DraroVio.UI
             {
                 var campo = new CampoEscolha(l["fcmc_rotulo"].ToString(), Convert.ToBoolean(l["fcmc_obrigatorio"]));
                 SetarPropriedades(l, campo);
-                // This reads the column "fmcm_datasource", whereas the combo box branch reads
-                // "fcmc_datasource".
-                campo.DataSource = l["fmcm_datasource"] is DBNull ? null : l["fmcm_datasource"].ToString();
+                campo.DataSource = l["fcmc_datasource"] is DBNull ? null : l["fcmc_datasource"].ToString();
                 return campo;
             }
             return null;

@@ -18,17 +18,17 @@ namespace DraroVio.UI
         }
 
         /// <summary>
-        /// Maps directly to IsEnabled, so true means editable.
+        /// The opposite of IsEnabled: true locks the field.
         /// </summary>
         public bool IsReadOnly
         {
             get
             {
-                return this.IsEnabled;
+                return !this.IsEnabled;
             }
             set
             {
-                this.IsEnabled = value;
+                this.IsEnabled = !value;
             }
         }
 

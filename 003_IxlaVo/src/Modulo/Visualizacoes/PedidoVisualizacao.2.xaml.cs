@@ -96,7 +96,7 @@ namespace IxlaVo.Modulo.Visualizacoes
                 TransCNPJ.Text = cliente.transportadora.CNPJ;
                 TransFax.Text = cliente.transportadora.Fax;
                 TransInEs.Text = cliente.transportadora.InEs;
-                TransEnd.Text = cliente.transportadora.Fax;
+                TransEnd.Text = cliente.transportadora.End;
 
                 PediNumero.Text = cliente.pedido.Numero;
                 PediStatus.Text = cliente.pedido.Status;
@@ -261,8 +261,7 @@ namespace IxlaVo.Modulo.Visualizacoes
                 precoEmb.Valor = prod.PrecoEmbalagem;
 
                 MyLabel marca = new MyLabel(false);
-                // The brand cell shows `prod.Codigo`.
-                marca.Valor = prod.Codigo;
+                marca.Valor = prod.Marca;
 
                 MyLabel codorig = new MyLabel(false);
                 codorig.Valor = prod.CodOriginal;

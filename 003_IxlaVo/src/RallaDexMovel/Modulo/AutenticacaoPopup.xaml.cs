@@ -58,10 +58,10 @@ namespace RallaDexMovel.Modulo
             }
             else
             {
-                // Surrounding spaces typed by the user are ignored; the stored password itself is
-                // compared as given and case-sensitively.
+                // Surrounding spaces typed by the user are ignored; the stored password is kept as
+                // its SHA-512 hash, so the typed one is hashed before the case-sensitive compare.
                 var senhaBd = txtSenha.Text.Trim();
-                if (this.senha.Equals(senhaBd))
+                if (this.senha.Equals(OblaTra.Client.Mobile.Utilities.ToSHA512Hash(senhaBd)))
                 {
                     // Autenticado is set before PopAsync so that OnDisappearing, triggered by the
                     // pop, sees it and skips the cancellation event.
